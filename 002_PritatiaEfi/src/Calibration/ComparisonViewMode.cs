@@ -1,0 +1,12 @@
+namespace Pritatia.Efi.Calibration;
+
+/// <summary>
+/// Members carry implicit values 0 to 3, so reordering them changes any persisted value.
+/// </summary>
+public enum ComparisonViewMode
+{
+  ViewActual,
+  ViewCompare,
+  ViewDelta,
+  ViewPercent,
+}

@@ -1,0 +1,6 @@
+namespace Pritatia.Efi.Calibration;
+
+public interface ICalibrationWarning
+{
+  string Message { get; set; }
+}

@@ -1,0 +1,13 @@
+namespace Pritatia.Efi.IO.Events
+{
+    /// <summary>
+    /// Has no members beyond an empty constructor.
+    /// </summary>
+    internal class EventInfoReader
+    {
+        public EventInfoReader()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using Pritatia.Efi.Session;
+using Pritatia.Efi.Text;
+
+namespace Pritatia.Efi.IO.Events
+{
+    /// <summary>
+    /// Has no members beyond an empty constructor.
+    /// </summary>
+    internal class RunReader
+    {
+
+        public RunReader()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Pritatia.Efi
+{
+    /// <summary>
+    /// Invoked with the details of a single parameter change.
+    /// </summary>
+    public delegate void ParameterChangedHandler(BaseParameterChangedArguments args);
+}

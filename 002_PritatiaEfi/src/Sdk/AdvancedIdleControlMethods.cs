@@ -1,0 +1,18 @@
+namespace Pritatia.Efi.Sdk;
+
+public enum AdvancedIdleControlMethods
+{
+  /// <summary>
+  /// Implicit values run from 0 to 8; CUSTOM is pinned at 255.
+  /// </summary>
+  IDLE_CONTROL_PRITATIA_4BBL_TBI,
+  IDLE_CONTROL_PRITATIA_4BBL_MPFI,
+  IDLE_CONTROL_PRITATIA_STEALTHRAM,
+  IDLE_CONTROL_GM_LSX,
+  IDLE_CONTROL_GM_LSX_DBW,
+  IDLE_CONTROL_5L_FORD,
+  IDLE_CONTROL_SLOW,
+  IDLE_CONTROL_MEDIUM,
+  IDLE_CONTROL_FAST,
+  IDLE_CONTROL_CUSTOM = 255, // 0x000000FF
+}

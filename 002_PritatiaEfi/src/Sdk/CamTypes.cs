@@ -1,0 +1,17 @@
+namespace Pritatia.Efi.Sdk;
+
+public enum CamTypes
+{
+  /// <summary>
+  /// NOT_USED is 0 and the default value.
+  /// </summary>
+  CAM_TYPE_NOT_USED,
+  CAM_TYPE_GM_LSX_4X,
+  CAM_TYPE_GM_GEN_V_LTX_4X_VVT,
+  CAM_TYPE_GM_GEN_V_LTX_4X_NON_VVT,
+  CAM_TYPE_SINGLE_PULSE,
+  CAM_TYPE_CH_NGC_V8,
+  CAM_TYPE_FORD_4X,
+  CAM_TYPE_FORD_COYOTE_PASS_SIDE_INTAKE_CAM_LOCKED,
+  CAM_TYPE_FORD_COYOTE_PASS_SIDE_INTAKE_CAM_LOCKED_T,
+}

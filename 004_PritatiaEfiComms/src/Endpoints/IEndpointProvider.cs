@@ -1,0 +1,6 @@
+namespace Pritatia.Efi.Comms.Endpoints;
+
+public interface IEndpointProvider
+{
+    public event ModuleAvailableHandler? ModuleAvailable;
+}

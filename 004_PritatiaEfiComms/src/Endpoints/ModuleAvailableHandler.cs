@@ -1,0 +1,3 @@
+namespace Pritatia.Efi.Comms.Endpoints;
+
+public delegate void ModuleAvailableHandler (ModuleAvailableEventArgs args);

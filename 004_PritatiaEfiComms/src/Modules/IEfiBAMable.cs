@@ -1,0 +1,6 @@
+namespace Pritatia.Efi.Comms.Modules;
+
+public interface IEfiBAMable
+{
+    Stream GetBootloader();
+}

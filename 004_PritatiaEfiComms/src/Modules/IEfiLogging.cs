@@ -1,0 +1,9 @@
+namespace Pritatia.Efi.Comms.Modules;
+
+internal interface IEfiLogging
+{
+    object GetHefiDirectory();
+
+    bool LogStart();
+    bool LogStop();
+}

@@ -1,0 +1,3 @@
+namespace Pritatia.Efi.Comms.Transport;
+
+public delegate void TransportAvailableHandler (TransportAvailableEventArgs args);

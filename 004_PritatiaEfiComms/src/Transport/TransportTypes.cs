@@ -1,0 +1,9 @@
+namespace Pritatia.Efi.Comms.Transport;
+
+public enum TransportTypes
+{
+    Test,
+    Can,
+    UsbCan,
+    UsbSerial,
+}

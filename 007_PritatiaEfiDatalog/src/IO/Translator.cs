@@ -1,0 +1,19 @@
+using Pritatia;
+using Pritatia.Efi;
+using Pritatia.Efi.Datalog;
+using Pritatia.Efi.Datalog.IO.ConstantDataModel;
+using Pritatia.Efi.Datalog.IO.OperationDataModel;
+using Pritatia.Efi.Digital.IO;
+using Pritatia.Efi.IO;
+using Pritatia.Efi.Resources;
+
+namespace Pritatia.Efi.Datalog.IO;
+
+public interface ILoadingStatus {
+	int PercentLoaded { get; set; }
+}
+
+interface IRecordTranslator {
+	bool IgnoreTranslationErrors { get; set; }
+	void Translate(Record rec);
+}

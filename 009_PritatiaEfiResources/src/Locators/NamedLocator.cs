@@ -1,0 +1,13 @@
+namespace Pritatia.Efi.Resources.Locators
+{
+    internal class NamedLocator
+    {
+        /// <summary>
+        /// No state is set up here.
+        /// </summary>
+        public NamedLocator()
+        {
+
+        }
+    }
+}
