@@ -6,6 +6,15 @@ namespace Pritatia.Efi
     public enum PlatformTarget : uint
     {
         Host = 0,
-        Module = 1
+        Module = 1,
+        // Other names callers use for the same two byte orders (the module is big-endian).
+        Little = Host,
+        LittleEndian = Host,
+        Raw = Host,
+        None = Host,
+        BigEndian = Module,
+        ARM = Module,
+        Native = Module,
+        PritatiaEfi1 = Module
     }
 }

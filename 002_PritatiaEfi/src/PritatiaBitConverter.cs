@@ -167,7 +167,7 @@ namespace Pritatia.Efi
                 case CoreTypes.Double:
                     return (double)0.0;
                 case CoreTypes.FloatChannel:
-                    return new Channels.FloatChannel(0.0f, 0);
+                    return new FloatChannel(0.0f, 0);
                 case CoreTypes.FixedPoint5_11:
                 case CoreTypes.FixedPoint9_7:
                 case CoreTypes.FixedPoint12_4:
@@ -386,7 +386,7 @@ namespace Pritatia.Efi
         {
             // Dispatches on the requested type; the value is parsed from its text, so it must
             // print as a plain integer.
-            if (typeof(TAtomicEnum) == typeof(Channels))
+            if (typeof(TAtomicEnum) == typeof(Sdk.Channels))
             {
                 return (TAtomicEnum)Convert.ChangeType(ChannelBitConverter.ToChannel(long.Parse(enumVal.ToString())), typeof(TAtomicEnum));
             }
@@ -437,7 +437,7 @@ namespace Pritatia.Efi
         /// </summary>
         /// <param name="type">byte to translate</param>
         /// <returns>StringTableTypes type, or StringTableTypes.Invalid if invalid enumerator.</returns>
-        public static StringTableTypes ToTableType(byte type)
+        public static StringTableTypes ToTableType(this byte type)
         {
             var val = StringTableTypes.Invalid;
             if (Enum.TryParse(type.ToString(), out StringTableTypes table))

@@ -8,4 +8,8 @@ public class PritatiaObjectDeserializationException : MalformedPritatiaObjectExc
     public PritatiaObjectDeserializationException(string message) : base(Efi.Sdk.Errors.ObjDeserialize, message)
     {
     }
+
+    public PritatiaObjectDeserializationException(Efi.Sdk.Errors err, string message) : base(err, message)
+    {
+    }
 }

@@ -14,6 +14,7 @@ namespace Pritatia.Efi
 
         protected Guid _id;
         public const int Length = 16; // bytes
+        public const int UUIDByteCount = Length;
 
         public const byte PritatiaUUIDVersion = 3; // MD5
         public const byte RFCTypeUUIDVarient = 0x4; // b010, Leach-Slazman

@@ -1,4 +1,3 @@
-using Pritatia.Efi.Exceptions;
 
 namespace Pritatia.Efi
 {
@@ -12,6 +11,11 @@ namespace Pritatia.Efi
         Beta = 0x0b,
         Development = 0x0d,
         Unknown = 0x0f,
-        UnknownByte = 0xff
+        UnknownByte = 0xff,
+        All = UnknownByte,
+        ReleaseCandidate = 0x0c,
+        Production = Release,
+        TestInternal = Development,
+        Invalid = Unknown
     }
 }

@@ -37,6 +37,22 @@ namespace Pritatia.Efi
 		PritatiaMathExpression,
         ShortName,
 		Colour,
+		// Names the database rows use for the same strings.
+		MinDescription = MinValueString,
+		MaxDescription = MaxValueString,
+		MiddleInitial = Initial,
+		EMail = eMail,
+		Expression = PritatiaMathExpression,
+		Note = Notes,
+		// Names the datalog channel descriptions and chart exports use.
+		id_ds_channel_name = Name,
+		id_ds_channel_mouse_over_textname = ToolTip,
+		id_ds_num_format = Format,
+		id_ds_units = Units,
+		ChannelDataFormat = Format,
+		DisplayName = Label,
+		ChassisProfile_Name = Name,
+		ChassisProfile_Path = Path,
 
 	}
 }

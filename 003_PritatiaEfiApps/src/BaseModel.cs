@@ -17,5 +17,7 @@ namespace Pritatia.Efi.Apps
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propName));
         }
 
+        protected void RaisePropertyChanged(string propName) => RaisePropChanged(propName);
+
     }
 }

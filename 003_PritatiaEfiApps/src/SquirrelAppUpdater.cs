@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using NuGet;
+using Pritatia.Efi.App;
 
 namespace Pritatia.Efi.Apps
 {
@@ -18,11 +19,13 @@ namespace Pritatia.Efi.Apps
     {
         private IPritatiaApplication App { get; set; }
 
-        public string Company { get; private set; }
-        public string Name { get; private set; }
+        public string Company { get; set; }
+        public string Name { get; set; }
 
-        public string FullPath { get; private set; }
-        public string[] FileExtensions { get; private set; }
+        public string FullPath { get; set; }
+        public string[] FileExtensions { get; set; }
+        public Version DefaultVersion { get => CurrentVersion; set => CurrentVersion = value; }
+        public string VersionSuffix { get; set; }
 
         public SquirrelAppUpdater(string updateSource)
         {
@@ -57,6 +60,7 @@ namespace Pritatia.Efi.Apps
         public Version CurrentVersion { get; internal set; }
         public Version NextVersion { get; internal set; }
         public bool FirstRun { get; internal set; }
+        public bool IsUpdateable => NextVersion != null && NextVersion > CurrentVersion;
         /// <summary>
         /// -1 means no source has yet produced releases to apply; download and apply refuse to run
         /// in that state.

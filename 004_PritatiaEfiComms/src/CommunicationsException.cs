@@ -6,10 +6,10 @@ namespace Pritatia.Efi.Comms
     public class CommunicationsException : PritatiaSystemException
     {
         /// <summary>
-        /// Without an error code, falls back to Errors.COMMS_UNSPECIFIED and no inner exception.
+        /// Without an error code, falls back to Errors.CommsUnknown and no inner exception.
         /// </summary>
         public CommunicationsException(string message)
-            : this(Errors.COMMS_UNSPECIFIED, message, null)
+            : this(Errors.CommsUnknown, message, null)
         {
         }
         public CommunicationsException(Errors err, string message)

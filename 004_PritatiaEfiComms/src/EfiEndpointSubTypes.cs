@@ -24,9 +24,8 @@ public enum EfiEndpointSubTypes : byte
     MsdCdi8          = 0xF,
     CanIo            = 0x10,
     MsdNtkWbO2       = 0x11,
-    /// <summary>
-    /// Values 0x12 and 0x13 are left unassigned; casting them in yields an unnamed value.
-    /// </summary>
+    MsdNtk5Ch        = 0x12,
+    MsdNtkWbO2Ana    = 0x13,
     Gdi              = 0x14,
     GdiVvt           = 0x15,
     GdiPump          = 0x16,

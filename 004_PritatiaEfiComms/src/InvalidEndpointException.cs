@@ -9,10 +9,10 @@ namespace Pritatia.Efi.Comms
   public class InvalidEndpointException : CommunicationsException
   {
     /// <summary>
-    /// Maps to Errors.InvalidEndpoint so callers can branch on the error code as well as on the
+    /// Maps to Errors.CommsInvalidEndpoint so callers can branch on the error code as well as on the
     /// exception type.
     /// </summary>
-    public InvalidEndpointException(string message) : base(Errors.InvalidEndpoint, message)
+    public InvalidEndpointException(string message) : base(Errors.CommsInvalidEndpoint, message)
     {
     }
   }
@@ -22,7 +22,7 @@ namespace Pritatia.Efi.Comms
   /// </summary>
   public class BusyException : CommunicationsException
   {
-    public BusyException(string message) : base(Errors.Busy, message)
+    public BusyException(string message) : base(Errors.CommsBusy, message)
     {
     }
   }
@@ -32,7 +32,7 @@ namespace Pritatia.Efi.Comms
   /// </summary>
   public class MutedException : CommunicationsException
   {
-    public MutedException(string message) : base(Errors.Muted, message)
+    public MutedException(string message) : base(Errors.CommsMuted, message)
     {
     }
   }
@@ -42,7 +42,7 @@ namespace Pritatia.Efi.Comms
   /// </summary>
   public class ResourcesException : CommunicationsException
   {
-    public ResourcesException(string message) : base(Errors.InsufficientResources, message)
+    public ResourcesException(string message) : base(Errors.CommsResources, message)
     {
     }
   }
@@ -53,7 +53,7 @@ namespace Pritatia.Efi.Comms
   /// </summary>
   public class InvalidUseException : CommunicationsException
   {
-    public InvalidUseException(string message) : base(Errors.InvalidUse, message)
+    public InvalidUseException(string message) : base(Errors.CommsInvalidUse, message)
     {
     }
   }
@@ -68,7 +68,7 @@ namespace Pritatia.Efi.Comms
     /// This type shadows System.TimeoutException inside this namespace; code here that needs the
     /// framework type has to qualify it.
     /// </summary>
-    public TimeoutException(string message) : base(Errors.Timeout, message)
+    public TimeoutException(string message) : base(Errors.CommsTimeout, message)
     {
     }
   }
@@ -82,7 +82,7 @@ namespace Pritatia.Efi.Comms
     /// The inner exception is passed as null explicitly, so a firmware update failure never carries
     /// the underlying cause.
     /// </summary>
-    public FirmwareUpdateException(string message) : base(Errors.FirmwareUpdate, message, null)
+    public FirmwareUpdateException(string message) : base(Errors.CommsFwUpdate, message, null)
     {
 
     }

@@ -17,7 +17,7 @@ namespace Pritatia.Efi.Datalog
             RecordId = other.RecordId;
         }
 
-        public ChannelIdentifier(Charts.ChannelSourceIdentifier source, uint channel) {
+        public ChannelIdentifier(Charts.DatalogChannelSourceIdentifier source, uint channel) {
             Product = source.Product;
             Serial = source.Serial;
             Channel = channel;

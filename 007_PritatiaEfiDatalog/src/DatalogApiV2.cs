@@ -93,6 +93,7 @@ public struct ReadDescriptor
 
 public enum RecordEncoding
 {
+    ParseError = -1,
     None = 0,
     RleV2 = 1,
     Compressed = 2
@@ -222,4 +223,121 @@ public enum RunInfoFlags : short
     LaneAsNumeric     = 0x0001,
     DriverAsNumeric   = 0x0002,
     LaneAsTrack       = 0x0004,
+}
+
+/// <summary>
+/// A record type of an open log, over the native API.
+/// </summary>
+internal class RecordApiV2 : IRecordApiV2
+{
+    private readonly IntPtr _rec;
+
+    internal RecordApiV2(IntPtr rec)
+    {
+        _rec = rec;
+    }
+
+    public uint Length => PritatiaDatalogAPIWrapper.GetRecordLength(_rec);
+
+    public uint GetSource(ref uint product, ref ulong serial, ref uint version)
+    {
+        ushort httversion = 0;
+        return PritatiaDatalogAPIWrapper.GetSource(_rec, ref product, ref serial, ref version, ref httversion);
+    }
+
+    public Version GetSourceVersion(ref ushort httversion)
+    {
+        uint product = 0, version = 0;
+        ulong serial = 0;
+        PritatiaDatalogAPIWrapper.GetSource(_rec, ref product, ref serial, ref version, ref httversion);
+        return new FirmwareVersion(version).ToSystemVersion();
+    }
+
+    public int AddRecordSource(uint product, ulong serial, uint version)
+    => PritatiaDatalogAPIWrapper.AddRecordSource(_rec, product, serial, version, 0);
+
+    /// <summary>
+    /// Sets the version of the record's source, keeping its product and serial.
+    /// </summary>
+    public int AddRecordSourceVersion(ushort major, ushort minor, ushort build, ushort revision, ushort httversion)
+    {
+        uint product = 0, version = 0;
+        ulong serial = 0;
+        GetSource(ref product, ref serial, ref version);
+        uint packed = new FirmwareVersion(major, minor, build, (ReleaseType)revision);
+        return PritatiaDatalogAPIWrapper.AddRecordSource(_rec, product, serial, packed, httversion);
+    }
+
+    public IChannelApiV2 AddChannel(uint channel_id, uint channel_data_size, Sdk.CoreTypes channel_data_type, uint flags)
+    {
+        var ch = PritatiaDatalogAPIWrapper.AddChannel(_rec, channel_id, channel_data_size, channel_data_type, flags);
+        return ch == IntPtr.Zero ? null : new ChannelApiV2(ch);
+    }
+
+    public IChannelApiV2[] Channel
+    {
+        get
+        {
+            var channels = new IChannelApiV2[PritatiaDatalogAPIWrapper.GetChannelCount(_rec)];
+            for (uint i = 0; i < channels.Length; i++)
+            {
+                channels[i] = new ChannelApiV2(PritatiaDatalogAPIWrapper.GetChannel(_rec, i));
+            }
+            return channels;
+        }
+    }
+
+    public RecordEncoding Encoding
+    {
+        get
+        {
+            uint encoding = 0, flags = 0;
+            PritatiaDatalogAPIWrapper.GetRecordDisposition(_rec, ref encoding, ref flags);
+            return (RecordEncoding)encoding;
+        }
+        set => PritatiaDatalogAPIWrapper.AddRecordEncoding(_rec, value);
+    }
+}
+
+/// <summary>
+/// A channel of a record type, over the native API. Min and Max are sent together.
+/// </summary>
+internal class ChannelApiV2 : IChannelApiV2
+{
+    private readonly IntPtr _ch;
+    private float _min, _max;
+
+    internal ChannelApiV2(IntPtr ch)
+    {
+        _ch = ch;
+        PritatiaDatalogAPIWrapper.GetRange(_ch, ref _min, ref _max);
+    }
+
+    public uint Id => PritatiaDatalogAPIWrapper.GetChannelId(_ch);
+
+    public uint GetDataType(ref uint bytes_required, ref uint flags)
+    => PritatiaDatalogAPIWrapper.GetDataType(_ch, ref bytes_required, ref flags);
+
+    public IntPtr GetNotesList(IntPtr ch) => PritatiaDatalogAPIWrapper.GetNotesList(ch);
+
+    public float Min
+    {
+        set
+        {
+            _min = value;
+            PritatiaDatalogAPIWrapper.AddRange(_ch, _min, _max);
+        }
+    }
+
+    public float Max
+    {
+        set
+        {
+            _max = value;
+            PritatiaDatalogAPIWrapper.AddRange(_ch, _min, _max);
+        }
+    }
+
+    public int AddChannelString(StringIds stringId, string str)
+    => PritatiaDatalogAPIWrapper.AddChannelString(_ch, (uint)stringId, str);
 }

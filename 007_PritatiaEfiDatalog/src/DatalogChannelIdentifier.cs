@@ -9,7 +9,7 @@ namespace Pritatia.Efi.Datalog;
 public class
     DatalogChannelIdentifier : ChannelIdentifier
 { 
-    public DatalogChannelIdentifier(DatalogChannelSourceIdentifier source, uint channel):
+    public DatalogChannelIdentifier(Charts.DatalogChannelSourceIdentifier source, uint channel):
         base(source.Product, source.Serial, channel, (byte)source.RecordId)
     {
     }

@@ -15,11 +15,11 @@ namespace Pritatia.Efi.Datalog
         /// Truncates the record id to 16 bits.
         /// </summary>
         public ushort InstanceId { get => (ushort)Id; }
-        public Products Product {get; private set;}
-        public ulong Serial {get; private set;}
+        public Products Product {get; internal set;}
+        public ulong Serial {get; internal set;}
 
-        public FirmwareVersion FirmwareVersion {get; private set;}
-        public ushort HttVersion {get; private set;}
+        public FirmwareVersion FirmwareVersion {get; internal set;}
+        public ushort HttVersion {get; internal set;}
 
         public bool ChannelDescriptionsPresent => _channelOriginallyProvided;
 
@@ -30,7 +30,7 @@ namespace Pritatia.Efi.Datalog
         public RecordFlags Flags {get; private set;}
         public RecordEncoding Encoding => _encoding;
         
-        public ChannelInfo[] Channels {get; private set;}
+        public ChannelInfo[] Channels {get; internal set;}
 
         /// <summary>
         /// The native record handle is zero for the legacy and Invalid instances.
@@ -46,12 +46,12 @@ namespace Pritatia.Efi.Datalog
             ValidChannels = true;
             Channels = Array.Empty<ChannelInfo>();
         }
-        bool _channelOriginallyProvided = false;
+        internal bool _channelOriginallyProvided = false;
         
         /// <summary>
         /// ParseError stays in place until an encoding is set.
         /// </summary>
-        RecordEncoding _encoding = RecordEncoding.ParseError;
+        internal RecordEncoding _encoding = RecordEncoding.ParseError;
 
         /// <summary>
         /// An id of zero marks invalid; Record.Valid tests for it.

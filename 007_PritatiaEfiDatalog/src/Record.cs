@@ -1,6 +1,5 @@
 using System;
 
-using Pritatia.Efi.Cnl;
 
 namespace Pritatia.Efi.Datalog
 {

@@ -6,7 +6,6 @@ using Pritatia.Efi;
 using Pritatia.Efi.Database;
 
 using Pritatia.Efi.Datalog.Records;
-using Pritatia.Efi.Datalog.Events;
 using Pritatia.Efi.Datalog.IO;
 
 namespace Pritatia.Efi.Datalog

@@ -28,12 +28,12 @@ namespace Pritatia.Efi.Resources
 		{
 			var hashPath = GetDirectory(resourceType);
 
-			var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".pritatia", hashPath);
+			var path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".pritatia", hashPath);
 
 			// A null or empty subfolder means the type's directory itself.
 			if (!string.IsNullOrEmpty(subfolder))
 			{
-				path = Path.Combine(path, subfolder);
+				path = System.IO.Path.Combine(path, subfolder);
 			}
 			// Throws if the directory does not exist; lists files only, not subfolders.
 			return Directory.EnumerateFiles(path);
@@ -43,27 +43,27 @@ namespace Pritatia.Efi.Resources
 		{
 			var hashPath = GetDirectory(resourceType);
 
-			var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".pritatia", hashPath);
+			var path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".pritatia", hashPath);
 
 			if (!string.IsNullOrEmpty(subfolder))
 			{
-				path = Path.Combine(path, subfolder);
+				path = System.IO.Path.Combine(path, subfolder);
 			}
 			// The file name is the id's string form with no extension.
-			var fullpath = Path.Combine(path, id.ToString());
+			var fullpath = System.IO.Path.Combine(path, id.ToString());
 			return File.Exists(fullpath);
 		}
 		public static Stream OpenResource(ResourceType resourceType, PritatiaUUID id, FileMode mode, string subfolder = null)
 		{
 			var hashPath = GetDirectory(resourceType);
 
-			var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".pritatia", hashPath);
+			var path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".pritatia", hashPath);
 
 			if (!string.IsNullOrEmpty(subfolder))
 			{
-				path = Path.Combine(path, subfolder);
+				path = System.IO.Path.Combine(path, subfolder);
 			}
-			var fullpath = Path.Combine(path, id.ToString());
+			var fullpath = System.IO.Path.Combine(path, id.ToString());
 			// The caller owns the returned stream and must dispose it; the mode decides whether a
 			// missing file is created or throws.
 			return File.Open(fullpath, mode);

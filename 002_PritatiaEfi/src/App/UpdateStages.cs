@@ -12,6 +12,18 @@ namespace Pritatia.Efi.App
         Downloading,
         Downloaded,
         Installing,
-        Installed
+        Installed,
+        // Names the updaters and the About page use for the same stages.
+        Idle = NotBusy,
+        Failed = ErrorCondition,
+        Error = ErrorCondition,
+        CheckForUpdate = Discovering,
+        Checking = Discovering,
+        WaitForDownload = DiscoverComplete,
+        UpdateAvailable = DiscoverComplete,
+        WaitForApply = Downloaded,
+        Queued = Downloaded,
+        Applying = Installing,
+        Applied = Installed
     }
 }

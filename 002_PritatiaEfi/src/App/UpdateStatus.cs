@@ -1,3 +1,5 @@
+using Pritatia.Efi.Apps;
+
 namespace Pritatia.Efi.App
 {
     /// <summary>

@@ -13,14 +13,14 @@ namespace Pritatia.Efi.Calibration
     /// </summary>
     public class CalibrationInstance : INotifyCalibrationChanged, IDisposable
     {
-        public CalibrationInstance(Calibration descriptor, CalibrationRevision rev, HTL.TranslationTable htt, ICalibrationStreamProvider provider)
+        public CalibrationInstance(Objects.Calibration descriptor, CalibrationRevision rev, HTL.TranslationTable htt, ICalibrationStreamProvider provider)
             : this(descriptor, htt, provider)
         {
             // Replaces the fresh revision that the chained constructor creates from descriptor.Id.
             Revision = rev;
         }
 
-        public CalibrationInstance(Calibration descriptor, HTL.TranslationTable htt, ICalibrationStreamProvider provider)
+        public CalibrationInstance(Objects.Calibration descriptor, HTL.TranslationTable htt, ICalibrationStreamProvider provider)
         {
             Descriptor = descriptor;
             Parameters = new ParameterAccessor(provider, htt, PlatformTarget.Module);
@@ -36,7 +36,7 @@ namespace Pritatia.Efi.Calibration
             CalibrationChanged?.Invoke(Descriptor.Id, args);
         }
 
-        public Calibration Descriptor { get; }
+        public Objects.Calibration Descriptor { get; }
         public CalibrationRevision Revision { get; }
 
         public ParameterAccessor Parameters { get; protected set; }

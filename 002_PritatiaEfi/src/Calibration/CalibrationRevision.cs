@@ -1,6 +1,5 @@
 using Pritatia.Efi.Database;
 using Pritatia.Efi.Sdk;
-using Pritatia.Efi.Utility;
 
 using System;
 

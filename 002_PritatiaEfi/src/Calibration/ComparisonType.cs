@@ -8,4 +8,6 @@ public enum ComparisonType
   Disabled,
   Base,
   Other,
+  None = Disabled,
+  Inactive = Disabled,
 }

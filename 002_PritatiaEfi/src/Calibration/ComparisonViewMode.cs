@@ -9,4 +9,8 @@ public enum ComparisonViewMode
   ViewCompare,
   ViewDelta,
   ViewPercent,
+  SideBySideCompareLeft,
+  SideBySideCompareRight,
+  SideBySideTotalDelta,
+  None = ViewActual,
 }

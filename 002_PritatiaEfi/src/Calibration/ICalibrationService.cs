@@ -24,7 +24,7 @@ public interface ICalibrationService
 
   void RemoveController(MasterCalibration masterCal, UserProductInstance controller);
 
-  void AddController(MasterCalibration masterCal, UserProductInstance controller, Calibration cal);
+  void AddController(MasterCalibration masterCal, UserProductInstance controller, Objects.Calibration cal);
 
   /// <summary>
   /// The first argument is typed object, so callers may pass either kind of calibration.
@@ -55,7 +55,7 @@ public interface ICalibrationService
   /// <summary>
   /// Both Exists overloads return the match through an out parameter alongside the bool.
   /// </summary>
-  bool Exists(PritatiaUUID id, out Calibration existingCal);
+  bool Exists(PritatiaUUID id, out Objects.Calibration existingCal);
 
   bool Exists(CalibrationRevision rev, out Snapshot existingRevision);
 
@@ -70,13 +70,13 @@ public interface ICalibrationService
   /// <summary>
   /// Returns the new calibration and hands its first snapshot back through an out parameter.
   /// </summary>
-  Calibration CopyFrom(
+  Objects.Calibration CopyFrom(
     CalibrationRevision from,
     out Snapshot newInitialSnapshot,
     string name = null,
     string description = null);
 
-  Calibration CopyFrom(
+  Objects.Calibration CopyFrom(
     CalibrationInstance from,
     out Snapshot newInitialSnapshot,
     string name = null,

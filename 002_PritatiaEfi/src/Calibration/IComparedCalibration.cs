@@ -1,14 +1,11 @@
 using System.Diagnostics.CodeAnalysis;
-using Pritatia.Efi.Exceptions;
 using Pritatia.Efi.HTL;
 using Pritatia.Efi.Hardware;
 using Pritatia.Efi.IO;
 using Pritatia.Efi.Logging;
 using Pritatia.Efi.Objects;
-using Pritatia.Efi.Package;
 using Pritatia.Efi.Resources;
 using Pritatia.Efi.Sdk;
-using Pritatia.Efi.Sdk.Resources;
 using Pritatia.Efi.Database;
 
 namespace Pritatia.Efi.Calibration;

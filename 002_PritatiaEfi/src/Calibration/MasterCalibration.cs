@@ -1,12 +1,10 @@
 using Pritatia.Efi.Database;
-using Pritatia.Efi.Exceptions;
 using Pritatia.Efi.Logging;
 using Pritatia.Efi.Objects;
 using Pritatia.Efi.Resources;
 using System.Collections.Generic;
 using Pritatia.Efi.IO;
 using Pritatia.Efi.Hardware;
-using Pritatia.Efi.Package;
 using System.Linq;
 
 namespace Pritatia.Efi.Calibration

@@ -1,4 +1,3 @@
-using Pritatia.Efi.Exceptions;
 using Pritatia.Efi.IO;
 using Pritatia.Efi.Logging;
 using Pritatia.Efi.Objects;

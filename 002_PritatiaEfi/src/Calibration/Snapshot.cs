@@ -14,7 +14,7 @@ namespace Pritatia.Efi.Calibration
         public static string TableSource = "tblSnapshots";
 
         public Snapshot() { }
-        public Snapshot(Calibration cal) : base(cal.Id) { }
+        public Snapshot(Objects.Calibration cal) : base(cal.Id) { }
         public Snapshot(Snapshot snapshot) : base(snapshot) { }
 
         public Snapshot(PritatiaUUID calId, string name, string description = null) : base(calId, name, description) { }

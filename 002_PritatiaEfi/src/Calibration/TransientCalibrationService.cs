@@ -16,7 +16,7 @@ namespace Pritatia.Efi.Calibration
         private CalibrationImportStreamProviders _streamProviders;
         private IPritatiaLogger _logger;
         private ITranslationProvider _translationProvider;
-        private Dictionary<PritatiaModule, Calibration> _calibrationCache;
+        private Dictionary<PritatiaModule, Objects.Calibration> _calibrationCache;
 
         public MasterCalibration MasterCalibration { get; protected set; }
         public CalibrationRevision MasterRevision { get; protected set; }
@@ -27,7 +27,7 @@ namespace Pritatia.Efi.Calibration
         {
             _streamProviders = streamProviders;
             // Wraps the given logger with SafeLogger before storing it.
-            _logger = logger.SafeLogger();
+            _logger = DebugLogger.SafeLogger(logger);
             _translationProvider = translationProvider;
             // The whole master calibration is parsed during construction, so a failing controller
             // makes the constructor throw.
@@ -79,7 +79,7 @@ namespace Pritatia.Efi.Calibration
             //
             // We'll create a calibration cache as we parse the calibrations
             //
-            _calibrationCache = new Dictionary<PritatiaModule, Calibration>();
+            _calibrationCache = new Dictionary<PritatiaModule, Objects.Calibration>();
             //
             // Make the list we'll add to the transient master cal object
             //
@@ -92,7 +92,7 @@ namespace Pritatia.Efi.Calibration
             {
                 var streamProvider = _streamProviders.GetControllerCalibrationStream(controller);
 
-                Calibration cal = ParseControllerStreams(controller, streamProvider, out var mcpd, out var proposedMaster);
+                Objects.Calibration cal = ParseControllerStreams(controller, streamProvider, out var mcpd, out var proposedMaster);
                 
                 // Every controller must supply both a calibration and a participation descriptor,
                 // or the whole master is rejected.
@@ -182,11 +182,11 @@ namespace Pritatia.Efi.Calibration
             return masterStream;
         }
 
-        private Calibration ParseControllerStreams(PritatiaModule controller, ICalibrationStreamProvider streamProvider, out MasterParticipationDescriptor mcpd, out MasterCalibration master)
+        private Objects.Calibration ParseControllerStreams(PritatiaModule controller, ICalibrationStreamProvider streamProvider, out MasterParticipationDescriptor mcpd, out MasterCalibration master)
         {
             master = null;
             mcpd = null;
-            Calibration cal = null;
+            Objects.Calibration cal = null;
 
             Stream masterStream = null;
             try
@@ -223,7 +223,7 @@ namespace Pritatia.Efi.Calibration
         /// Picks the first calibration object from the stream and restores the caller's position
         /// afterwards.
         /// </summary>
-        private Calibration GetCalibration(Stream scratchStream)
+        private Objects.Calibration GetCalibration(Stream scratchStream)
         {
             if (scratchStream == null)
             {
@@ -233,12 +233,12 @@ namespace Pritatia.Efi.Calibration
             // The reader expects the object stream from its start.
             scratchStream.Position = 0;
             PritatiaObjectReader calReader = new PritatiaObjectReader(scratchStream, PlatformTarget.Host, null);
-            var cal = calReader.Pick(SystemObjectId.CalibrationOid) as Calibration;
+            var cal = calReader.Pick(SystemObjectId.CalibrationOid) as Objects.Calibration;
             scratchStream.Position = pos;
             return cal;
         }
 
-        public void AddController(MasterCalibration masterCal, UserProductInstance controller, Calibration cal)
+        public void AddController(MasterCalibration masterCal, UserProductInstance controller, Objects.Calibration cal)
         {
             throw new NotImplementedException();
         }
@@ -263,7 +263,7 @@ namespace Pritatia.Efi.Calibration
             throw new NotImplementedException();
         }
 
-        public Calibration CopyFrom(CalibrationRevision from, out Snapshot newInitialSnapshot, string name = null, string description = null)
+        public Objects.Calibration CopyFrom(CalibrationRevision from, out Snapshot newInitialSnapshot, string name = null, string description = null)
         {
             throw new NotImplementedException();
         }
@@ -273,7 +273,7 @@ namespace Pritatia.Efi.Calibration
             throw new NotImplementedException();
         }
 
-        public bool Exists(PritatiaUUID id, out Calibration existingCal)
+        public bool Exists(PritatiaUUID id, out Objects.Calibration existingCal)
         {
             throw new NotImplementedException();
         }
@@ -384,7 +384,7 @@ namespace Pritatia.Efi.Calibration
             throw new NotImplementedException();
         }
 
-        public Calibration CopyFrom(CalibrationInstance from, out Snapshot newInitialSnapshot, string name = null, string description = null)
+        public Objects.Calibration CopyFrom(CalibrationInstance from, out Snapshot newInitialSnapshot, string name = null, string description = null)
         {
             throw new NotImplementedException();
         }

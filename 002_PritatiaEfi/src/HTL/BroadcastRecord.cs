@@ -19,7 +19,7 @@ namespace Pritatia.Efi.HTL
         /// <summary>
         /// HTL channel enumerated value as translated from BroadcastChannelId
         /// </summary>
-        public Channels Channel { get; }
+        public Sdk.Channels Channel { get; }
 
         public ushort BroadcastIndex { get; set; }
         public byte  FrameOffset { get; set; }

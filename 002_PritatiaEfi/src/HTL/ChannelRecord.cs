@@ -19,7 +19,7 @@ namespace Pritatia.Efi.HTL
         /// <summary>
         /// HTL channel enumerated value as translated from DctChannelId
         /// </summary>
-        public Channels Channel { get; }
+        public Sdk.Channels Channel { get; }
         public ushort PacketOffset { get; set; }
         public CoreTypes Type { get; }
         public byte BitPosition { get; set; }

@@ -1,5 +1,6 @@
 using System;
 using Pritatia.Efi.Logging;
+using Pritatia.Efi.Objects;
 using Pritatia.Efi.Resources;
 using Pritatia.Efi.Sdk;
 

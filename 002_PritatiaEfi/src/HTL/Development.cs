@@ -7,6 +7,7 @@ using Pritatia.Efi.Sdk;
 using Pritatia.Efi.Calibration;
 using Pritatia.Efi.Hardware;
 using Pritatia.Efi.IO;
+using Pritatia.Efi.Objects;
 using System.Linq;
 
 namespace Pritatia.Efi.HTL
@@ -16,7 +17,7 @@ namespace Pritatia.Efi.HTL
 
         private const string HTTHashCookiePrefix = "HTTHash:";
 
-        public static bool IsDevelopment(Calibration.Calibration cal, out PritatiaHash hash){
+        public static bool IsDevelopment(Objects.Calibration cal, out PritatiaHash hash){
             hash = null;
             // Only calibrations marked as development are checked. The hash must be the last line
             // of Notes.
@@ -52,7 +53,7 @@ namespace Pritatia.Efi.HTL
             return res;
         }
 
-        public static string GetUpdatedNotes(Calibration.Calibration cal, PritatiaHash httHash)
+        public static string GetUpdatedNotes(Objects.Calibration cal, PritatiaHash httHash)
         {
             List<string> lines = new List<string>();
             string notes = cal.Notes ?? string.Empty;
@@ -105,7 +106,7 @@ namespace Pritatia.Efi.HTL
         /// </summary>
         private static string GetHTTPath(Products product, PritatiaHash hash){
             return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile),
-              Path.Combine(".pritatia-modules", $"{product.NormalizeProduct()}", "htl", $"{hash.ToString()}")
+              Path.Combine(".pritatia-modules", $"{Utility.NormalizeProduct(product)}", "htl", $"{hash.ToString()}")
             );
 
         }

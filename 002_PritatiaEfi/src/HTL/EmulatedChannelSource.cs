@@ -14,7 +14,7 @@ namespace Pritatia.Efi.HTL
     public class EmulatedChannelSource : Stream
     {
         private uint _currChannelIndex;
-        private Channels _currChannel;
+        private Sdk.Channels _currChannel;
         private TranslationTable _htt;
         private Random _rand = new Random();
         private Stopwatch _stopwatch = new Stopwatch();
@@ -22,7 +22,7 @@ namespace Pritatia.Efi.HTL
         public EmulatedChannelSource(TranslationTable htt)
         {
             _currChannelIndex = 0;
-            _currChannel = Channels.HTL_CH_ID_RTC;
+            _currChannel = Sdk.Channels.HTL_CH_ID_RTC;
             _htt = htt;
             _stopwatch.Start();
         }
@@ -94,7 +94,7 @@ namespace Pritatia.Efi.HTL
             }
             else if (count == 8)
             {
-                if (_currChannel == Channels.HTL_CH_ID_RTC)
+                if (_currChannel == Sdk.Channels.HTL_CH_ID_RTC)
                 {
                     // The RTC channel carries milliseconds elapsed since construction; other
                     // channels carry a random float from 0 to 1 followed by 4 zero bytes.
@@ -110,7 +110,7 @@ namespace Pritatia.Efi.HTL
                 if (_currChannelIndex == (uint)_htt.Channels.Length)
                 {
                     _currChannelIndex = 0;
-                    _currChannel = Channels.HTL_CH_ID_RTC;
+                    _currChannel = Sdk.Channels.HTL_CH_ID_RTC;
                 }
 
                 // The 40 ms delay sets the pace of the emulated data.

@@ -9,4 +9,6 @@ public enum HTLState : byte
   NotReady,
   Running,
   Error,
+  Connected = Running,
+  Disconnected = NotReady,
 }

@@ -5,7 +5,7 @@ namespace Pritatia.Efi.HTL;
 
 public interface IBroadcastTranslation
 {
-  Channels Channel { get; }
+  Sdk.Channels Channel { get; }
 
   /// <summary>
   /// Index and frame offset are settable, while channel and type are read-only.

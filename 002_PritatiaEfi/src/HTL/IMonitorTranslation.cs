@@ -7,7 +7,7 @@ public interface IMonitorTranslation
 {
   uint Id { get; }
 
-  Channels Channel { get; }
+  Sdk.Channels Channel { get; }
 
   /// <summary>
   /// Packet offset and bit position are settable, while the identity members are read-only.

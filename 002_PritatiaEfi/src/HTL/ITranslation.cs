@@ -25,5 +25,5 @@ public interface ITranslation
 
   int Columns { get; }
 
-  ParameterFlags Flags { get; }
+  Sdk.ParameterFlags Flags { get; }
 }

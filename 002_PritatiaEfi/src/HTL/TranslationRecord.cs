@@ -133,7 +133,7 @@ namespace Pritatia.Efi.HTL
         /// <summary>
         /// Flags from HTL format.
         /// </summary>
-        public ParameterFlags Flags { get; set; }
+        public Sdk.ParameterFlags Flags { get; set; }
 
         /// <summary>
         /// Number of rows.

@@ -58,7 +58,7 @@ namespace Pritatia.Efi.IO
             return new CalibrationRevision (new PritatiaUUID(ReadBytes(16)), ReadInt64());
         }
 
-        public Channels ReadChannel()
+        public Sdk.Channels ReadChannel()
         {
             return ChannelBitConverter.ToChannel(ReadUInt32());
         }

@@ -1,13 +1,10 @@
 using System;
 using System.IO;
-using Pritatia.Efi.Text;
 using Pritatia.Efi.Resources;
 using Pritatia.Efi.Logging;
-using Pritatia.Efi.Exceptions;
 using Pritatia.Efi.Calibration;
 using Pritatia.Efi.Hardware;
 using CalibrationRevision = Pritatia.Efi.Calibration.CalibrationRevision;
-using Pritatia.Efi.UserSession;
 using Pritatia.Efi.HTL;
 using System.Linq;
 using Pritatia.Efi.Objects;
@@ -34,7 +31,7 @@ namespace Pritatia.Efi.IO
         /// Indicates if the stream should be terminated with an empty system object header
         /// </param>
         /// <returns>The associated stream</returns>
-        public static Stream Write(MasterParticipationDescriptor mpd, Calibration.Calibration cal, MasterCalibration master = null, Stream targetStream = null, bool terminate = true)
+        public static Stream Write(MasterParticipationDescriptor mpd, Objects.Calibration cal, MasterCalibration master = null, Stream targetStream = null, bool terminate = true)
         {
             
             // With no target stream a new MemoryStream is created and returned, so the caller owns
@@ -80,7 +77,7 @@ namespace Pritatia.Efi.IO
         /// <summary>
         /// This override accepts a controller calibration and will set the MPD controller property accordingly.
         /// </summary>
-        public static Stream Write(MasterCalibration master, CalibrationRevision masterRev, ControllerCalibration ctrlCal, Calibration.Calibration cal, Stream targetStream = null, bool terminate = true)
+        public static Stream Write(MasterCalibration master, CalibrationRevision masterRev, ControllerCalibration ctrlCal, Objects.Calibration cal, Stream targetStream = null, bool terminate = true)
         {
             // The controller UUID comes from the master's controller calibration with the same
             // revision. If none matches, PritatiaUUID.Empty is used and no exception is thrown.
@@ -91,7 +88,7 @@ namespace Pritatia.Efi.IO
             return Write(mpd, cal, master, targetStream, terminate);
         }
 
-        public static Stream Write(MasterCalibration master, Calibration.Calibration cal, long calRev)
+        public static Stream Write(MasterCalibration master, Objects.Calibration cal, long calRev)
         {
             throw new System.NotImplementedException("Scratch write");
         }
@@ -102,7 +99,7 @@ namespace Pritatia.Efi.IO
         /// type. A read error is logged and swallowed, so whatever was read before the failure is
         /// still returned.
         /// </summary>
-        public static MasterParticipationDescriptor Read(Stream scratchStream, out MasterCalibration master, out Calibration.Calibration cal, IPritatiaLogger logger = null)
+        public static MasterParticipationDescriptor Read(Stream scratchStream, out MasterCalibration master, out Objects.Calibration cal, IPritatiaLogger logger = null)
         {
             if (logger != null)
             {
@@ -132,9 +129,9 @@ namespace Pritatia.Efi.IO
                     {
                         master = (MasterCalibration)obj;
                     }
-                    else if (obj is Calibration.Calibration)
+                    else if (obj is Objects.Calibration)
                     {
-                        cal = (Calibration.Calibration)obj;
+                        cal = (Objects.Calibration)obj;
                     }
                     else if (obj is StringTable str)
                     {

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using Pritatia.Efi.Text;
-using Pritatia.Efi.Exceptions;
 
 namespace Pritatia.Efi.IO
 {

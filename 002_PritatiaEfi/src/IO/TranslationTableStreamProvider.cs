@@ -73,7 +73,7 @@ namespace Pritatia.Efi.IO
             return groupStream;
         }
 
-        private void SetMandatoryICFPresent(int isPresentLocation, Stream globalStream)
+        private void SetMandatoryICFPresent(uint isPresentLocation, Stream globalStream)
         {
             // The location is used as an absolute stream position, so it includes the 12-byte
             // header only if the table's locations already do.

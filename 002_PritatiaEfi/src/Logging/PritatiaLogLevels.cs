@@ -11,4 +11,6 @@ public enum PritatiaLogLevels
   Warning,
   Error,
   Fatal,
+  Trace,
+  Info = Information,
 }

@@ -154,7 +154,7 @@ namespace Pritatia.Efi.Logging
         public static IPritatiaLogger SafeLogger(IPritatiaLogger logger = null)
         {
             // Never returns null, so callers can log without checking first.
-            return logger == null ? new DebugLogger() : logger;
+            return logger == null ? new DebugLogger("NULL_LOGGER") : logger;
         }
 
         /// <summary>

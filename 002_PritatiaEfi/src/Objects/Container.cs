@@ -1,6 +1,5 @@
 using System.IO.Compression;
 
-using Pritatia.Efi.Container;
 using Pritatia.Efi.Sdk;
 
 

@@ -3,7 +3,6 @@ using System.IO;
 using System.Reflection.PortableExecutable;
 
 using Pritatia.Efi.Sdk;
-using Pritatia.Efi.Devices;
 using Pritatia.Efi.Database;
 
 namespace Pritatia.Efi.Objects

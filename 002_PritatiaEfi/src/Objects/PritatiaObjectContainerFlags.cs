@@ -10,4 +10,12 @@ public enum PritatiaObjectContainerFlags
   Compression = 2,
   Encryption = 4,
   All = Encryption | Compression | Hash, // 0x00000007
+  /// <summary>
+  /// Other names callers use: the checksums are the hash trailer, an unprotected container with
+  /// the default encoding is a plain one.
+  /// </summary>
+  PerBlockChecksum = Hash,
+  GlobalChecksum = Hash,
+  WriteAsUnprotectedContainer = None,
+  UtilizeDefaultEncodingOnAll = None,
 }

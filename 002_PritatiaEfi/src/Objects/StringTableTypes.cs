@@ -9,4 +9,6 @@ public enum StringTableTypes : byte
   PritatiaStrings = 1,
   ParameterAnnotations = 2,
   UserDefined = 255, // 0xFF
+  PritatiaInvalid = Invalid,
+  PritatiaComments = ParameterAnnotations,
 }

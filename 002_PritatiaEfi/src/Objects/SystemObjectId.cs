@@ -9,6 +9,8 @@ public enum SystemObjectId : uint
   /// Zero is the invalid id and the default.
   /// </summary>
   InvalidOid = 0,
+  Invalid = InvalidOid,
+  Undefined = InvalidOid,
   ObjectParcel = 42, // 0x0000002A
   /// <summary>
   /// The calibration regions run in sequence from 160 to 173.

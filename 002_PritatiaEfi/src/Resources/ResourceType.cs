@@ -14,4 +14,9 @@ public enum ResourceType
   Firmware,
   Config,
   Ux,
+  Unknown = Invalid,
+  Icf = Calibration,
+  Htl = Htt,
+  Db = Database,
+  Hdl = Datalog,
 }

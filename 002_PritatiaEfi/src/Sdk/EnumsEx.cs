@@ -7,6 +7,7 @@ namespace Pritatia.Efi.Sdk
 	public enum ScalarTypes
 	{
 		Undefined = 0,
+		Unknown = Undefined,
 		/// <summary>
 		/// Implicit, so this is 1; it takes the next value after Undefined, not a value near Angle.
 		/// </summary>
@@ -109,6 +110,7 @@ namespace Pritatia.Efi.Sdk
 		GasAFR,
 		E85AFR,
 		MethanolAFR,
-		CustomAFR
+		CustomAFR,
+		Unknown = Number
 	}
 }

@@ -75,7 +75,14 @@ namespace Pritatia.Efi.Sdk
         FixedPoint7_1 = 30,
         PritatiaEnum8 = 31,
         PritatiaEnum32 = 32,
-        PritatiaTable = 33
+        PritatiaTable = 33,
+        // Names the datalog code uses: aliases, and the two 8-byte channel forms (value + status,
+        // count + float) logs carry.
+        IEEEFloat32Bit = Float,
+        Float64 = Double,
+        UInt64 = U64,
+        Scalar = 34,
+        Rate32Bit = 35
     }
 
     // Option: ECS_AtomicType_Enumeration
@@ -284,6 +291,11 @@ namespace Pritatia.Efi.Sdk
         HdlUnsupportedVersion = 28,
         HdlUnexpectedEof = 29,
         HdlFailedTranslation = 30,
+        // Names the datalog code uses for the same errors.
+        InvalidDatalogContent = HdlInvalidDatalogFormat,
+        NotSupported = HdlFunctionNotSupported,
+        TranslationError = HdlFailedTranslation,
+        EINVAL = HdlInvalidArg,
 
         // Arg errors String 100-109
         StrUnknown = 100,
@@ -304,6 +316,7 @@ namespace Pritatia.Efi.Sdk
         ObjStreamWrite = 206,
         ObjSerialization = 207,
         ObjInvalidContainer = 208,
+        SystemObjectMissing = 209,
 
         // IEmbedded support see BEmbedded.h for range definitions.
         SysUnknown = 300,
@@ -363,7 +376,13 @@ namespace Pritatia.Efi.Sdk
         // Application support
         AppUnknown = 80000,
         AppSeekRequired = 80001,
-        AppConstraint = 80002
+        AppConstraint = 80002,
+
+        // Names the core files use for codes above.
+        RC_PRITATIA_RESOURCE = ResUnknown,
+        InvalidParameter = HtlInvalidArg,
+        ObjectUnknumberdVersion = ObjDeserialize,
+        StrUnsupportedBinaryFormat = StrUnsupportedVersion,
     }
 
     // Option: ECS_AtomicType_Enumeration
@@ -849,6 +868,9 @@ namespace Pritatia.Efi.Sdk
         Checksum = -16777216,
 
         Invalid = 0,
+        Unknown = Invalid,
+        None = Invalid,
+        NoParameterGroup = Invalid,
         Fuel = 160,
         /// <summary>
         /// Spark through ShiftLight take their values implicitly from Fuel = 160, so they run 161
@@ -887,6 +909,12 @@ namespace Pritatia.Efi.Sdk
         EfiConfiguration = 0x000F0001,
 
         // This bucket is used to group user setup stuff, like a scratch pad for gauges, etc.
-        UserScratch = 0x000F0002
+        UserScratch = 0x000F0002,
+
+        // Live channel data (the module's monitor packet), the region table, and the mask of the
+        // group id bits (not a region) used by comms.
+        Dynamic = 0x000F0003,
+        PRITATIA_REGION_TABLE = 0x000F0004,
+        PRITATIA_REGION_MASK = 0x000FFFFF
     }
 }

@@ -35,11 +35,37 @@ namespace Pritatia.Efi.Sdk
 		Refi,
 		TermX2ConnGen2,
 		TermX4ConnGen2,
+		// Modules found over CAN (004 comms).
+		GdiDisplay,
+		CAN_DiagnosticTool,
+		FlatTwin2,
+		InlineFour2,
+		InlineFourV3,
+		OmniV1,
+		OmniV1Hardened,
+		OmniV3,
+		MicroNos,
+		MicroNosMini2,
+		MiniEcu,
+		MiniEcuV3,
+		MiniNosInjectionV3,
+		MiniNosInjectionV4,
+		MiniNosInjectionV5,
+		MiniNosV1,
+		MiniNosV2,
+		NostradamusEcu,
+		ProMicroEcuV2,
 		/// <summary>
 		/// TestProduct is 0xfffd, so NextGenDesktop is 0xfffe and Invalid is 0xffff.
 		/// </summary>
 		TestProduct = 0xfffd,
 		NextGenDesktop,
-		Invalid
+		Invalid,
+		Unknown = Invalid,
+		Unset = Invalid,
+		Orion500 = Hp,
+		None = Invalid,
+		NoProduct = Invalid,
+		BASE = Hp,
 	}
 }

@@ -17,6 +17,7 @@ namespace Pritatia.Efi.UserSettings
         /// </summary>
         double Get(string name, double defaultBool = 0.0);
         T Get<T>(string name);
+        T Get<T>(string name, T defaultValue);
 
         /// <summary>
         /// The bool result reports whether a value was found, so callers can tell a stored value

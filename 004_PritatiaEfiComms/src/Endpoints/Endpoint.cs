@@ -79,7 +79,7 @@ namespace Pritatia.Efi.Comms.Endpoints
             // An empty result stands for a failed or empty transaction and becomes null, matching
             // the null-on-error contract of this class.
             byte[] result = Transaction.TryExecute(TransportStream, command,
-                offset, length, errorResponse: true, logger: _logger);
+                offset, length, ignoreTTag: true, logger: _logger);
             if (result.Length > 0)
                 return result;
 
@@ -99,7 +99,7 @@ namespace Pritatia.Efi.Comms.Endpoints
 
             // The device type is read from the given stream because this static query runs before
             // any endpoint is connected.
-            byte[] result = Transaction.TryExecute(transportStream, command, errorResponse: true, logger: logger);
+            byte[] result = Transaction.TryExecute(transportStream, command, ignoreTTag: true, logger: logger);
             if (result.Length > 0)
                 return PritatiaModule.FromModuleInfo(result, 0, result.Length);
 

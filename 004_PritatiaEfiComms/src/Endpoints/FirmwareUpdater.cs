@@ -104,7 +104,7 @@ namespace Pritatia.Efi.Comms.Endpoints
         /// <param name="cancelTok">Used to cancel the update process.</param>
         /// <param name="logger">Logger that is to receive status updates.  Allowed to be null.</param>
         public FirmwareUpdater(IEfiFirmwareUpdate efiModule, Stream firmwareStream, bool restoreConfig, CancellationToken cancelTok, IPritatiaLogger? logger = null)
-            : base(cancelTok, logger, monitored: true) // Monitoring indicator.
+            : base(cancelTok, logger, true) // Monitoring indicator.
         {
             _efiModule = efiModule;
             _firmwareStream = firmwareStream;
@@ -140,7 +140,7 @@ namespace Pritatia.Efi.Comms.Endpoints
             // mask.
             IPritatiaResource resource = LocatorProvider.Instance
                 .GetLocator<IVersionedResourceLocator>()
-                .Locate(ResourceType.TranslationTable, module.Product, PritatiaBitConverter.ToVersion(module.HttVersion));
+                .Locate(ResourceType.Htt, module.Product, PritatiaBitConverter.ToVersion(module.HttVersion));
 
             if (resource.Available)
             {

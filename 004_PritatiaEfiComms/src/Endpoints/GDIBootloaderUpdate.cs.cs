@@ -227,10 +227,10 @@ namespace Pritatia.Efi.Comms.Endpoints
                                     if (_sRecordMode)
                                     {
                                         offset = 0;
-                                        // The first record read after the erase must be S3 to set
-                                        // an address. If it is a header (S0), nothing is sent and
-                                        // the loop waits until the timeout.
-                                        sRecordStructure = _sRecordReader.Read(reader);
+                                        // The first data record after the erase sets the address;
+                                        // header (S0) and count (S5) records carry no data and are
+                                        // skipped.
+                                        do { sRecordStructure = _sRecordReader.Read(reader); } while (sRecordStructure?.type is 0 or 5);
                                         if (sRecordStructure.type == 3) // S3 data record
                                         {
                                             // The bootloader is fed whole 8 byte CAN frames, so
@@ -247,7 +247,7 @@ namespace Pritatia.Efi.Comms.Endpoints
                                     }
                                     else
                                     {
-                                        var addrbuf = PritatiaBitConverter.ModuleToHostOrderBytes<uint>(0);
+                                        var addrbuf = PritatiaBitConverter.ModuleToHostOrderBytes(0u);
                                         _usbCANTransport.Write(_rawEndpoint, addrbuf, 0, addrbuf.Length);
                                     }
                                     break;
@@ -388,7 +388,7 @@ namespace Pritatia.Efi.Comms.Endpoints
                                 {
                                     if (_sRecordMode)
                                     {
-                                        sRecordStructure = _sRecordReader.Read(reader);
+                                        do { sRecordStructure = _sRecordReader.Read(reader); } while (sRecordStructure?.type is 0 or 5);
                                         // A null record leaves nothing sent, so the loop idles
                                         // until the read budget runs out and a timeout is thrown.
                                         if (sRecordStructure == null)

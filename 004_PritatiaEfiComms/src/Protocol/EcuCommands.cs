@@ -92,6 +92,7 @@ public enum EcuCommands : uint
     /// <summary>
     /// Firmware codes fill the top of the uint range and need the full 32 bits.
     /// </summary>
+    FIRMWARE_OLD                   = 0xEE,
     FIRMWARE_UPDATE                = 0xEEEEEEEE,
     FIRMWARE_FLASHLOAD             = 0xEEEEEEEF,
     FIRMWARE_FLASHBLOCK            = 0xEEEEEEFF,

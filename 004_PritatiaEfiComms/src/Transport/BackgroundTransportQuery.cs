@@ -27,22 +27,30 @@ namespace Pritatia.Efi.Comms.Transport
       _recentIds = new List<string>();
       Manager = manager;
 
-      EnumerationOptions enumOptions = new EnumerationOptions()
+      try
       {
-        ReturnImmediately = true,
-        EnumerateDeep = false,
-      };
+        System.Management.EnumerationOptions enumOptions = new System.Management.EnumerationOptions()
+        {
+          ReturnImmediately = true,
+          EnumerateDeep = false,
+        };
 
-      var query = new ObjectQuery("Select * From Win32_PnPEntity where DeviceID like \"USB%\"");
+        var query = new ObjectQuery("Select * From Win32_PnPEntity where DeviceID like \"USB%\"");
 
-      _search = new ManagementObjectSearcher(new ManagementScope(), query, enumOptions);
+        _search = new ManagementObjectSearcher(new ManagementScope(), query, enumOptions);
 
-      _results = new ManagementOperationObserver();
-      _results.ObjectReady += _results_ObjectReady;
-      _results.Completed += _results_Completed;
+        _results = new ManagementOperationObserver();
+        _results.ObjectReady += _results_ObjectReady;
+        _results.Completed += _results_Completed;
+      }
+      catch (PlatformNotSupportedException ex)
+      {
+        // WMI exists only on Windows; elsewhere no adapter is found and the loop just sweeps.
+        Manager.Logger.Warning($"No USB device query:{ex.Message}");
+      }
     }
 
-    ManagementOperationObserver _results = new ManagementOperationObserver();
+    ManagementOperationObserver _results;
     private ManagementObjectSearcher _search;
 
     private void _results_ObjectReady(object sender, ObjectReadyEventArgs e)
@@ -116,8 +124,8 @@ namespace Pritatia.Efi.Comms.Transport
         {
           _recentIds.Clear();
 
-          _busy = true;
-          _search.Get(_results);
+          _busy = _search != null;
+          _search?.Get(_results);
 
           var busyTries = 0;
           bool signaled = false;

@@ -2,7 +2,7 @@ namespace Pritatia.Efi.Comms.Transport;
 
 using Endpoints;
 
-public interface ITransport
+public interface ITransport : IDisposable
 {
     event EndpointAvailableHandler EndpointAvailable;
 

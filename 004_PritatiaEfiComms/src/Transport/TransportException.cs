@@ -19,7 +19,7 @@ namespace Pritatia.Efi.Comms.Transport
     }
 
     public TransportException(ITransport transport, EndpointDescriptor endpoint, string message)
-      : this(transport, endpoint, Errors.General, message, null)
+      : this(transport, endpoint, Errors.CommsUnknown, message, null)
     {
     }
   }

@@ -19,7 +19,7 @@ namespace Pritatia.Efi.Comms.Transport
             // Both are required because every later call hands the endpoint to the transport.
             if (trans == null || endpoint == null)
             {
-                throw new CommunicationsException(Sdk.Errors.InvalidArgument, $"Transport Stream, Invalid argument ({trans},{endpoint})");
+                throw new CommunicationsException(Sdk.Errors.CommsInvalidUse, $"Transport Stream, Invalid argument ({trans},{endpoint})");
             }
             this._transport = trans;
             this._endpoint = endpoint;

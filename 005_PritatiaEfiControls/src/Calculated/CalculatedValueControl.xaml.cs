@@ -1,11 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using Pritatia.Efi.Controls.Parameters;
-using Pritatia.Efi.Controls.Primitives;
 using Arction.Wpf.Charting;
-using Pritatia.Efi.Primitives.Settings;
 using System.ComponentModel.DataAnnotations;
-using Pritatia.Efi.Resources.Properties;
 using Pritatia.Efi.Controls.Numeric;
 
 namespace Pritatia.Efi.Controls.Calculated {

@@ -55,8 +55,8 @@ namespace Pritatia.Efi.Controls.Dialogs
                 valueKeys += pair.Value + ",";
             }
 
-            labelKeys.TrimEnd(',');
-            valueKeys.TrimEnd(',');
+            labelKeys = labelKeys.TrimEnd(',');
+            valueKeys = valueKeys.TrimEnd(',');
 
             // Same keys as the opening parameters, so the caller reads the result the way it built
             // the input.

@@ -21,7 +21,45 @@ namespace Pritatia.Efi.Database
         }
         public void Create(IDbConnection connection)
         {
+            using (var cmd = connection.CreateCommand())
+            {
+                cmd.CommandText = CreateSchema;
+                cmd.ExecuteNonQuery();
+            }
         }
+
+        /// <summary>
+        /// The tables and columns the user-side objects and queries read and write.
+        /// </summary>
+        private const string CreateSchema = @"
+create table tblSettings (name text primary key, value text);
+create table tblTuners (uuid text primary key, username text, first text, initials text, last text, email text);
+create table tblCalibrations (uuid text primary key, tuner_uid text, owner_uid text, name text, description text, notes text, path text, path_flags integer,
+    parent_uid text, product_id integer, htt_version integer, target_firmware integer, created_timestamp integer, modified_timestamp integer);
+create table tblSnapshots (id integer primary key autoincrement, calibration_uid text, parent integer, name text, description text, timestamp integer);
+create table tblSnapshotHashes (snap_id integer, icf_hash text, icf integer);
+create table tblMasterCalibrations (uuid text primary key, name text, description text, owner_uid text, tuner_uid text, created_timestamp integer,
+    modified_timestamp integer, path_flags integer, path text, controller_config_id integer);
+create table tblMasterCalibrationSnapshots (id integer primary key autoincrement, calibration_uid text, parent integer, name text, description text, timestamp integer);
+create table tblMasterCalibrationCalibrations (master_uid text, calibration_uid text, controller_uid text, revision_id integer, calibration_revision_id integer);
+create table tblProductInstances (uuid text primary key, product_id integer, serial integer, name text, notes text);
+create table tblTags (uuid text primary key, name text, color text);
+create table tblTagCalibration (uuid text primary key, tag_id text, mastersnapshot_id integer);
+create table tblUserCollections (id integer primary key autoincrement, key text, max_items integer);
+create table tblUserCollectionItems (stack_id integer, position integer, value text, key text);
+create table tblMathChannels (uuid text primary key, expression text, name text);
+create table tblScalarProperties (parameter_Id integer primary key, units integer, format text);
+create table tblChannelPreferences (collection_id integer, product_id integer, product_inst_uid text, channel_id integer, auto_scale integer, axis_visible integer,
+    axis_orientation integer, min real, max real, format text, units integer);
+create table tblIndexedChannelPreferences (collection_id integer, product_id integer, product_inst_uid text, channel_id integer, datalog_index integer, label text,
+    visible integer, color text, line_style integer, point_style integer, line_weight real, line_smoothing integer);
+create table tblChartViewCollections (id integer primary key autoincrement, name text, path text, chassis_uid text, created_timestamp integer,
+    modified_timestamp integer, path_flags integer);
+create table tblChartViewCollectionViews (id integer primary key autoincrement, collection_id integer, list_order integer, name text, chart_group integer, visibility integer);
+create table tblChartViewChannels (view_id integer, channel_id integer, product_id integer, product_inst_uid text, list_order integer);
+create table tblTrackRuns (id integer primary key autoincrement, name text, run_type_id integer, driver_uid text, lane_uid text, path text, notes text);
+create table tblImportedDatalogs (uuid text primary key, run_id integer, source_uid text);
+";
         public PritatiaUserDb(IPritatiaLogger logger, IPermissionService permissionService) :
             base(logger, null, permissionService)
         {

@@ -146,9 +146,9 @@ namespace Pritatia.Efi.Database
       {
         return isNull ? ScalarTypes.Unknown : PritatiaBitConverter.ToUnitType(Convert.ToInt32(dbValue));
       }
-      else if (targetType == typeof(Channels))
+      else if (targetType == typeof(Sdk.Channels))
       {
-        return isNull ? Channels.Unknown : ChannelBitConverter.ToChannel(Convert.ToUInt32(dbValue));
+        return isNull ? Sdk.Channels.Unknown : ChannelBitConverter.ToChannel(Convert.ToUInt32(dbValue));
       }
       else if (targetType == typeof(FirmwareVersion))
       {

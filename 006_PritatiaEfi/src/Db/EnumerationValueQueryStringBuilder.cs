@@ -1,4 +1,3 @@
-using Pritatia.Efi.Db.Entities;
 using Pritatia.Efi.Sdk;
 
 namespace Pritatia.Efi.Db

@@ -602,14 +602,18 @@ namespace Pritatia.Efi.Datalog.Charts {
         private void SetupMathChannels() {
             if(SourceTimeSeries.Count > 0) {
                 bool bIsDesignTime = Application.Current == null;
-                // The math source shares the same timestamp list instance as the densest source.
-                // Any trim applied to one affects the other.
-                List<double> timestamp = SourceTimeSeries[this.HighestIntervalId];
-                ScalarChannelSource mathChannelSource = new MathChannelSource(
+                // The math source gets its own copy of the densest source's timestamps, so each
+                // list is trimmed once with its own samples.
+                List<double> timestamp = new List<double>(SourceTimeSeries[this.HighestIntervalId]);
+                MathChannelSource mathChannelSource = new MathChannelSource(
                     (Sdk.Products)0xFFFE,
                     timestamp, this
                 );
                 SourceTimeSeries[mathChannelSource.Id] = timestamp;
+                // The saved math channels of the user database are created in the math source.
+                foreach(var mathChannel in DatabaseProvider.Instance.GetDatabase<PritatiaUserDb>().DeserializeAll<Pritatia.Efi.Database.User.MathChannel>()) {
+                    mathChannelSource.Channels.Add(new ScalarMathChannel(mathChannelSource, mathChannel, this._colPreferences));
+                }
 
                 if(!bIsDesignTime) {
                     Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => {
@@ -618,6 +622,9 @@ namespace Pritatia.Efi.Datalog.Charts {
                 }
                 else {
                     this.Sources.Add(mathChannelSource);
+                }
+                foreach(ScalarMathChannel mathChannel in mathChannelSource.Channels) {
+                    mathChannel.CalculateSeries(timestamp);
                 }
             }
         }

@@ -1,7 +1,6 @@
 using Pritatia.Efi.Datalog.Charts.Views;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using static Pritatia.Efi.Datalog.Charts.ChartToolset;
 
 namespace Pritatia.Efi.Datalog.Charts
 {

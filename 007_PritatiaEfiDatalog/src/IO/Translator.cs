@@ -1,9 +1,6 @@
 using Pritatia;
 using Pritatia.Efi;
 using Pritatia.Efi.Datalog;
-using Pritatia.Efi.Datalog.IO.ConstantDataModel;
-using Pritatia.Efi.Datalog.IO.OperationDataModel;
-using Pritatia.Efi.Digital.IO;
 using Pritatia.Efi.IO;
 using Pritatia.Efi.Resources;
 

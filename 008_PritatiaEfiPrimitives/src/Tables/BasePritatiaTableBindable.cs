@@ -33,7 +33,7 @@ namespace Pritatia.Efi.Primitives.Tables
 
     public abstract class BasePritatiaTableBindable : BindableBase, IPritatiaBindableParameter
     {
-        public Parameters Id => PrimaryParameter.Id;
+        public Sdk.Parameters Id => PrimaryParameter.Id;
 
         private CalibrationInstance _calInstance;
         public CalibrationInstance CalInstance

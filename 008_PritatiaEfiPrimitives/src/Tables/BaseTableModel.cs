@@ -679,7 +679,7 @@ public abstract class BaseTableModel : BindableBaseScalar, ISampleSubscriber
         set => SetProperty(ref _currSample, value);
     }
 
-    public CoreTypes SampleType => CoreTypes.SCALAR;
+    public CoreTypes SampleType => CoreTypes.Float;
 
     /// <summary>
     /// Two models are equal when they share a database id and the same calibration instance object.

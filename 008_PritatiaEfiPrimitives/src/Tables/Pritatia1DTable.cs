@@ -10,11 +10,11 @@ namespace Pritatia.Efi.Primitives.Tables;
 /// </summary>
 public class Pritatia1DTable : PritatiaTable
 {
-    public Pritatia1DTable(int r, int c, Parameters param) : base(r, c, param)
+    public Pritatia1DTable(int r, int c, Sdk.Parameters param) : base(r, c, param)
     {
     }
 
-    public Pritatia1DTable(int r, int c, Parameters param, float limitMin, float limitMax) : base(r, c, param, limitMin, limitMax)
+    public Pritatia1DTable(int r, int c, Sdk.Parameters param, float limitMin, float limitMax) : base(r, c, param, limitMin, limitMax)
     {
     }
 

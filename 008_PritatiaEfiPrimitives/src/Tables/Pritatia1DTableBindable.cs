@@ -5,7 +5,6 @@ using Pritatia.Efi.Channels;
 using Pritatia.Efi.Database.Objects;
 using Pritatia.Efi.Database.IO;
 using Pritatia.Efi.Logging;
-using Pritatia.Efi.Primitives.Curves;
 using Pritatia.Efi.Scalars;
 using Pritatia.Efi.UserSettings;
 

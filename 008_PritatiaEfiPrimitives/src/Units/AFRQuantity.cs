@@ -26,7 +26,7 @@ namespace Pritatia.Efi.Primitives.Units
                     new UnitInfo<AFRUnits>(AFRUnits.Methanol, "", BaseUnits.Undefined),
                     new UnitInfo<AFRUnits>(AFRUnits.Custom, "", BaseUnits.Undefined)
                 },
-                AFRUnits.Lambda, new AFRQuantity(1d, AFRUnits.Lambda), BaseDimensions.Dimensionless, QuantityType.Undefined);
+                AFRUnits.Lambda, new AFRQuantity(1d, AFRUnits.Lambda), BaseDimensions.Dimensionless);
         }
 
         /// <summary>Initialize a new instance.</summary>
@@ -59,9 +59,6 @@ namespace Pritatia.Efi.Primitives.Units
         public QuantityValue Value { get; }
 
         /// <inheritdoc />
-        public QuantityType Type => QuantityType.Undefined;
-
-        /// <inheritdoc />
         public BaseDimensions Dimensions => BaseDimensions.Dimensionless;
 
         /// <inheritdoc />
@@ -78,7 +75,8 @@ namespace Pritatia.Efi.Primitives.Units
         System.Enum IQuantity.Unit => Unit;
 
         /// <inheritdoc />
-        double IQuantity.Value => (double)Value;
+        public bool Equals(IQuantity other, IQuantity tolerance) => throw new System.NotImplementedException();
+
         /// <inheritdoc />
         public double As(System.Enum unit)
         {

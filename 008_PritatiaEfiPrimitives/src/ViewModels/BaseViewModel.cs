@@ -97,7 +97,7 @@ namespace Pritatia.Efi.Primitives.ViewModels
             return l;
         }
 
-        public IPritatiaBindableParameter? GetPritatiaBindable(Parameters parameter)
+        public IPritatiaBindableParameter? GetPritatiaBindable(Sdk.Parameters parameter)
         {
             foreach (var p in GetType().GetProperties())
             {

@@ -321,6 +321,11 @@ namespace Pritatia.Efi.Resources.Locators
 
         #region FirmwareVersionLocator
 
+        public IPritatiaResource Locate(Products product, FirmwareVersion version)
+        {
+            return Locate(ResourceType.Firmware, product, version.ToSystemVersion());
+        }
+
         /// <summary>
         /// Get all available versions of a resource type for a given product
         /// </summary>

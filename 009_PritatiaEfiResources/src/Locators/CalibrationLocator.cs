@@ -21,7 +21,7 @@ namespace Pritatia.Efi.Resources.Locators
         }
 
         internal CalibrationLocator()
-            : this( Path.Combine(LocatorProvider.Instance.PritatiaDataRootPath, "icf"))
+            : this( System.IO.Path.Combine(LocatorProvider.Instance.PritatiaDataRootPath, "icf"))
         {
         }
 
@@ -33,11 +33,11 @@ namespace Pritatia.Efi.Resources.Locators
             {
                 // Without a parameter group the calibration id folder itself is the resource; with
                 // a group, the group name becomes a file inside that folder.
-                return new CalibrationResource(new Uri(Path.Combine(_calibrationRoot, calId.ToString())), false);
+                return new CalibrationResource(new Uri(System.IO.Path.Combine(_calibrationRoot, calId.ToString())), false);
             }
             else
             {
-                return new FileResource(new Uri(Path.Combine(_calibrationRoot, calId.ToString(), group.ToString())));
+                return new FileResource(new Uri(System.IO.Path.Combine(_calibrationRoot, calId.ToString(), group.ToString())));
             }
         }
 
@@ -52,7 +52,7 @@ namespace Pritatia.Efi.Resources.Locators
         {
             // Hashed calibrations are looked up in the archive subfolder that the constructor
             // created, not at the calibration root.
-            return new FileResource(new Uri(Path.Combine(_calibrationRoot, LocatorProvider.Instance.CalibrationArchivePath, hashedIcfString)));
+            return new FileResource(new Uri(System.IO.Path.Combine(_calibrationRoot, LocatorProvider.Instance.CalibrationArchivePath, hashedIcfString)));
         }
         #endregion
     }

@@ -14,7 +14,7 @@ namespace Pritatia.Efi.Resources.Locators
         /// </summary>
         internal DatabaseLocator()
         {
-            _installedRoot = Path.Combine(LocatorProvider.Instance.PritatiaDataRootPath, "db");
+            _installedRoot = System.IO.Path.Combine(LocatorProvider.Instance.PritatiaDataRootPath, "db");
             // The folder is created up front so installed databases can be written there right
             // away.
             Directory.CreateDirectory(_installedRoot);
@@ -24,7 +24,7 @@ namespace Pritatia.Efi.Resources.Locators
         public IPritatiaResource Locate(string databaseName, Version from, Version to)
         {
             //for now, what ever we put in is the name of the target database
-            return new FileResource(new Uri(Path.Combine(Directory.GetCurrentDirectory(), "db", databaseName + "TODO.sql"), UriKind.Relative), true);
+            return new FileResource(new Uri(System.IO.Path.Combine(Directory.GetCurrentDirectory(), "db", databaseName + "TODO.sql"), UriKind.Relative), true);
         }
 
         ///<inheritdoc cref="IDatabaseLocator.Locate(string, DatabaseDisposition)">
@@ -34,7 +34,7 @@ namespace Pritatia.Efi.Resources.Locators
             string path = "";
             if (disposition == DatabaseDisposition.Installed)
             {
-                path = Path.Combine(_installedRoot, databaseName);
+                path = System.IO.Path.Combine(_installedRoot, databaseName);
             }
             else
             {
@@ -42,7 +42,7 @@ namespace Pritatia.Efi.Resources.Locators
                 FileInfo mb = new FileInfo(System.Reflection.Assembly.GetExecutingAssembly().Location);
                 // Bundled databases are found next to the executing assembly, not in the current
                 // directory, so this location does not depend on the working folder.
-                path = Path.Combine(mb.Directory?.FullName, "db", databaseName);
+                path = System.IO.Path.Combine(mb.Directory?.FullName, "db", databaseName);
             }
 
             return new DatabaseResource(new Uri(path));

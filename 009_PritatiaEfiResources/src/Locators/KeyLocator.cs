@@ -17,7 +17,7 @@ namespace Pritatia.Efi.Resources.Locators
         private string _pritatiaPubKeyDir;
         internal KeyLocator()
         {
-            _pritatiaPubKeyDir = Path.Combine(LocatorProvider.Instance.PritatiaDataRootPath, "keys");
+            _pritatiaPubKeyDir = System.IO.Path.Combine(LocatorProvider.Instance.PritatiaDataRootPath, "keys");
             // Creating the key folder here means a public key path always has an existing parent
             // folder.
             Directory.CreateDirectory(_pritatiaPubKeyDir);
@@ -26,7 +26,7 @@ namespace Pritatia.Efi.Resources.Locators
         /// <inheritdoc cref="IKeyLocator.LocatePublicKey(string)">
         public IPritatiaResource LocatePublicKey(string keyName)
         {
-            return new FileResource(new Uri(Path.Combine(_pritatiaPubKeyDir, keyName)), true);
+            return new FileResource(new Uri(System.IO.Path.Combine(_pritatiaPubKeyDir, keyName)), true);
         }
 
         /// <inheritdoc cref="IKeyLocator.LocateKey(string)">

@@ -33,6 +33,10 @@ namespace Pritatia.Efi.Resources.Path
         /// </summary>
         public object Object { get; }
 
+        public PritatiaPathFlags PathFlags { get; set; }
+        public long Created { get; set; }
+        public long Modified { get; set; }
+
         /// <summary>
         /// Gets or Sets the name
         /// </summary>

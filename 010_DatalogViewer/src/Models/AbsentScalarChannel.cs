@@ -1,5 +1,4 @@
 using Pritatia.Efi;
-using Pritatia.Efi.Datalog.Channels;
 using Pritatia.Efi.Datalog.Charts;
 using Pritatia.Efi.Datalog.Charts.Channels;
 using Pritatia.Efi.Datalog.Charts.Preferences;

@@ -1,5 +1,4 @@
 using Pritatia.Efi.Charts;
-using Pritatia.Efi.Config;
 using Pritatia.Efi.UserSettings;
 using Prism.Mvvm;
 

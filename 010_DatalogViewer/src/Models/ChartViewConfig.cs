@@ -4,7 +4,6 @@ using System.Windows.Input;
 using GongSolutions.Wpf.DragDrop;
 using Pritatia.Efi;
 using Pritatia.Efi.Resources;
-using Pritatia.Efi.Datalog.Channels;
 using Pritatia.Efi.Datalog.Charts;
 using Pritatia.Efi.Datalog.Charts.Views;
 using Pritatia.Efi.Database;
@@ -295,9 +294,10 @@ namespace DatalogViewer.Models
         /// </summary>
         private void DeleteSelectedChannel()
         {
-            if (this.Channels != null && this.SelectedViewChannel != null)
+            var channel = this.SelectedViewChannel;
+            if (this.Channels != null && channel != null && this.Channels.Remove(channel))
             {
-                this.Channels.Remove(this.SelectedViewChannel);
+                this._parent.ChannelRemoved(channel);
             }
         }
 

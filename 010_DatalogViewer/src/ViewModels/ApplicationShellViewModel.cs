@@ -119,7 +119,7 @@ namespace DatalogViewer.ViewModels
             {
                 // A stored toolbar setting overrides the default of true set at the top of the
                 // constructor.
-                _toolbarVisible = settings.Get<bool>("toolbrVis");
+                _toolbarVisible = settings.Get("toolbrVis", true);
             }
         }
 

@@ -48,7 +48,7 @@ namespace DatalogViewer.ViewModels
                     // A channel the primary log lacks gets a placeholder built from the product's
                     // channel definition, so the view keeps its saved layout.
                     var channelDb = ChannelReader.Read(ChannelBitConverter.ToChannel(chartChannel.Id), CoreTypes.DATALOG, chartChannel.Product, null);
-                    var source = new ScalarChannelSource(new ChannelSourceIdentifier(chartChannel.Product), log.Primary);
+                    var source = new ScalarChannelSource(new DatalogChannelSourceIdentifier(chartChannel.Product), log.Primary);
                     // The placeholder is bound to the primary log's data as its source.
                     ChartableChannels.Add(new AbsentScalarChannel(source, chartChannel.Id, 0, channelDb, colPreferences));
                 }

@@ -3,26 +3,16 @@ using System.IO;
 using System.Windows;
 using Pritatia.Efi.Datalog;
 using Pritatia.Efi.Datalog.Charts;
-using Pritatia.Efi.Datalog.Charts.Legend;
-using Pritatia.Efi.Datalog.Charts.DataPoints;
 using Prism.Ioc;
 using DatalogViewer.Models;
-using Pritatia.Efi.ECUIOProtocol;
 using Pritatia.Efi.Sdk;
-using Pritatia.Efi.Plugin.Sdk.Datalog;
-using Pritatia.Efi.Datalog.Charts.Series;
 using Pritatia.Efi.Datalog.Charts.Preferences;
 using Pritatia.Efi.Datalog.Charts.Views;
 using System.Linq.Expressions;
 using Pritatia.Efi.Logging;
-using Pritatia.Efi.Sdk.Converter;
 using Prism.Commands;
-using DatalogViewer.ViewModels.Interpreters;
-using DatalogViewer.ViewModels.Compare.Builder;
 using Pritatia.Efi.Charts.Views;
-using DatalogViewer.Converters;
 using DatalogViewer.Dialog.ViewModels;
-using DatalogViewer.Models.Dialog.Views;
 using Pritatia.Efi.Shell.Dialogs;
 
 namespace DatalogViewer.ViewModels

@@ -15,7 +15,6 @@ using Pritatia.Efi.Apps;
 using Pritatia.Efi.Datalog.Charts.Views;
 using DatalogViewer.Views;
 using DatalogViewer.Dialog.ViewModels;
-using DatalogViewer.Models.Dialog.Views;
 using Pritatia.Efi.UserSettings;
 using Pritatia.Efi.Shell.Dialogs;
 using Pritatia.Efi.Logging;
@@ -354,7 +353,7 @@ namespace DatalogViewer.ViewModels
                         var srcId = Datalog.GetSource(fileDatalog.Primary.SourceUri.LocalPath);
                         if (srcId != null)
                         {
-                            var defs = pluginContext.GetDefaultCollections<ChartViewCollection>(srcId.Product);
+                            var defs = pluginContext.GetDefaultCollections<ChartViewCollection>(new[] { srcId.Product });
                             if (defs.Length > 0)
                             {
                                 log.LastCollection = defs[0];

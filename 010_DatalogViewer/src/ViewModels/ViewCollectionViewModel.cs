@@ -166,7 +166,7 @@ namespace DatalogViewer.ViewModels
 
                 for (int i = 0; i < CollectionViews.Count; i++)
                 {
-                    if (CollectionViews[i].Visibility == Visibility.Hidden)
+                    if (CollectionViews[i].Visibility == ChartView.Status_Hidden)
                     {
                         return Visibility.Visible;
                     }
@@ -433,7 +433,7 @@ namespace DatalogViewer.ViewModels
             // check/uncheck all channels in all view that are eligible to have them
             foreach (var view in CollectionViews)
             {
-                if (view.Visibility == Visibility.Visible)
+                if (view.Visibility == ChartView.Status_Expanded)
                 {
                     foreach (var channelView in view.Channels)
                     {
@@ -470,7 +470,7 @@ namespace DatalogViewer.ViewModels
                 ChannelViewViewModel view = args.AddedItems[0] as ChannelViewViewModel;
                 if (view != null)
                 {
-                    view.Visibility = Visibility.Visible;
+                    view.Visibility = ChartView.Status_Expanded;
                 }
             }
             if (args.Source is ComboBox c)
@@ -487,10 +487,10 @@ namespace DatalogViewer.ViewModels
         {
             foreach (var view in CollectionViews)
             {
-                view.Visibility = Visibility.Visible;
+                view.Visibility = ChartView.Status_Expanded;
             }
         }
-        private bool CanShowAllViews() => (SelectedChartViewCollection == null) ? false : (CollectionViews.FirstOrDefault(v => v.Visibility == Visibility.Hidden) != null);
+        private bool CanShowAllViews() => (SelectedChartViewCollection == null) ? false : (CollectionViews.FirstOrDefault(v => v.Visibility == ChartView.Status_Hidden) != null);
 
         public ICommand ShowAllChannelsCommand { get; }
         private void DoShowAllChannels()

@@ -838,7 +838,7 @@ namespace Pritatia.Efi.Charts.Views
                         axis.Title.MoveByMouse = false;
                         axis.Title.Shadow.Style = TextShadowStyle.Off;
                         axis.Title.Tag = series;
-                        axis.LabelsColor = this.Settings.Theme == Theme.Dark ? Colors.White : Colors.Black;
+                        axis.LabelsColor = this.Settings.Theme == ApperanceTheme.Dark ? Colors.White : Colors.Black;
                         axis.AxisColor = series.Color.Value;
                         axis.ScaleNibs.Color = series.Color.Value;
 
@@ -905,7 +905,7 @@ namespace Pritatia.Efi.Charts.Views
                 Visible = false,
             };
 
-            Color themeColor = this.Settings.Theme == Theme.Dark ? Colors.White : Colors.Black;
+            Color themeColor = this.Settings.Theme == ApperanceTheme.Dark ? Colors.White : Colors.Black;
             windowBand.Fill.Color = Color.FromArgb(35, themeColor.R, themeColor.G, themeColor.B);
             windowBand.Title.Color = themeColor;
             windowBand.BorderColor = Colors.LightGray;
@@ -1115,7 +1115,7 @@ namespace Pritatia.Efi.Charts.Views
                     case ChartLineStyle.DashDot:
                         return LinePattern.DashDot;
 
-                    case ChartLineStyle.DashDotDot:
+                    case ChartLineStyle.SmallDot:
                         return LinePattern.DashDotDot;
                 }
             }
@@ -1443,7 +1443,7 @@ namespace Pritatia.Efi.Charts.Views
                         ShowInLegendBox = false,
                         LineStyle =
                         {
-                            Color = this.Settings.Theme == Theme.Dark ? Colors.White : Colors.Black,
+                            Color = this.Settings.Theme == ApperanceTheme.Dark ? Colors.White : Colors.Black,
                             Width = 5
                         }
                     };
@@ -1898,7 +1898,7 @@ namespace Pritatia.Efi.Charts.Views
 
                 if (e.PropertyName == nameof(IChartSettings.Theme))
                 {
-                    if (settings.Theme == Theme.Dark)
+                    if (settings.Theme == ApperanceTheme.Dark)
                     {
                         this.ApplyDarkTheme();
                     }
@@ -2126,7 +2126,7 @@ namespace Pritatia.Efi.Charts.Views
                 this._stopWatch.Restart();
                 if (this.Settings != null)
                 {
-                    if (this.Settings.Theme == Theme.Dark)
+                    if (this.Settings.Theme == ApperanceTheme.Dark)
                     {
                         this.ApplyDarkTheme();
                     }

@@ -30,8 +30,13 @@ namespace Pritatia.Efi.Charts.Views
 			_seriesPointArrays = new Dictionary<IChartableChannel, SeriesPoint[]>();
 		}
 
-		public bool Load(IChartableChannel series)
+		public bool Load(IChartableChannel series, bool reload = false)
 		{
+			// A reload drops the points held for the channel so they are built again.
+			if (reload)
+			{
+				_seriesPointArrays.Remove(series);
+			}
 			// Each channel is built at most once; a channel already held returns true without
 			// rebuilding.
 			bool cond = _seriesPointArrays.ContainsKey(series);

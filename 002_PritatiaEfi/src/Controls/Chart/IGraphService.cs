@@ -1,4 +1,3 @@
-using Pritatia.Efi.Charts;
 using Pritatia.Efi.Resources;
 using Pritatia.Efi.Sdk;
 

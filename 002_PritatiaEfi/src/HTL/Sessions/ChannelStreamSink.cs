@@ -25,7 +25,7 @@ namespace Pritatia.Efi.HTL.Sessions
         private const int ChannelStatusOffset = 4;
         private bool _warnedOfNotSupported;
 
-        public ChannelStreamSink(Stream channelStream, System.Threading.CancellationToken cancelTok) : base(cancelTok, true)
+        public ChannelStreamSink(Stream channelStream, System.Threading.CancellationToken cancelTok) : base(cancelTok, background: true)
         {
             // Sized to hold the 8-byte ChannelStreamHeader.
             _internalChannelHeaderBuffer = new byte[8];
@@ -121,7 +121,7 @@ namespace Pritatia.Efi.HTL.Sessions
 
             if (ReadAll(_internalChannelHeaderBuffer))
             {
-                Channels channel = ChannelBitConverter.ToChannel(BitConverter.ToUInt32(_internalChannelHeaderBuffer, ChannelStreamHeader.ChannelIdOffset));
+                Sdk.Channels channel = ChannelBitConverter.ToChannel(BitConverter.ToUInt32(_internalChannelHeaderBuffer, ChannelStreamHeader.ChannelIdOffset));
                 int channelDataSize = BitConverter.ToInt32(_internalChannelHeaderBuffer, ChannelStreamHeader.LengthOffset);
                 // Only 8-byte records are handled: a float plus a uint32 status, or one 64-bit
                 // clock value. Other records are not read past, so the stream loses alignment
@@ -136,7 +136,7 @@ namespace Pritatia.Efi.HTL.Sessions
                 } else if (ReadAll(_internalBuffer, 0, channelDataSize))
                 {
                     // The clock channel carries a 64-bit tick value instead of a float and status.
-                    if (channel == Channels.HTL_CH_ID_RTC)
+                    if (channel == Sdk.Channels.HTL_CH_ID_RTC)
                     {
                         Int64 val;
                         val = (Int64)BitConverter.ToUInt64(_internalBuffer, 0);

@@ -1,5 +1,3 @@
-using Pritatia.Efi.Session;
-using Pritatia.Efi.Text;
 
 namespace Pritatia.Efi.IO.Events
 {

@@ -1,5 +1,4 @@
 using Pritatia.Efi.IO;
-using Pritatia.Efi.Text;
 
 namespace Pritatia.Efi.IO.Events
 {

@@ -80,19 +80,19 @@ namespace Pritatia.Efi.Comms.Transport.Can
                         }
                     case EfiEndpointSubTypes.InjectorDrvr8Ch:
                         {
-                            return Products.InjectorDrvr8Ch;
+                            return Products.Inj8Ph;
                         }
                     case EfiEndpointSubTypes.Egt1Channel:
                         {
-                            return Products.Egt4x1p;
+                            return Products.Egt1Channel;
                         }
                     case EfiEndpointSubTypes.Egt4Channel:
                         {
-                            return Products.Egt4x1;
+                            return Products.Egt4Channel;
                         }
                     case EfiEndpointSubTypes.Egt8Channel:
                         {
-                            return Products.Phoenix8;
+                            return Products.Egt8Channel;
                         }
                     case EfiEndpointSubTypes.CanBridge:
                         {
@@ -100,11 +100,11 @@ namespace Pritatia.Efi.Comms.Transport.Can
                         }
                     case EfiEndpointSubTypes.TransCtrl:
                         {
-                            return Products.TcuGen1;
+                            return Products.TransControl;
                         }
                     case EfiEndpointSubTypes.TransCtrl_Gm:
                         {
-                            return Products.Tundra;
+                            return Products.TransControlGM6;
                         }
                     case EfiEndpointSubTypes.MsdCdi8:
                         {
@@ -124,7 +124,7 @@ namespace Pritatia.Efi.Comms.Transport.Can
                     case EfiEndpointSubTypes.GdiPump:
                     case EfiEndpointSubTypes.GdiDiag:
                         {
-                            return Products.GdiDriver;
+                            return Products.Gdi;
                         }
                 }
             }

@@ -46,7 +46,18 @@ namespace Pritatia.Efi.Comms.Transport.Can
             // Named global event shared with the driver. If it is missing, both wait slots hold
             // the control event and the loop falls back to polling at a shorter interval (default
             // 20 ms).
-            if (!EventWaitHandle.TryOpenExisting("Global\\PritatiaUsbCanFrameReadyEvent", out EventWaitHandle? ewh))
+            EventWaitHandle? ewh = null;
+            bool haveReadyEvent;
+            try
+            {
+                haveReadyEvent = EventWaitHandle.TryOpenExisting("Global\\PritatiaUsbCanFrameReadyEvent", out ewh);
+            }
+            catch (PlatformNotSupportedException)
+            {
+                // Named events exist only on Windows.
+                haveReadyEvent = false;
+            }
+            if (!haveReadyEvent)
             {
                 this._logger.Warning("Couldn't get the frame available event from the driver.");
                 wh[1] = this.ControlEvent;

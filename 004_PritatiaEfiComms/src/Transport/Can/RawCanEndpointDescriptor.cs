@@ -59,6 +59,11 @@ namespace Pritatia.Efi.Comms.Transport.Can
 		}
 		
 		/// <summary>
+		/// A standard (11-bit) frame id without RTR.
+		/// </summary>
+		public void SetId(uint frameId) => SetId(frameId, false, false);
+
+		/// <summary>
 		/// Reference equality, so two descriptors with the same Id are still distinct keys.
 		/// </summary>
 		public override bool Equals(object? obj) => RuntimeHelpers.Equals(this, obj);

@@ -714,7 +714,7 @@ public class UsbCanTransport : ITransport, IDisposable
             FindStreamBuffer(endpoint)?.Reset();
         }
 
-        TransportException st = new TransportException(this, endpoint, Errors.TransportError, au, inner);
+        TransportException st = new TransportException(this, endpoint, Errors.CommsTx, au, inner);
         return st;
     }
 
@@ -1292,7 +1292,7 @@ public class UsbCanTransport : ITransport, IDisposable
         }
     }
 
-    public void EnableRawOnlyMode(bool enable, uint mask, uint id, bool extendedId, bool remoteTransmitRequest)
+    public void EnableRawOnlyMode(bool enable, uint mask, uint id, bool extendedId = true, bool remoteTransmitRequest = false)
     {
         _logger.Info(@"Trans:raw only mode enbl:" + enable + @" mask:" + mask.ToString(@"X") + @" id:" + id + @" rmtr:" + remoteTransmitRequest);
         UsbCanDriver.usbcan_filter_def_t filter = new UsbCanDriver.usbcan_filter_def_t();

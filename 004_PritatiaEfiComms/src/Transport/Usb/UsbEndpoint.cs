@@ -2,8 +2,6 @@ using Pritatia.Efi.Comms.Endpoints;
 
 namespace Pritatia.Efi.Comms.Transport.Usb
 {
-    using TransportHelpers;
-
     /// <summary>
     /// Endpoint descriptor whose transport reports as USB serial.
     /// </summary>

@@ -2,8 +2,6 @@ using Pritatia.Efi.Comms.Endpoints;
 
 namespace Pritatia.Efi.Comms.Transport.Usb
 {
-    using TransportHelpers;
-
     /// <summary>
     /// Every ITransport member here throws NotSupportedException, including the property getters,
     /// so even reading Connected or Id raises.

@@ -1,4 +1,3 @@
-using Pritatia.Efi.Resources.Localization;
 using Prism.Mvvm;
 
 namespace Pritatia.Efi.Controls.Chart.Model

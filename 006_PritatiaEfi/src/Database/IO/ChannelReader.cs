@@ -58,7 +58,7 @@ public class ChannelReader
     /// Only Scalar and Boolean channels are supported. Every other value class returns null without
     /// running a query.
     /// </summary>
-    public static Channel? Read(Channels channel, CoreTypes type, Products product, PritatiaDatabase db)
+    public static Channel? Read(Sdk.Channels channel, CoreTypes type, Products product, PritatiaDatabase db)
     {
         var dbType = DbTypeConverter.PritatiaDbClass(type);
         PritatiaProductDbQueryBuilder? querier;
@@ -77,7 +77,7 @@ public class ChannelReader
     }
 
 
-    public Channel? Read(Channels channel)
+    public Channel? Read(Sdk.Channels channel)
     {
         DbTypeConverter.PritatiaDbClass(_htt.Channel(channel).Type);
         return Read(channel, _htt.Channel(channel).Type, _htt.Product, _productDb);

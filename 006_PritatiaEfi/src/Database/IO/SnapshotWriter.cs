@@ -62,7 +62,7 @@ namespace Pritatia.Efi.Database.IO
         {
             try
             {
-                _userDb.Serialize<Snapshot>(Snapshot);
+                _userDb.Serialize(Snapshot);
             }
             catch (Exception e)
             {

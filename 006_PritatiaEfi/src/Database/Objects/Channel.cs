@@ -24,7 +24,7 @@ namespace Pritatia.Efi.Database.Objects
 
         [XmlAttribute]
         [DbFieldName("id")]
-        public Channels Id { get; set; }
+        public Sdk.Channels Id { get; set; }
 
         [XmlIgnore]
         [PritatiaString(StringIds.Name)]

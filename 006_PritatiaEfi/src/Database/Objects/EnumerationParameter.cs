@@ -18,7 +18,7 @@ namespace Pritatia.Efi.Database.Objects
         /// <summary>
         /// Maps to an array of EnumerationValue objects, which embody the luEnumerations table entries for this enum.
         /// </summary>
-        public EnumerationValue[] Values { get; internal set; }
+        public EnumerationValue[] Values { get; protected internal set; }
         #endregion
 
         /// <summary>

@@ -1,6 +1,8 @@
 using Pritatia.Efi.Sdk;
 
-namespace Pritatia.Efi.Database.Objects
+using Pritatia.Efi.Database;
+
+namespace Pritatia.Efi.Hardware
 {
     /// <summary>
     /// Maps one registered controller unit; id, product and serial are insert-only, while name and
@@ -40,6 +42,10 @@ namespace Pritatia.Efi.Database.Objects
             Id = PritatiaUUID.Make(product, (SerialNumber)serial);
         }
 
+        public UserProductInstance(Products product, SerialNumber serial) : this(product, serial, null)
+        {
+        }
+
         [DbFieldName("name")]
         public string Name { get; set; }
 
@@ -49,6 +55,17 @@ namespace Pritatia.Efi.Database.Objects
         public override string ToString()
         {
             return $"{Name}:{Product}-{Serial}";
+        }
+    }
+
+    /// <summary>
+    /// Stands for a controller of a known product whose instance row is missing.
+    /// </summary>
+    public class UnknownController : UserProductInstance
+    {
+        public UnknownController(Products product)
+        {
+            Product = product;
         }
     }
 }

@@ -6,7 +6,6 @@ using System.Windows.Media;
 using Pritatia.Efi.Datalog.Charts.Channels.Samples;
 using Pritatia.Efi.Database.Objects;
 using Pritatia.Efi.Database;
-using Pritatia.Efi.Datalog.Time;
 
 namespace Pritatia.Efi.Datalog.Charts.Channels {
     public class BooleanSeries {
@@ -100,7 +99,7 @@ namespace Pritatia.Efi.Datalog.Charts.Channels {
             if (dbChannelInfo != null) {
                 _label = dbChannelInfo.Label;
                 _tooltip = dbChannelInfo.Tooltip;
-                _color = dbChannelInfo.Color;
+                _color = dbChannelInfo.Color is System.Drawing.Color c ? System.Windows.Media.Color.FromArgb(c.A, c.R, c.G, c.B) : null;
             }
             this.Id = id;
             // Runs after Id is assigned because the default colour comes from the id; a colour

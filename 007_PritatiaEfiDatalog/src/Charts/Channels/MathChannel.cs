@@ -111,7 +111,7 @@ namespace Pritatia.Efi.Datalog.Charts.Channels {
             }
         }
         public static bool ValidateExpression(string expression) {
-            Expression validator = new Expression(expression);
+            NCalc.Expression validator = new NCalc.Expression(expression);
             // Returns true when the expression HAS errors, so true means invalid.
             return validator.HasErrors();
         }

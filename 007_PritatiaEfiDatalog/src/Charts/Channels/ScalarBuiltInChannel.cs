@@ -14,7 +14,7 @@ namespace Pritatia.Efi.Datalog.Charts.Channels
         /// <summary>
         /// Factory method
         /// </summary>
-        static internal ScalarBuiltInChannel Create(Products product, Channels channel, PritatiaProductDb productDb)
+        static internal ScalarBuiltInChannel Create(Products product, Sdk.Channels channel, PritatiaProductDb productDb)
         {
             // The channel definition is read with a null fourth argument, and productDb is not
             // used in this method.
@@ -23,7 +23,7 @@ namespace Pritatia.Efi.Datalog.Charts.Channels
             return new ScalarBuiltInChannel(channel, dbChannel, src);
         }
 
-        public ScalarBuiltInChannel(Channels channel, Channel dbChannel, ScalarBuiltInSource parent)
+        public ScalarBuiltInChannel(Sdk.Channels channel, Channel dbChannel, ScalarBuiltInSource parent)
             : base((uint)channel, parent, dbChannel)
         {
             // Id is set from the channel enum again after the base constructor has received the

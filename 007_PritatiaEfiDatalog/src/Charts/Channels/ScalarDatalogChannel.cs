@@ -20,7 +20,7 @@ namespace Pritatia.Efi.Datalog.Charts.Channels {
             var productDb = DatabaseProvider.Instance.GetDatabase<PritatiaProductDb>();
             Channel dbChannelInfo = null;
             if(!srcInfo.Flags.HasFlag(ChannelFlags.PritatiaChannelOverride)) {
-                dbChannelInfo = Pritatia.Efi.Database.IO.ChannelReader.Read(srcInfo.ChannelId, srcInfo.Type, srcInfo.Source.Product, null);
+                dbChannelInfo = Pritatia.Efi.Database.IO.ChannelReader.Read(srcInfo.ChannelId, srcInfo.Type, srcInfo.Source.Product, productDb);
             }
             if(dbValType == PritatiaDbValueTypes.Scalar) {
                 if(prefService == null) {
@@ -51,7 +51,7 @@ namespace Pritatia.Efi.Datalog.Charts.Channels {
                 _label = srcInfo.GetString(StringIds.id_ds_channel_name, _label);
 
                 _tooltip = srcInfo.GetString(StringIds.id_ds_channel_mouse_over_textname, _tooltip);
-                var incomingFormat = srcInfo.GetString(StringIds.id_ds_num_format);
+                var incomingFormat = srcInfo.GetString(StringIds.id_ds_num_format, null);
                 if(!string.IsNullOrEmpty(incomingFormat)) {
                     _format = Strings.FormatFromC(incomingFormat);
                 }

@@ -139,6 +139,17 @@ namespace Pritatia.Efi.Datalog.Charts.Preferences
             return ret;
         }
 
+        // A math channel's preferences are kept under its uuid as the product instance, channel 0.
+        public ChannelPreferences GetMathChannelPreferences(PritatiaUUID mathChannel, int index = 0, IChartableChannel defaults = null)
+        {
+            return GetChannelPreferences(new PritatiaProductIdentifier(mathChannel), 0, index, defaults);
+        }
+
+        public ChannelPreferences[] GetChannelPreferencesSet(PritatiaUUID mathChannel, IChartableChannel defaults = null)
+        {
+            return GetChannelPreferencesSet(new PritatiaProductIdentifier(mathChannel), 0, defaults);
+        }
+
         private void SerializePreference(IDbPreferenceObject dbPreferenceObject)
         {
             //Serialize the pre, we need to call the object's serialization

@@ -62,6 +62,13 @@ namespace Pritatia.Efi.Datalog.Charts.Views
             }
         }
         
+        /// <summary>
+        /// Values of Visibility; Status_Hidden is the largest.
+        /// </summary>
+        public const int Status_Expanded = 0;
+        public const int Status_Minimized = 1;
+        public const int Status_Hidden = 2;
+
         protected int _visibility;
         [DbFieldName("visibility")]
         public int Visibility { 

@@ -1,6 +1,5 @@
 using Pritatia.Efi.Calibration;
 using Pritatia.Efi.Database.Objects;
-using Pritatia.Efi.Primitives.Base;
 using Pritatia.Efi.Sdk;
 using Prism.Commands;
 using System;

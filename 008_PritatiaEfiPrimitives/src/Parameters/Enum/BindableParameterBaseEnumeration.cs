@@ -1,6 +1,5 @@
 using Pritatia.Efi.Calibration;
 using Pritatia.Efi.Database.Objects;
-using Pritatia.Efi.Primitives.Base;
 using Pritatia.Efi.Sdk;
 using Prism.Commands;
 using System;
@@ -189,7 +188,7 @@ namespace Pritatia.Efi.Primitives.Parameters.Enum
                     {
                         // The write happens first; if it throws, the cached selection, previous
                         // value and events are left unchanged and only Error is set.
-                        _calibrationInstance.Parameters.WritePritatiaEnum(DbId, value.Id, _selectedItem?.Id, viewkey: ViewKey);
+                        _calibrationInstance.Parameters.WritePritatiaEnum(DbId, value.Id, _selectedItem?.Id, viewKey: ViewKey);
                         _previousValue = _selectedItem?.Id;
                         _selectedItem = value;
                         // Subscribers receive the old Id (not the old item) alongside the new

@@ -12,6 +12,7 @@ using UnitsNet;
 namespace Pritatia.Efi.Primitives.Parameters.Scalar
 {
     using Parameters = Pritatia.Efi.Sdk.Parameters;
+    using Enum = System.Enum;
 
     public class ScalarService : Efi.Scalars.IScalarService, IPritatiaProperties<ScalarProperties>
     {
@@ -43,7 +44,7 @@ namespace Pritatia.Efi.Primitives.Parameters.Scalar
         {
             _productDb = productDb;
             _userDb = userDb;
-            _logger = logger.SafeLogger();
+            _logger = DebugLogger.SafeLogger(logger);
         }
         public ScalarProperties? GetCustomizations(Parameters paramId)
         {
@@ -58,13 +59,13 @@ namespace Pritatia.Efi.Primitives.Parameters.Scalar
                 if (unitItem != null && UserBuldUnitsDict.ContainsKey(unitItem.Type))
                 {
                     ScalarUnits typesDesignatedUnit = UserBuldUnitsDict[unitItem.Type];
-                    if (typesDesignatedUnit != ScalarUnits.NONE)
+                    if (typesDesignatedUnit != ScalarUnits.Number)
                     {
                         result = new ScalarProperties(paramId, typesDesignatedUnit, unitItem.Precision);
                     }
                 }
             }
-            else if (result.Parameter == Efi.Sdk.Parameters.NONE || (result.Units.HasValue && result.Units.Value == ScalarUnits.NONE))
+            else if (result.Parameter == Efi.Sdk.Parameters.NONE || (result.Units.HasValue && result.Units.Value == ScalarUnits.Number))
             {
                 _logger.Warning($"Invalid scalar customization {result.Parameter}:{result.Units}");
                 ClearCustomizations(paramId);
@@ -77,7 +78,7 @@ namespace Pritatia.Efi.Primitives.Parameters.Scalar
             var customizations = GetCustomizations(paramId);
             // Returns null when there is no customization, so callers can tell "none" apart from
             // the default format.
-            return customizations == null ? null : Efi.Sdk.Utility.GetString(customizations.Format, defaultFormat);
+            return customizations == null ? null : Efi.Utility.GetString(customizations.Format, defaultFormat);
         }
         public ScalarUnits GetCustomUnits(Parameters paramId, ScalarUnits defaultUnit)
         {
@@ -166,7 +167,7 @@ namespace Pritatia.Efi.Primitives.Parameters.Scalar
         }
         protected bool TryConvert(float value, ScalarUnits fromUnit, ScalarUnits toUnit, out float convertedValue, out ScalarTypes targetPritatiaType)
         {
-            targetPritatiaType = ScalarTypes.NONE;
+            targetPritatiaType = ScalarTypes.Undefined;
             convertedValue = value;
 
             if (fromUnit == toUnit)
@@ -177,7 +178,7 @@ namespace Pritatia.Efi.Primitives.Parameters.Scalar
             // The target unit's class decides which quantity type both units are looked up in. If
             // the target has no known class, the method returns false with the value unchanged.
             targetPritatiaType = GetUnitType(toUnit);
-            if (targetPritatiaType == ScalarTypes.NONE)
+            if (targetPritatiaType == ScalarTypes.Undefined)
             {
                 return false;
             }
@@ -187,17 +188,17 @@ namespace Pritatia.Efi.Primitives.Parameters.Scalar
             // Inches of mercury are routed through PSI on both sides, so the unit conversion
             // library only ever sees PSI for this unit. The from side wins when both units are
             // INHG, but that case already returned above.
-            if (fromUnit == ScalarUnits.INHG)
+            if (fromUnit == ScalarUnits.InchOfMercury)
             {
-                fixedFrom = ScalarUnits.PSI;
+                fixedFrom = ScalarUnits.PoundForcePerSquareInch;
                 // Shift inches of mercury onto an absolute PSI scale by adding one standard
                 // atmosphere (14.695949 psi), so the value can be converted as PSI. This assumes
                 // the inHg reading is relative to atmosphere, e.g. 0 inHg becomes 14.695949 psi.
                 value += 14.695949f;
             }
-            else if (toUnit == ScalarUnits.INHG)
+            else if (toUnit == ScalarUnits.InchOfMercury)
             {
-                fixedTo = ScalarUnits.PSI;
+                fixedTo = ScalarUnits.PoundForcePerSquareInch;
             }
             if (TryGetUnitsNetTargetEnums(fixedFrom, out var from, fixedTo, out var to, targetPritatiaType))
             {
@@ -209,7 +210,7 @@ namespace Pritatia.Efi.Primitives.Parameters.Scalar
             // Undo the atmosphere offset after converting to PSI, so the result lands back on the
             // inHg-relative scale. This runs even when the library conversion failed, so a failed
             // conversion still gets the offset subtracted.
-            if (toUnit == ScalarUnits.INHG)
+            if (toUnit == ScalarUnits.InchOfMercury)
             {
                 convertedValue -= 14.695949f;
             }
@@ -262,7 +263,7 @@ namespace Pritatia.Efi.Primitives.Parameters.Scalar
             }
             // With no known source unit, the value passes through unchanged and only a warning is
             // logged.
-            if (fromUnit == ScalarUnits.NONE)
+            if (fromUnit == ScalarUnits.Number)
             {
                 _logger.Warning($"Can't determine conversion of {value} from {fromUnit} to {toUnit}");
                 return value;
@@ -285,17 +286,17 @@ namespace Pritatia.Efi.Primitives.Parameters.Scalar
             to = from = null;
             return TryPritatiaUnitToThirdpartyUnit(fromPritatiaUnit, targetPritatiaType, out from) && TryPritatiaUnitToThirdpartyUnit(toPritatiaUnit, targetPritatiaType, out to);
         }
-        private bool TryPritatiaScalarTypeToThirdpartyUnitType(ScalarTypes pritatiaUnitType, out Enum? thirdPartyEnum)
+        private bool TryPritatiaScalarTypeToThirdpartyUnitType(ScalarTypes pritatiaUnitType, out QuantityInfo? thirdPartyInfo)
         {
-            thirdPartyEnum = null;
+            thirdPartyInfo = null;
 
             var pritatiaName = pritatiaUnitType.ToString();
-            // ScalarTypes names must match UnitsNet QuantityType names exactly, case included, or
+            // ScalarTypes names must match UnitsNet quantity names exactly, case included, or
             // there is no mapping.
-            var unitsNetTypeName = Enum.GetNames(typeof(UnitsNet.QuantityType)).FirstOrDefault(unitsNetName => unitsNetName == pritatiaName);
-            if (!string.IsNullOrEmpty(unitsNetTypeName) && Enum.TryParse(typeof(UnitsNet.QuantityType), unitsNetTypeName, false, out var parsed) && parsed is Enum typeEnum)
+            var unitsNetTypeName = Quantity.Names.FirstOrDefault(unitsNetName => unitsNetName == pritatiaName);
+            if (!string.IsNullOrEmpty(unitsNetTypeName))
             {
-                thirdPartyEnum = typeEnum;
+                thirdPartyInfo = Quantity.ByName[unitsNetTypeName];
                 return true;
             }
             return false;
@@ -303,16 +304,15 @@ namespace Pritatia.Efi.Primitives.Parameters.Scalar
         private bool TryPritatiaUnitToThirdpartyUnit(ScalarUnits pritatiaUnit, ScalarTypes unitType, out Enum? thirdPartyEnum)
         {
             thirdPartyEnum = null;
-            if (TryPritatiaScalarTypeToThirdpartyUnitType(unitType, out var unitsEnumType) && unitsEnumType != null)
+            if (TryPritatiaScalarTypeToThirdpartyUnitType(unitType, out var unitTypeInfo) && unitTypeInfo != null)
             {
-                var unitTypeInfo = Quantity.GetInfo((UnitsNet.QuantityType)unitsEnumType);
                 var stringValue = pritatiaUnit.ToString();
                 // Units are matched by enum name, so a ScalarUnits member only converts when it
                 // has the same name as a unit of that quantity.
-                var parsed = unitTypeInfo.Units.FirstOrDefault(u => u.ToString() == stringValue);
+                var parsed = unitTypeInfo.UnitInfos.FirstOrDefault(u => u.Value.ToString() == stringValue);
                 if (parsed != null)
                 {
-                    thirdPartyEnum = parsed;
+                    thirdPartyEnum = parsed.Value;
                     return true;
                 }
             }
@@ -322,7 +322,7 @@ namespace Pritatia.Efi.Primitives.Parameters.Scalar
         private ScalarTypes GetUnitType(ScalarUnits pritatiaUnit)
         {
             var item = GetUnitItem(pritatiaUnit);
-            return item == null ? ScalarTypes.NONE : item.Type;
+            return item == null ? ScalarTypes.Undefined : item.Type;
         }
         private QuantityValue DoUnitsNetConvert(QuantityValue value, Enum? fromUnit, Enum? toUnit)
         {
@@ -355,7 +355,7 @@ namespace Pritatia.Efi.Primitives.Parameters.Scalar
             UnitItem[]? units = null;
             try
             {
-                if (scalarType != ScalarTypes.NONE)
+                if (scalarType != ScalarTypes.Undefined)
                 {
                     units = _productDb.DeserializeAll<UnitItem>(string.Format(UnitLookupFormat, (int)scalarType));
                 }
@@ -400,8 +400,8 @@ namespace Pritatia.Efi.Primitives.Parameters.Scalar
         /// </summary>
         public string GetScalarFormatString(Parameters paramId, out ScalarUnits fromUnit, out ScalarUnits targetUnit)
         {
-            targetUnit = ScalarUnits.NONE;
-            fromUnit = ScalarUnits.NONE;
+            targetUnit = ScalarUnits.Number;
+            fromUnit = ScalarUnits.Number;
             var format = "F1";
             var units = string.Empty;
             var prefix = string.Empty;
@@ -501,7 +501,7 @@ namespace Pritatia.Efi.Primitives.Parameters.Scalar
                             var key = (ScalarTypes)Enum.Parse(typeof(ScalarTypes), pair[0]);
                             var value = (ScalarUnits)Enum.Parse(typeof(ScalarUnits), pair[1]);
 
-                            if (value == ScalarUnits.NONE)
+                            if (value == ScalarUnits.Number)
                             {
                                 _logger.Warning($"Invalid unit type for {key}");
                                 continue;
@@ -542,7 +542,7 @@ namespace Pritatia.Efi.Primitives.Parameters.Scalar
             var updatedSetting = string.Empty;
             foreach (var pair in pairs)
             {
-                if (pair.Value != ScalarUnits.NONE)
+                if (pair.Value != ScalarUnits.Number)
                 {
                     updatedSetting += $"{pair.Key},{pair.Value}|";
                     ClearCustomizations(pair.Key);

@@ -31,13 +31,13 @@ namespace Pritatia.Efi.Primitives.Parameters.Scalar
             }
         }
 
-        private void OnParameterChanged(EventArgs.BaseParameterChangedArguments args)
+        private void OnParameterChanged(BaseParameterChangedArguments args)
         {
             if (args.Record.Parameter == Sdk.Parameters.BankAfrTargetMap1)
             {
                 // A float in the change event is used directly. Any other change to this parameter
                 // re-reads it from the accessor.
-                if (args is EventArgs.ParameterChangedArguments valueChangedArgs && valueChangedArgs.NewValue is float)
+                if (args is ParameterChangedArguments valueChangedArgs && valueChangedArgs.NewValue is float)
                 {
                     _currentStoich = (float)valueChangedArgs.NewValue;
                     return;
@@ -58,7 +58,7 @@ namespace Pritatia.Efi.Primitives.Parameters.Scalar
             }
             catch (Exception ex)
             {
-                // If the read fails, the value falls back to 1, the same value as the WBU_AFR
+                // If the read fails, the value falls back to 1, the same value as the LambdaAFR
                 // unit.
                 _currentStoich = 1;
                 _logger.Error("refresh stoich:" + ex.Message + " - set to default fuel");
@@ -73,13 +73,13 @@ namespace Pritatia.Efi.Primitives.Parameters.Scalar
             {
                 return convertedValue;
             }
-            if (targetPritatiaType == ScalarTypes.AFR)
+            if (targetPritatiaType == ScalarTypes.AirFuelRatio)
             {
                 var from = GetUnitItem(fromUnit);
-                // The AFR is scaled through the ratio, e.g. 14.7 GAS_AFR becomes 14.7 / 14.7 ×
-                // 6.42 = 6.42 EE85_AFR. Both units must be AFR units, or GetStoich throws
+                // The AFR is scaled through the ratio, e.g. 14.7 GasAFR becomes 14.7 / 14.7 ×
+                // 6.42 = 6.42 MethanolAFR. Both units must be AFR units, or GetStoich throws
                 // ArgumentException. If the session stoich is 0, this divides by zero.
-                if (from != null && from.Type == ScalarTypes.AFR)
+                if (from != null && from.Type == ScalarTypes.AirFuelRatio)
                 {
                     // We are converting from actual AFR to stoich
                     return value / GetStoich(fromUnit) * GetStoich(toUnit);
@@ -93,15 +93,15 @@ namespace Pritatia.Efi.Primitives.Parameters.Scalar
         {
             switch (unit)
             {
-                case ScalarUnits.WBU_AFR:
+                case ScalarUnits.LambdaAFR:
                     return 1.0f;
-                case ScalarUnits.GAS_AFR:
+                case ScalarUnits.GasAFR:
                     return 14.7f;
-                case ScalarUnits.ONZON_AFR:
+                case ScalarUnits.E85AFR:
                     return 9.765f;
-                case ScalarUnits.EE85_AFR:
+                case ScalarUnits.MethanolAFR:
                     return 6.42f;
-                case ScalarUnits.SESSION_AFR:
+                case ScalarUnits.CustomAFR:
                     return this._currentStoich;
                 default:
                     throw new ArgumentException("unit is not an AFR unit");

@@ -37,7 +37,9 @@ namespace DatalogViewer.Dialog.ViewModels
             SettingsPages = new ObservableCollection<BaseAppSettingsViewModel>()
             {
                 new GlobalSettingsViewModel(container,this),
-                new ChartSettingsViewModel(container,this)
+                new ChartSettingsViewModel(container,this),
+                new UserSettingsViewModel(container,this),
+                new ProductSettingsViewModel(container,this)
             };
 
             var settings = container.Resolve<ISettings>();

@@ -1,5 +1,3 @@
-using DatalogViewer.Helper;
-using DatalogViewer.Model;
 using DatalogViewer.Models;
 using DatalogViewer.Services;
 using DatalogViewer.ViewModels;
@@ -675,12 +673,16 @@ namespace DatalogViewer.Dialog.ViewModels
             MessageBoxResultCodes dialogResult =  _messageBoxService.Show(msg, "Delete Confirmation", MessageBoxButtonOptions.YesNo);
             if ( dialogResult == MessageBoxResultCodes.Yes)
             {
-                // Only saved collections are queued for deletion. The remembered last collection
-                // is cleared so that the next selection falls back to the first remaining one.
+                // Only saved collections are queued for deletion. If the log was using it, the
+                // remembered last collection is cleared so that the next selection falls back to
+                // the first remaining one.
                 if (_selectedChartViewCollection.Id.HasValue)
                 {
                     _deletedViewCollections.Add(_selectedChartViewCollection);
-                    _log.LastCollection = null;
+                    if (_selectedChartViewCollection.Equals(_log.LastCollection))
+                    {
+                        _log.LastCollection = null;
+                    }
                 }
                 ChartViewCollections.Remove(_selectedChartViewCollection);
                 SelectedChartViewCollection = FindNextCollectionSelection();
@@ -755,6 +757,17 @@ namespace DatalogViewer.Dialog.ViewModels
         private void DeleteSelectedChannel(ChartViewCollectionConfig chartViewCollectionConfig)
         {
 
+        }
+        /// <summary>
+        /// A channel taken out of a view: saved ones are queued for deletion, as a drag-out does.
+        /// </summary>
+        internal void ChannelRemoved(ChartViewChannelConfig channel)
+        {
+            RefreshChannelAssignedStatus(channel);
+            if (channel.Exists)
+            {
+                _deletedChannels.Add(channel);
+            }
         }
         public DelegateCommand<ChartViewConfig> ChartViewSelectedCommand
         {

@@ -1,5 +1,4 @@
 using DatalogViewer.Controls;
-using Pritatia.Efi.Datalog.ChannelMath;
 using Prism.Commands;
 using System;
 using System.Collections.ObjectModel;
@@ -9,7 +8,10 @@ using System.Windows.Input;
 using Pritatia.Efi.Datalog;
 using Pritatia.Efi.Datalog.Charts;
 using Pritatia.Efi.Datalog.Charts.Channels;
+using Pritatia.Efi;
+using Pritatia.Efi.Database;
 using Pritatia.Efi.Database.User;
+using System.Linq;
 using DatalogViewer.ViewModels;
 
 namespace DatalogViewer.Dialog.ViewModels
@@ -133,6 +135,8 @@ namespace DatalogViewer.Dialog.ViewModels
 
         protected override void Ok()
         {
+            var userDb = DatabaseProvider.Instance.GetDatabase<PritatiaUserDb>();
+            var stored = userDb.DeserializeAll<MathChannel>();
             foreach (var m in MathChannels)
             {
                 // Each expression is rebuilt from its display form and recalculated against the
@@ -143,6 +147,9 @@ namespace DatalogViewer.Dialog.ViewModels
                 var c = new MathChannel();
                 c.Label = m.Label;
                 c.Expression = m.InternalExpressionString;
+                // The stored row of the same name is updated; a new name gets a new row.
+                c.Id = stored.FirstOrDefault(r => r.Label == c.Label)?.Id ?? PritatiaUUID.New();
+                userDb.Serialize(c);
             }
 
             base.Ok();

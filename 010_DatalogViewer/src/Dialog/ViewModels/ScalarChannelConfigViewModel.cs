@@ -10,6 +10,7 @@ using Pritatia.Efi.Datalog.Charts.Channels;
 using Pritatia.Efi.Datalog.Charts.Preferences;
 using Pritatia.Efi.Logging;
 using Prism.Ioc;
+using ScalarChannel = Pritatia.Efi.Datalog.Charts.Channels.ScalarChannel;
 
 namespace DatalogViewer.Dialog.ViewModels
 {
@@ -52,7 +53,7 @@ namespace DatalogViewer.Dialog.ViewModels
                 default:
                     foreach (var s in l.Sources)
                     {
-                        if (s.TryFind(Channel.Id, ref c))
+                        if (s.TryFind(Channel.Id, out c))
                         {
                             return c as ScalarChannel;
                         }

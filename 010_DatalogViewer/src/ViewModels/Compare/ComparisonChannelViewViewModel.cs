@@ -1,6 +1,5 @@
 using Pritatia.Efi.Datalog.Charts;
 using Pritatia.Efi.Datalog.Charts.Views;
-using Pritatia.Efi.Datalog.Channels;
 using Pritatia.Efi.Resources;
 using Prism.Ioc;
 using System.Collections.ObjectModel;

@@ -1,5 +1,4 @@
 using Pritatia.Efi.Datalog.Charts.Views;
-using Pritatia.Efi.Datalog.Channels;
 using DatalogViewer.Dialog.ViewModels;
 using Prism.Ioc;
 using Pritatia.Efi.Resources;

@@ -1,7 +1,6 @@
 using Pritatia.Efi.Datalog.Charts;
 using Pritatia.Efi.Datalog.Charts.Preferences;
 using Pritatia.Efi.Datalog.Charts.Views;
-using Pritatia.Efi.Datalog.Streams;
 using Prism.Ioc;
 using System.Collections.Generic;
 using System.Linq;

@@ -51,7 +51,7 @@ public abstract class ChannelStreamReader<T> : CoreTypeReader
         else
         {
             // if we can't read this, we're in BIG trouble
-            SrcId = new DatalogChannelSourceIdentifier(Products.Invalid, fw, SerialNumber.Default, recordId);
+            SrcId = new DatalogChannelSourceIdentifier(Products.Invalid, fw, SerialNumber.Default, recordId, 0);
         }
 
         // A big-endian stream marks its source platform as ARM for the base reader.

@@ -196,7 +196,7 @@ public class ScalarOffsetViewModel : BaseDialogViewModel
         // failed to parse arrives as 0.
         dialogResult.Add("pritatia.dia.offset", OffsetValue);
 
-        RaiseRequestClose(new DialogResult(ButtonResult.Ok, dialogResult));
+        RaiseRequestClose(new DialogResult(ButtonResult.OK, dialogResult));
     }
 
     /// <summary>

@@ -1,0 +1,40 @@
+using System;
+using System.Buffers.Binary;
+using System.IO;
+
+namespace Pritatia.Efi.IO
+{
+    /// <summary>
+    /// A BinaryWriter that writes multi-byte numbers in the byte order of the given platform: the
+    /// module is big-endian, the host is this machine's own order.
+    /// </summary>
+    public class EndianessWriter : BinaryWriter
+    {
+        public EndianessWriter(Stream output, PlatformTarget target) : base(output)
+        {
+            TargetPlatform = target;
+        }
+
+        public PlatformTarget TargetPlatform { get; protected set; }
+
+        /// <summary>
+        /// True when the target order differs from the host's.
+        /// </summary>
+        bool Swap => TargetPlatform == PlatformTarget.Module && BitConverter.IsLittleEndian;
+
+        public override void Write(short value) => base.Write(Swap ? BinaryPrimitives.ReverseEndianness(value) : value);
+        public override void Write(ushort value) => base.Write(Swap ? BinaryPrimitives.ReverseEndianness(value) : value);
+        public override void Write(int value) => base.Write(Swap ? BinaryPrimitives.ReverseEndianness(value) : value);
+        public override void Write(uint value) => base.Write(Swap ? BinaryPrimitives.ReverseEndianness(value) : value);
+        public override void Write(long value) => base.Write(Swap ? BinaryPrimitives.ReverseEndianness(value) : value);
+        public override void Write(ulong value) => base.Write(Swap ? BinaryPrimitives.ReverseEndianness(value) : value);
+        public override void Write(float value)
+        {
+            if (Swap) { base.Write(BinaryPrimitives.ReverseEndianness(BitConverter.SingleToUInt32Bits(value))); } else { base.Write(value); }
+        }
+        public override void Write(double value)
+        {
+            if (Swap) { base.Write(BinaryPrimitives.ReverseEndianness(BitConverter.DoubleToUInt64Bits(value))); } else { base.Write(value); }
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace DatalogViewer
+{
+    public partial class App : DatalogViewerApplication
+    {
+    }
+}
