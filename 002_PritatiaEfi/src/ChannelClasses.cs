@@ -29,4 +29,7 @@ public enum ChannelClasses : uint
     ///  Not used yet...
     /// </summary>
     Reserved,
+
+    IoChannel = IO,
+    ExtendedChannel = Extended,
 }

@@ -48,3 +48,26 @@ insert into tblScalarUnits (id, description, prefix, suffix, type, formatId) val
 insert into tblScalarLimits (id, minDescription, maxDescription) values (1, '0', '4294967295');
 insert into tblChannels (id, label, description, toolTip, color) values (1, 'RTC', 'Real time clock', 'Time since start', '#FF000000');
 insert into tblScalarChannels (channelId, unitId, limitId) values (1, 1, 1);
+
+-- Scalar unit classes and units converted by the scalar service (ids are Sdk.ScalarTypes / Sdk.ScalarUnits)
+insert into luFormats (id, format) values (2, 'F1');
+insert into luFormats (id, format) values (3, 'F2');
+insert into luScalarTypes (id, description, defaultFormatId, position) values (79, 'Pressure', 2, 1);
+insert into luScalarTypes (id, description, defaultFormatId, position) values (255, 'Air/fuel ratio', 3, 2);
+insert into tblScalarUnits (id, description, prefix, suffix, type, formatId) values (32, 'PSI', '', 'psi', 79, 2);
+insert into tblScalarUnits (id, description, prefix, suffix, type, formatId) values (38, 'Kilopascal', '', 'kPa', 79, 2);
+insert into tblScalarUnits (id, description, prefix, suffix, type, formatId) values (85, 'Inches of mercury', '', 'inHg', 79, 2);
+insert into tblScalarUnits (id, description, prefix, suffix, type, formatId) values (89, 'Lambda', '', 'λ', 255, 3);
+insert into tblScalarUnits (id, description, prefix, suffix, type, formatId) values (90, 'Gasoline AFR', '', ':1', 255, 2);
+insert into tblScalarUnits (id, description, prefix, suffix, type, formatId) values (91, 'E85 AFR', '', ':1', 255, 2);
+insert into tblScalarUnits (id, description, prefix, suffix, type, formatId) values (92, 'Methanol AFR', '', ':1', 255, 2);
+insert into tblScalarUnits (id, description, prefix, suffix, type, formatId) values (93, 'Session AFR', '', ':1', 255, 2);
+
+-- Default chart view collection of TerminatorX (Sdk.Products 11): the engine channels its datalogs carry
+insert into tblChartViewCollections (id, name, path, created_timestamp, modified_timestamp, path_flags) values (1, 'Engine', '', 0, 0, 0);
+insert into tblProductViewCollections (collection_id, product_id) values (1, 11);
+insert into tblChartViewCollectionViews (id, collection_id, list_order, name, chart_group, visibility) values (1, 1, 0, 'Engine speed and load', 0, 0);
+insert into tblChartViewCollectionViews (id, collection_id, list_order, name, chart_group, visibility) values (2, 1, 1, 'Temperatures', 1, 0);
+insert into tblChartViewChannels (view_id, channel_id, product_id, product_inst_uid, list_order) values (1, 2, 11, null, 0);
+insert into tblChartViewChannels (view_id, channel_id, product_id, product_inst_uid, list_order) values (1, 3, 11, null, 1);
+insert into tblChartViewChannels (view_id, channel_id, product_id, product_inst_uid, list_order) values (2, 4, 11, null, 0);

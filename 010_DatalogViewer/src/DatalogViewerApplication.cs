@@ -4,6 +4,7 @@ using DatalogViewer.ViewModels;
 using DatalogViewer.Views;
 using Pritatia.Efi;
 using Pritatia.Efi.Apps;
+using Pritatia.Efi.App;
 using Pritatia.Efi.Bug;
 using Pritatia.Efi.Database;
 using Pritatia.Efi.Datalog.Charts;

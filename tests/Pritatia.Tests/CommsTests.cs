@@ -126,6 +126,7 @@ public sealed class SimModule : IDisposable
         byte[] b = new byte[28 + 24];
         BinaryPrimitives.WriteUInt16BigEndian(b.AsSpan(0), 2);
         BinaryPrimitives.WriteUInt16BigEndian(b.AsSpan(2), (ushort)Product);
+        BinaryPrimitives.WriteUInt32BigEndian(b.AsSpan(16), (uint)(Major << 24 | Minor << 16)); // digits as the module writes them
         BinaryPrimitives.WriteUInt16BigEndian(b.AsSpan(22), Mtu);
         BinaryPrimitives.WriteUInt16BigEndian(b.AsSpan(24), Htt);
         Encoding.ASCII.GetBytes("sim").CopyTo(b, 28);
@@ -258,6 +259,24 @@ public class CommsTests
         Assert.Equal(Products.MiniNosV2, e.Module.Product);
         Assert.IsType<KinetisNosMini>(_bench.Provider.GetEfiInterface<IEfiFirmwareUpdate>(e.Descriptor));
         Assert.Contains(_bench.Provider.AvailableControllers.ToList(), m => m.Product == Products.MiniNosV2);
+    }
+
+    [Fact]
+    public async Task FirstModuleOfAProductIsFoundAndItsInfoReadBack()
+    {
+        using var sim = Kinetis(0x106);
+        sim.Product = Products.MiniEcu;
+        using var first = new FirstUpModuleReference(_bench.Provider, Products.MiniEcu);
+        first.Wait(0);
+        _bench.Transport.RequestAnnouncement();
+        first.Wait(5000);
+
+        var endpoint = first.QueryInterface<IEfiEndpoint>();
+        Assert.True(endpoint.Module.FromDisposition);
+        Assert.True(await _bench.Provider.TryQueryModuleAsync(endpoint));
+        Assert.False(endpoint.Module.FromDisposition);
+        Assert.Equal("sim", endpoint.Module.Description);
+        Assert.Equal(256, endpoint.Module.Mtu);
     }
 
     [Fact]

@@ -3,6 +3,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Pritatia.Efi;
+using Pritatia.Efi.Database;
 using Pritatia.Efi.Datalog;
 using Pritatia.Efi.Datalog.Charts;
 using Pritatia.Efi.Datalog.Charts.Channels.IO;
@@ -10,9 +11,11 @@ using Pritatia.Efi.Datalog.Charts.Loading;
 using Pritatia.Efi.Datalog.IO;
 using Pritatia.Efi.Sdk;
 using Xunit;
+using Record = Pritatia.Efi.Datalog.Record;
 
 namespace Pritatia.Tests
 {
+    [Collection("CoreDatabase")]
     public class DatalogTests : IDisposable
     {
         private const RecordIds Engine = (RecordIds)1;
@@ -97,6 +100,20 @@ namespace Pritatia.Tests
             ReadAll(reader);
             Assert.Equal(250U, reader.ZeroTimeOffsetMs);
             Assert.Equal("second pull", reader.Notes);
+        }
+
+        [Fact]
+        public async Task ImportStoresTheRunInTheUserDbAndTagsTheLogOnce()
+        {
+            var userDb = DatabaseProvider.GetProvider().GetDatabase<PritatiaUserDb>();
+            var run = await new RunService(userDb).CreateRunFromDatalog(_path);
+
+            var stored = userDb.Deserialize<TrackRun>(run.Id.Value);
+            Assert.Equal(Path.GetFileNameWithoutExtension(_path), stored.Name);
+            Assert.Equal("first pull", stored.Notes);
+            Assert.Equal(1, userDb.RecordCount($"select count(*) from tblImportedDatalogs where run_id = {run.Id}"));
+            Assert.False(PritatiaUUID.IsNullOrEmpty(Datalog.GetId(_path)));
+            await Assert.ThrowsAsync<Exception>(() => new RunService(userDb).CreateRunFromDatalog(_path));
         }
 
         [Fact]

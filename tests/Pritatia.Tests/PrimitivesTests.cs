@@ -21,6 +21,7 @@ using Xunit;
 
 namespace Pritatia.Tests
 {
+    [Collection("CoreDatabase")]
     public class PrimitivesTests
     {
         private static PritatiaTable Table(int rows, int cols, float min, float max, params float[] values)
@@ -146,6 +147,35 @@ namespace Pritatia.Tests
             float kpa = scalars.Convert(14.7f, ScalarUnits.PoundForcePerSquareInch, ScalarUnits.Kilopascal);
             Assert.Equal(101.353f, kpa, 2);
             Assert.Equal(14.7f, scalars.Convert(kpa, ScalarUnits.Kilopascal, ScalarUnits.PoundForcePerSquareInch), 3);
+        }
+
+        [Fact]
+        public void InchesOfMercuryAreReadAgainstOneAtmosphere()
+        {
+            var scalars = new ScalarService(DatabaseProvider.Instance.GetDatabase<PritatiaProductDb>(), null, null);
+
+            Assert.Equal(101.325f, scalars.Convert(0f, ScalarUnits.InchOfMercury, ScalarUnits.Kilopascal), 2);
+            Assert.Equal(0f, scalars.Convert(101.325f, ScalarUnits.Kilopascal, ScalarUnits.InchOfMercury), 2);
+            Assert.Throws<Exception>(() => scalars.Convert(1f, ScalarUnits.Number, ScalarUnits.Kilopascal));
+        }
+
+        [Fact]
+        public void SimpleInputDialogReturnsItsPairsAsItWasGivenThem()
+        {
+            var dialog = new Pritatia.Efi.Controls.Dialogs.SimpleInputViewModel(new UnityContainerExtension());
+            Prism.Services.Dialogs.IDialogResult result = null;
+            dialog.RequestClose += r => result = r;
+            var parameters = new Prism.Services.Dialogs.DialogParameters();
+            parameters.Add("lk", "Name,Lane");
+            parameters.Add("vk", "Test,2");
+
+            dialog.OnDialogOpened(parameters);
+            dialog.PropertyCollection[1].Value = "3";
+            dialog.OnOk();
+
+            Assert.Equal(Prism.Services.Dialogs.ButtonResult.OK, result.Result);
+            Assert.Equal("Name,Lane", result.Parameters.GetValue<string>("lk"));
+            Assert.Equal("Test,3", result.Parameters.GetValue<string>("vk"));
         }
 
         /// <summary>

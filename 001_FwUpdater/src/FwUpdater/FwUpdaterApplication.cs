@@ -58,6 +58,8 @@ namespace FwUpdater
             // This runs inside base.OnStartup, after the provider, version and modules have been
             // set up in OnStartup.
             containerRegistry.RegisterInstance<IPritatiaLogger>(Logger);
+            containerRegistry.RegisterInstance<IPritatiaLoggerProvider>(_logProvider);
+            containerRegistry.RegisterInstance<IDispatcher>(new AppDispatcher(Dispatcher));
 
             var dbProvider = DatabaseProvider.GetProvider(Logger);
             var userDb = dbProvider.GetDatabase<PritatiaUserDb>();
@@ -78,8 +80,6 @@ namespace FwUpdater
             // register for ui convenience of running apps
             containerRegistry.RegisterInstance<IAssemblyVersionProvider>(this);
 
-            // _applicationUpdater is set to null in OnStartup before base.OnStartup runs, so with
-            // the code shown this registration is skipped.
             if (_applicationUpdater != null)
             {
                 containerRegistry.RegisterInstance<IApplicationInstaller>(_applicationUpdater);
@@ -113,7 +113,7 @@ namespace FwUpdater
             // are registered and the shell opens.
             InstallModules(cApp);
 
-            _applicationUpdater = null;
+            _applicationUpdater = updater;
 
             base.OnStartup(e);
         }

@@ -1,5 +1,4 @@
 using Pritatia.Efi.Apps;
-using Pritatia.Efi.Apps.Shared;
 using Pritatia.Efi.Database;
 using Pritatia.Efi.Resources;
 
@@ -25,5 +24,12 @@ namespace FwUpdater
 			// Loads Shell.xaml into this window; refreshButton is null until this call returns.
 			InitializeComponent();
 		}
+
+		// No window chrome (WindowStyle=None): the window is closed, minimised and dragged from its own controls.
+		private void OnClose(object sender, RoutedEventArgs e) => Close();
+
+		private void OnMinimize(object sender, RoutedEventArgs e) => WindowState = WindowState.Minimized;
+
+		private void OnDrag(object sender, System.Windows.Input.MouseButtonEventArgs e) => DragMove();
 	}
 }

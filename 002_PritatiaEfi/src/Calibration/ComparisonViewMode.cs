@@ -1,7 +1,7 @@
 namespace Pritatia.Efi.Calibration;
 
 /// <summary>
-/// Members carry implicit values 0 to 3, so reordering them changes any persisted value.
+/// Members carry implicit values 0 to 6, so reordering them changes any persisted value.
 /// </summary>
 public enum ComparisonViewMode
 {

@@ -82,7 +82,10 @@ namespace Pritatia.Efi.Sdk
         Float64 = Double,
         UInt64 = U64,
         Scalar = 34,
-        Rate32Bit = 35
+        Rate32Bit = 35,
+        // Lookups that take any value type; a datalog channel is a float channel.
+        DATALOG = FloatChannel,
+        Any = 0xFF
     }
 
     // Option: ECS_AtomicType_Enumeration

@@ -62,6 +62,7 @@ namespace Pritatia.Efi.Sdk
 		NextGenDesktop,
 		Invalid,
 		Unknown = Invalid,
+		Any = Invalid,
 		Unset = Invalid,
 		Orion500 = Hp,
 		None = Invalid,

@@ -22,6 +22,14 @@ namespace Pritatia.Efi.Database
     #region Methods
 
     /// <summary>
+    /// Named rather than typed, so the WPF assembly is loaded only when such a colour is mapped.
+    /// </summary>
+    private const string MediaColorType = "System.Windows.Media.Color";
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static object MediaColorFrom(string text) => System.Windows.Media.ColorConverter.ConvertFromString(text);
+
+    /// <summary>
     /// Null and any type not matched below are returned unchanged.
     /// </summary>
     public object ToDbType(object pritatiaValue)
@@ -50,14 +58,15 @@ namespace Pritatia.Efi.Database
         }
         else if (t == typeof(string))
         {
-          // Every single quote is doubled, so "it's" is stored as "it''s".
-          return pritatiaValue.ToString().Replace("\'", "\'\'");
+          // Quotes are doubled once, where the statement is built (FormatSqlStatementString).
+          return pritatiaValue.ToString();
         }
         else if (pritatiaValue is PritatiaUUID)
         {
           return pritatiaValue.ToString();
         }
-        else if (t == typeof(Color))
+        // The chart preferences hold WPF colours; like drawing colours they are stored as #AARRGGBB.
+        else if (t == typeof(Color) || t.FullName == MediaColorType)
         {
           return pritatiaValue.ToString();
         }
@@ -209,6 +218,10 @@ namespace Pritatia.Efi.Database
       {
         // A DBNull colour becomes "#FFFFFFFF" before it is parsed.
         return ColorTranslator.FromHtml(isNull ? "#FFFFFFFF" : dbValue.ToString());
+      }
+      else if (targetType.FullName == MediaColorType)
+      {
+        return isNull ? null : MediaColorFrom(dbValue.ToString());
       }
       else if (targetType == typeof(PritatiaHash))
       {

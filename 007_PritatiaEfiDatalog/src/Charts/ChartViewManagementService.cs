@@ -145,7 +145,7 @@ namespace Pritatia.Efi.Datalog.Charts
         {
             string query = string.Format("select * from {0} where id={1}", ChartViewCollection.TableName, collectionID);
 
-            return _productDb.Deserialize<ChartViewCollection>(query);
+            return _productDb.DeserializeFrom<ChartViewCollection>(query);
         }
 
         //Retrieves the specified user collection.
@@ -153,7 +153,7 @@ namespace Pritatia.Efi.Datalog.Charts
         {
             string query = string.Format("select * from {0} where id={1}", ChartViewCollection.TableName, collectionID);
 
-            return _userDb.Deserialize<ChartViewCollection>(query);
+            return _userDb.DeserializeFrom<ChartViewCollection>(query);
         }
 
         /// <summary>

@@ -199,14 +199,14 @@ public abstract class BaseTableModel : BindableBaseScalar, ISampleSubscriber
     }
 
     /// <summary>
-    /// Re-reads the raw parameter bytes as little-endian, reloads the cells and then recomputes the
+    /// Re-reads the raw parameter bytes in the module byte order, reloads the cells and then recomputes the
     /// table's min and max.
     /// </summary>
     public void RefreshValues()
     {
         CoreTypeReader byteStream = new CoreTypeReader(
             new MemoryStream(_primary.CalInstance.Parameters.ReadBuffer(base.DbId)),
-            PlatformTarget.LittleEndian);
+            PlatformTarget.Module);
 
         TableHelper.Refresh(Source, byteStream, Squeezing, _scalarService, base.Unit, CustomUnit);
         Source.RefreshMinMax();

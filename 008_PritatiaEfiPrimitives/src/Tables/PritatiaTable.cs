@@ -50,7 +50,6 @@ public class PritatiaTable : DataTable
 
     public PritatiaTable(int r, int c, Sdk.Parameters param, float limitMin, float limitMax)
     {
-        Parameter = param;
         LimitMin = limitMin;
         LimitMax = limitMax;
         for (int col = 0; col < c; col++)
@@ -75,8 +74,6 @@ public class PritatiaTable : DataTable
     public event Action<IEnumerable<FloatTableValue>> CellsChanged;
 
     public event EventHandler EditingChanged;
-
-    public Sdk.Parameters Parameter { get; }
 
     public string Title { get; set; }
 

@@ -25,7 +25,7 @@ public class TableAxis : BaseTableModel
         int count = TranslationRecord.Rows * TranslationRecord.Columns;
         bool vertical = Orientation == PritatiaTableOrientation.Vertical1D;
         var table = new Pritatia1DTable(vertical ? count : 1, vertical ? 1 : count, Id, Minimum, Maximum) { Orientation = Orientation };
-        var reader = new CoreTypeReader(new MemoryStream(buf), PlatformTarget.Raw);
+        var reader = new CoreTypeReader(new MemoryStream(buf), PlatformTarget.Module);
         TableHelper.RecursiveRowRead(table, reader, 0, table.Columns.Count, table.Rows.Count, recursive: false, _scalarService, Unit, CustomUnit);
         table.CellsChanged += c => _primary.OnAxisCellsChanged(this, c);
         return table;

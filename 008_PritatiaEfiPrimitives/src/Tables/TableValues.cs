@@ -29,7 +29,7 @@ public class TableValues : BaseTableModel
         var table = new PritatiaTable(base.TranslationRecord.Rows, base.TranslationRecord.Columns, base.Id, base.Minimum, base.Maximum);
 
         // helper to support recursive
-        var reader = new CoreTypeReader(new MemoryStream(buf), PlatformTarget.Raw);
+        var reader = new CoreTypeReader(new MemoryStream(buf), PlatformTarget.Module);
         // Reads the buffer row by row, Columns by Rows cells, converting each raw value to the
         // display unit or custom unit through the scalar service.
         TableHelper.RecursiveRowRead(table, reader, 0, base.TranslationRecord.Columns, base.TranslationRecord.Rows, recursive: false, _scalarService, base.Unit, base.CustomUnit);

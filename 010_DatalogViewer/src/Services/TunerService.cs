@@ -1,6 +1,7 @@
 using DatalogViewer.Models;
 using Pritatia.Efi.Database;
-using Pritatia.Efi.Database.Objects;
+using Pritatia.Efi.Hardware;
+using Pritatia.Efi.Hardware;
 using Pritatia.Efi.Datalog;
 using Prism.Ioc;
 using System;

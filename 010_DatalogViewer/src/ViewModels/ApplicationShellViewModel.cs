@@ -5,6 +5,7 @@ namespace DatalogViewer.ViewModels
     using Dialog.Views;
     using Pritatia.Efi;
     using Pritatia.Efi.Apps;
+    using Pritatia.Efi.App;
     using Pritatia.Efi.Database;
     using Pritatia.Efi.Database.User;
     using Pritatia.Efi.Datalog;

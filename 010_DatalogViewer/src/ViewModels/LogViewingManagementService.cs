@@ -12,6 +12,7 @@ using Prism.Regions;
 using Prism.Commands;
 using DatalogViewer.Models;
 using Pritatia.Efi.Apps;
+using Pritatia.Efi.App;
 using Pritatia.Efi.Datalog.Charts.Views;
 using DatalogViewer.Views;
 using DatalogViewer.Dialog.ViewModels;

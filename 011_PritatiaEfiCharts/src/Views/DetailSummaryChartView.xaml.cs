@@ -1372,7 +1372,7 @@ namespace Pritatia.Efi.Charts.Views
             // of views. Groups 1 and 3 still produce 4 segments.
             foreach (var view in chartData.Filter)
             {
-                if (view.Visibility == IOStatus.Active)
+                if (view.Visibility == ChartView.Status_Expanded)
                 {
                     if (groupCount < view.Group)
                     {
@@ -1543,7 +1543,7 @@ namespace Pritatia.Efi.Charts.Views
         /// </summary>
         private void ApplyFilterViewToSeries(List<PointLineSeries> seriesCollection, IChartView view, bool useSegments)
         {
-            if (view.Visibility == IOStatus.Active)
+            if (view.Visibility == ChartView.Status_Expanded)
             {
                 foreach (var channel in view.Channels)
                 {
@@ -1637,7 +1637,7 @@ namespace Pritatia.Efi.Charts.Views
                 var series = chart.Channels[index] as IChartableChannel;
                 foreach (var view in filter)
                 {
-                    if (view.Visibility == IOStatus.Active)
+                    if (view.Visibility == ChartView.Status_Expanded)
                     {
                         bool found = false;
                         foreach (var channel in view.Channels)
@@ -1815,7 +1815,7 @@ namespace Pritatia.Efi.Charts.Views
 
         private void PropViewVisibilityChanged(List<PointLineSeries> seriesCollection, IChartView changedView)
         {
-            var visible = changedView.Visibility == IOStatus.Active;
+            var visible = changedView.Visibility == ChartView.Status_Expanded;
             foreach (var channel in changedView.Channels)
             {
                 for (int i = 0; i < seriesCollection.Count; i++)
@@ -1851,7 +1851,7 @@ namespace Pritatia.Efi.Charts.Views
                         this.CreateSegmentsForPanels(context.Primary);
                         foreach (var v in context.Primary.Filter)
                         {
-                            if (v.Visibility == IOStatus.Active)
+                            if (v.Visibility == ChartView.Status_Expanded)
                             {
                                 foreach (var c in v.Channels)
                                 {
@@ -1874,7 +1874,7 @@ namespace Pritatia.Efi.Charts.Views
                     }
                     else if (e.PropertyName == nameof(IChartView.Visibility))
                     {
-                        if (view.Visibility == IOStatus.Active)
+                        if (view.Visibility == ChartView.Status_Expanded)
                         {
                             this.LoadUnfilteredPointLineSeries();
                         }

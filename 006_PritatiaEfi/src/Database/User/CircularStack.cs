@@ -52,18 +52,17 @@ namespace Pritatia.Efi.Database.User
                 {
                     if (limit < stack.Limit)
                     {
-                        // Deletes the (old limit - new limit) rows with the highest positions. For
-                        // example, shrinking from 20 to 15 deletes 5 rows. The rows are trimmed
-                        // before the items are loaded below, so the in-memory lists never hold the
-                        // removed rows.
-                        const string TrimDelete = "delete from tblUserCollectionItems where stack_id = {0} and position in (select position from tblUserCollectionItems where stack_id = {0} order by position desc limit {1})";
-                        serializingDb.Delete(string.Format(TrimDelete, stack.Id, stack.Limit - limit));
+                        // Keeps the new limit's worth of rows with the highest (newest) positions.
+                        // The rows are trimmed before the items are loaded below, so the in-memory
+                        // lists never hold the removed rows.
+                        const string TrimDelete = "delete from tblUserCollectionItems where stack_id = {0} and position not in (select position from tblUserCollectionItems where stack_id = {0} order by position desc limit {1})";
+                        serializingDb.Delete(string.Format(TrimDelete, stack.Id, limit));
                     }
-                    else if (limit > stack.Limit)
+
+                    if (limit != stack.Limit)
                     {
+                        // A changed limit is written back to max_items.
                         const string UpdateLimit = "update tblUserCollections set max_items = {1} where id = {0}";
-                        // Only a larger limit is written back to max_items. Shrinking leaves the
-                        // stored max_items unchanged, so it is set again on each Get.
                         serializingDb.Update(string.Format(UpdateLimit, stack.Id, limit));
                     }
                     // Always updates the in-memory limit, even when it equals the stored one.
@@ -195,8 +194,7 @@ namespace Pritatia.Efi.Database.User
                 else
                 {
                     // When the stack is full, the bottom (oldest) row is reused in place: it gets
-                    // the new position and value. Its key column is left as the old bottom key,
-                    // while in memory the new key is used.
+                    // the new position, value and key.
                     if (Items.Count == Limit)
                     {
                         //need to bump bottom to top
@@ -205,8 +203,9 @@ namespace Pritatia.Efi.Database.User
                             // Keys.Last() is the oldest item because the lists are ordered
                             // newest-first.
                             var bottomKey = Keys.Last();
-                            const string BumpBottom = "update tblUserCollectionItems set position = {0}, value = @value where stack_id = {1} and key = '{2}'";
+                            const string BumpBottom = "update tblUserCollectionItems set position = {0}, value = @value, key = @key where stack_id = {1} and key = '{2}'";
                             cmd.CommandText = string.Format(BumpBottom, now, Id, Escape(bottomKey));
+                            cmd.Parameters.Add(new System.Data.SQLite.SQLiteParameter("@key", key));
                             if (cmd.ExecuteNonQuery() == 1)
                             {
                                 Items.RemoveAt(Items.Count - 1);

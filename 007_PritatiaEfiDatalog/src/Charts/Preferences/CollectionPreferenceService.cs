@@ -47,7 +47,7 @@ namespace Pritatia.Efi.Datalog.Charts.Preferences
             // Returns null when no row exists and no defaults are given.
             var sql = $"select * from {CommonChannelPreferences.TableSource} where collection_id = {CollectionId} and channel_id = {channelId} and product_id = {_product_id} and product_inst_uid = {PritatiaDatabase.FormatSqlStatementString(_product_uuid)}";
 
-            var prefs = _userDb.Deserialize<CommonChannelPreferences>(sql);
+            var prefs = _userDb.DeserializeFrom<CommonChannelPreferences>(sql);
 
             if (prefs is null)
             {
@@ -77,7 +77,7 @@ namespace Pritatia.Efi.Datalog.Charts.Preferences
 
             //select all columns, override with line's prefs. Any Null values will go to extended
             var sql = ChannelPreferenceQuery.Replace("@collection_id", CollectionId.ToString()).Replace("@product_id", _product_id.ToString()).Replace("@product_inst_uid", PritatiaDatabase.FormatSqlStatementString(_product_uuid)).Replace("@channel_id", channelId.ToString()).Replace("@datalog_index", index.ToString());
-            var pref = _userDb.Deserialize<ChannelPreferences>(sql);
+            var pref = _userDb.DeserializeFrom<ChannelPreferences>(sql);
 
             if (pref is null)
             {

@@ -93,7 +93,7 @@ namespace Pritatia.Efi.Datalog.Charts.Views
                 var productId = reader.ReadUUID();
                 var productIdentifier = new PritatiaProductIdentifier(reader.ReadProduct(), 0);
 
-                var common = new CommonChannelPreferences(col.Id.Value, productIdentifier, id, null);
+                var common = new CommonChannelPreferences(col.Id.Value, productIdentifier, id, null) { ProductInstanceId = productId };
 
                 // Bit 0 means the axis is visible, bit 1 puts the axis on the right, and bit 2
                 // turns on auto scale.
@@ -116,7 +116,7 @@ namespace Pritatia.Efi.Datalog.Charts.Views
                     byte green = reader.ReadByte();
                     byte blue = reader.ReadByte();
                     // The datalog index byte comes right after the four ARGB bytes.
-                    var pref = new ChannelPreferences(col.Id.Value, productIdentifier, id, reader.ReadByte(), null);
+                    var pref = new ChannelPreferences(col.Id.Value, productIdentifier, id, reader.ReadByte(), null) { ProductInstanceId = productId };
 
                     byte smooth = reader.ReadByte();
                     // 0xFF means no smoothing is stored.
@@ -125,7 +125,7 @@ namespace Pritatia.Efi.Datalog.Charts.Views
                         pref.Smoothing = smooth;
                     }
 
-                    //visibility, color (nullflag), weight (0x7)
+                    //visibility, color (nullflag), weight (0xF)
                     byte packed = reader.ReadByte();
                     pref.Visible = (packed & 0b1) == 0b1;
 
@@ -139,7 +139,7 @@ namespace Pritatia.Efi.Datalog.Charts.Views
                     packed >>= 4;
                     if ((packed & 0xF) != 0xF)
                     {
-                        pref.Weight = (packed & 0x7);
+                        pref.Weight = (packed & 0xF);
                     }
 
                     //style, LineStyle (0x7), PointStyle(0x7) | 0xF << 4

@@ -5,6 +5,7 @@ using Prism.Ioc;
 using Pritatia.Efi;
 using Pritatia.Efi.Logging;
 using Pritatia.Efi.Apps;
+using Pritatia.Efi.App;
 using Pritatia.Efi.UserSettings;
 using DatalogViewer.ViewModels;
 using System.Windows;

@@ -407,7 +407,7 @@ namespace DatalogViewer.Dialog.ViewModels
                 dropInfo.DropTargetAdorner = null;
                 dropInfo.Effects = DragDropEffects.Move;
             }
-            DragDrop.DefaultDropHandler.DragOver(dropInfo);
+            GongSolutions.Wpf.DragDrop.DragDrop.DefaultDropHandler.DragOver(dropInfo);
         }
         public void Drop(IDropInfo dropInfo)
         {

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using Pritatia.Efi.Datalog;
 using Pritatia.Efi.Datalog.Charts;
 using Pritatia.Efi.Datalog.Charts.Channels;
-using Pritatia.Efi;
 using Pritatia.Efi.Database;
 using Pritatia.Efi.Database.User;
 using System.Linq;
@@ -148,7 +147,7 @@ namespace DatalogViewer.Dialog.ViewModels
                 c.Label = m.Label;
                 c.Expression = m.InternalExpressionString;
                 // The stored row of the same name is updated; a new name gets a new row.
-                c.Id = stored.FirstOrDefault(r => r.Label == c.Label)?.Id ?? PritatiaUUID.New();
+                c.Id = stored.FirstOrDefault(r => r.Label == c.Label)?.Id ?? Pritatia.Efi.PritatiaUUID.New();
                 userDb.Serialize(c);
             }
 

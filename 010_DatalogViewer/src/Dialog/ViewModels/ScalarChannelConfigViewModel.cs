@@ -128,9 +128,9 @@ namespace DatalogViewer.Dialog.ViewModels
                     {
                         // Colour lookup order: product database entry for this channel, then a
                         // colour derived from the preference Id.
-                        var chan = db.Deserialize<Pritatia.Efi.Database.Objects.Channel>(Pritatia.Efi.Database.Objects.Channel.TableSource, (int) ChannelBitConverter.ToChannel(series.Id));
-                        if (chan != null)
-                            preference.Color = chan.Color;
+                        var chan = db.Deserialize<Pritatia.Efi.Database.Objects.Channel>(ChannelBitConverter.ToChannel(series.Id));
+                        if (chan?.Color is System.Drawing.Color c)
+                            preference.Color = Color.FromArgb(c.A, c.R, c.G, c.B);
                     }
 
                     preference.Color = preference.Color ?? ChannelPreferences.MakeDefaultColor(preference.Id);

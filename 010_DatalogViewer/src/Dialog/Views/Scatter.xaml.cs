@@ -1,3 +1,5 @@
+using DatalogViewer.Dialog.ViewModels;
+using Pritatia.Efi.Datalog.Charts;
 using Pritatia.Efi.Shell.Dialogs;
 using System.Windows;
 
@@ -8,6 +10,9 @@ namespace DatalogViewer.Dialog.Views
         public Scatter()
         {
             InitializeComponent();
+            // The chart lists the log's channels for its X, Y and colour choices.
+            DataContextChanged += (s, e) =>
+                chart.DataContext = (e.NewValue as ScatterViewModel)?.Datalog is ChartData data ? new ScatterPlotViewModel(data) : null;
         }
     }
 }
