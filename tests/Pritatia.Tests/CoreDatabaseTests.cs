@@ -29,7 +29,6 @@ namespace Pritatia.Tests
         }
     }
 
-    [Collection("CoreDatabase")]
     public class CoreDatabaseTests
     {
         private static PritatiaUserDb UserDb => DatabaseProvider.GetProvider().GetDatabase<PritatiaUserDb>();

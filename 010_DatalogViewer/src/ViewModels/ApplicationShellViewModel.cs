@@ -657,6 +657,7 @@ namespace DatalogViewer.ViewModels
 
         private void LogViewingServiceOnSelectedLogUpdated(object sender, EventArgs e)
         {
+            RefreshToolBars();
             ChangeScatterPlot();
         }
 

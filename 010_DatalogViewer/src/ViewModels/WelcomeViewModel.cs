@@ -106,7 +106,7 @@ namespace DatalogViewer.ViewModels
             {
                 if (app.MainWindow.DataContext is ApplicationShellViewModel vm)
                 {
-                    var foundOnDisk = "Unknown";
+                    var foundOnDisk = log.LocalSource;
                     try
                     {
                         // ShowLogFile throws FileNotFoundException when the path does not exist,

@@ -229,13 +229,13 @@ namespace Pritatia.Efi.Datalog.Charts.Channels {
                         }
                         Dictionary<string, Channel<float>> usedChannels = new Dictionary<string, Channel<float>>();
                         foreach (string usedPlaceholder in usedPlaceholders) {
-                            int channelId = int.Parse(usedPlaceholder.Substring(usedPlaceholder.IndexOf('<') + 1, usedPlaceholder.IndexOf('>') - usedPlaceholder.IndexOf('<') - 1));
+                            uint channelId = uint.Parse(usedPlaceholder.Substring(usedPlaceholder.IndexOf('<') + 1, usedPlaceholder.IndexOf('>') - usedPlaceholder.IndexOf('<') - 1));
 
                             foreach (ScalarChannelSource source in Source.Log.Sources) {
                                 foreach (Channel<float> ch in source.Channels) {
                                     // If several sources have the same id, the last one found
                                     // wins.
-                                    if ((int)ch.Id == channelId) {
+                                    if (ch.Id == channelId) {
                                         usedChannels[usedPlaceholder] = ch;
                                     }
                                 }

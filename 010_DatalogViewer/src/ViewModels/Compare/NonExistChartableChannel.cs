@@ -14,11 +14,11 @@ namespace DatalogViewer.ViewModels.Compare
         public double CurrentSample { get; set; }
 
         /// <summary>
-        /// The chId argument is not stored, so Id always keeps its default of zero whatever channel
-        /// this stands in for.
+        /// Id is the channel this stands in for.
         /// </summary>
         public NonExistChartableChannel(uint chId, int index)
         {
+            Id = chId;
             Index = index;
         }
 
