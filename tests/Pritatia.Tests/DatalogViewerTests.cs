@@ -106,6 +106,8 @@ namespace Pritatia.Tests
         public void SettingsPagesCommitToTheSettingsAndAReopenShowsThem()
         {
             var settings = _container.Resolve<ISettings>();
+            var original = new ChartSettings(settings);
+            var originalToolbar = settings.Get("toolbrVis", true);
             _container.RegisterInstance<IChartSettings>(new ChartSettings(settings));
             var chart = new ChartSettingsViewModel(_container, null);
             var width = chart.Settings.CursorWidth + 1;
@@ -126,6 +128,9 @@ namespace Pritatia.Tests
             Assert.Equal(width, new ChartSettings(settings).CursorWidth);
             Assert.Equal(toolbar, new GlobalSettingsViewModel(_container, null).ToolbarVisible);
             Assert.False(reopened.Dirty);
+
+            original.Save(settings);
+            settings.Set("toolbrVis", originalToolbar);
         }
 
         [Fact]
@@ -193,11 +198,13 @@ namespace Pritatia.Tests
         public void TunerServiceNamesTheSourceByItsStoredInstanceElseByProduct()
         {
             var serial = (ulong)new Random().Next(1, int.MaxValue);
-            _userDb.Serialize(new UserProductInstance(Products.TerminatorX, serial, "Blue car"));
+            var instance = new UserProductInstance(Products.TerminatorX, serial, "Blue car");
+            _userDb.Serialize(instance);
             var svc = new TunerService(_container);
 
             Assert.Equal("Blue car", svc.ProductLookup(new LogSourceIdentifier(Products.TerminatorX, serial)).Name);
             Assert.Equal(Products.TerminatorX.ToString(), svc.ProductLookup(new LogSourceIdentifier(Products.TerminatorX, serial + 1)).Name);
+            _userDb.Delete(instance);
         }
     }
 }

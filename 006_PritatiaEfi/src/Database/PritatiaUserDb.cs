@@ -42,7 +42,7 @@ create table tblMasterCalibrations (uuid text primary key, name text, descriptio
     modified_timestamp integer, path_flags integer, path text, controller_config_id integer);
 create table tblMasterCalibrationSnapshots (id integer primary key autoincrement, calibration_uid text, parent integer, name text, description text, timestamp integer);
 create table tblMasterCalibrationCalibrations (master_uid text, calibration_uid text, controller_uid text, revision_id integer, calibration_revision_id integer);
-create table tblProductInstances (uuid text primary key, product_id integer, serial integer, name text, notes text);
+create table tblProductInstances (uuid text primary key, product_id integer, serial text, name text, notes text);
 create table tblTags (uuid text primary key, name text, color text);
 create table tblTagCalibration (uuid text primary key, tag_id text, mastersnapshot_id integer);
 create table tblUserCollections (id integer primary key autoincrement, key text, max_items integer);

@@ -1019,7 +1019,7 @@ namespace Pritatia.Efi.Charts.Views
                             var log = context.DataSet[index];
                             if (log != null)
                             {
-                                Channel<double> s = log.Channels.FirstOrDefault(
+                                Channel<float> s = log.Channels.FirstOrDefault(
                                         (object item) =>
                                             {
                                                 if (item is IChartableChannel series)
@@ -1031,7 +1031,7 @@ namespace Pritatia.Efi.Charts.Views
                                                 }
 
                                                 return false;
-                                            }) as Channel<double>;
+                                            }) as Channel<float>;
                                 if (s != null)
                                 {
                                     min = Math.Min(min, s.Statistics.Min);
@@ -1777,6 +1777,11 @@ namespace Pritatia.Efi.Charts.Views
             {
                 SeriesPoint[] points = this._detailChart.ViewXY.PointLineSeries[i].Points;
                 var scalarChannel = this._detailChart.ViewXY.PointLineSeries[i].Tag as ScalarChannel;
+                // Only the series of the log whose zero time changed are moved, as in UpdateBump.
+                if (scalarChannel.Index != changedChartData.Index)
+                {
+                    continue;
+                }
 
                 var datasetTimestamps = changedChartData.SourceTimeSeries[scalarChannel.Source.Id];
 

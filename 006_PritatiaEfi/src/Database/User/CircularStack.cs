@@ -162,13 +162,12 @@ namespace Pritatia.Efi.Database.User
 
         public void Push(object value, string key)
         {
-            // Position is a time value. Bumping by one when it equals the last position keeps
-            // ordering unique for two pushes in the same tick. It only checks equality, so a clock
-            // going backwards is not handled.
+            // Position is a time value. Moving it past the last position keeps ordering unique
+            // for any number of pushes in the same tick.
             var now = Time.Now;
             //inc to make sure there is no _lastPosition conflict
-            if (_lastPosition == now)
-                now++;
+            if (now <= _lastPosition)
+                now = _lastPosition + 1;
             using (var cmd = _serializingDb.Connection.CreateCommand())
             {
                 const string UpdateItem = "update tblUserCollectionItems set position = {0}, value = @value where stack_id = {1} and key = '{2}'";
