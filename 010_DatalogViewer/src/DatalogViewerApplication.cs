@@ -42,6 +42,8 @@ namespace DatalogViewer
             updater.Start();
             _appVersion = cApp.DefaultVersion;
             _applicationUpdater = updater;
+            // Applies the chart library's deployment key from the charts' configuration.
+            Pritatia.Efi.Charts.Charting.Initialize();
 
             base.OnStartup(e);
         }
