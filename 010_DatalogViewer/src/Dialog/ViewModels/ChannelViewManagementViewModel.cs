@@ -325,6 +325,7 @@ namespace DatalogViewer.Dialog.ViewModels
                 ViewTreeModelItem item = new ViewTreeModelItem();
                 item.Tag = coll;
                 item.Title = coll.Name;
+                TreeItemCollection.Add(item);
             }
         }                
         
