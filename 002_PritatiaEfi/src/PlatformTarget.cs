@@ -9,8 +9,6 @@ namespace Pritatia.Efi
         Module = 1,
         // Other names callers use for the same two byte orders (the module is big-endian).
         Little = Host,
-        LittleEndian = Host,
-        Raw = Host,
         None = Host,
         BigEndian = Module,
         ARM = Module,

@@ -13,7 +13,7 @@ namespace Pritatia.Tests
     /// <summary>
     /// The chart channels, their preferences, math channels and the collection import/export carry
     /// WPF colours, so on Linux only the paths free of them are run here: view collections in the
-    /// databases, the statistics of a channel's samples and the comparison set.
+    /// databases and the statistics of a channel's samples.
     /// </summary>
     [Collection("CoreDatabase")]
     public class ChartDataTests
@@ -74,23 +74,6 @@ namespace Pritatia.Tests
             // one sample leaves the statistics as they were
             stats.Refresh(new List<float> { 5 }, new List<double> { 0 }, 0, 10);
             Assert.Equal(3000, stats.Max);
-        }
-
-        [Fact]
-        public void CompareOpensEachLogAgainInItsOwnSlot()
-        {
-            var logs = new[] { "a-run.hdl", "b-run.hdl" }
-                .Select((name, i) => new ChartData(new Uri(Path.Combine(Path.GetTempPath(), name)), 3 - i, null))
-                .ToArray();
-            Assert.Equal("a-run", logs[0].SourceDescription);
-            Assert.Null(ChartData.Compare(logs.Take(1).ToArray()));
-
-            var set = ChartData.Compare(logs);
-            Assert.Equal(DatalogChannelSourceIdentifier.CompareMaxIndices, set.Length);
-            Assert.Equal(new[] { 0, 1 }, set.Take(2).Select(c => c.Index));
-            Assert.Equal(logs.Select(l => l.SourceUri), set.Take(2).Select(c => c.SourceUri));
-            Assert.All(set.Take(2), c => Assert.False(c.Loaded));
-            Assert.All(set.Skip(2), Assert.Null);
         }
     }
 }

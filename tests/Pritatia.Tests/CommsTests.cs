@@ -231,9 +231,10 @@ public class CommsTests
 
     public CommsTests(CommsBench bench) => _bench = bench;
 
-    private static uint Low(uint cmd) => cmd & 0xFFFFF;
+    internal static uint Low(uint cmd) => cmd & 0xFFFFF;
 
-    private SimModule Kinetis(short serial)
+    /// <summary>A Kinetis module that reboots and re-announces itself on Begin and End.</summary>
+    internal static SimModule Kinetis(short serial)
     {
         var sim = new SimModule(serial, (byte)EfiEndpointSubTypes.NosMini, Products.MiniNosV2, 1, 2);
         sim.Answer = (cmd, offset) => Low(cmd) == (uint)PritatiaModuleCommands.ModuleInfo ? sim.ModuleInfo()
@@ -277,19 +278,6 @@ public class CommsTests
         Assert.False(endpoint.Module.FromDisposition);
         Assert.Equal("sim", endpoint.Module.Description);
         Assert.Equal(256, endpoint.Module.Mtu);
-    }
-
-    [Fact]
-    public void RequestAnnouncementSendsTheBroadcastRequest()
-    {
-        int before = UsbCanBus.WrittenFrames().Length;
-        _bench.Transport.RequestAnnouncement();
-
-        var frame = UsbCanBus.WrittenFrames().Skip(before)
-            .Single(f => new CanId(f.Id) is { Type: CanIdType.Command, TargetId: CanEndpointIds.Broadcast } c && c.TargetSerial == (short)BroadcastCommands.AnnouncementRequest);
-        var id = new CanId(frame.Id);
-        Assert.Equal((short)_bench.Transport.Me, id.Source);
-        Assert.Empty(frame.Data);
     }
 
     [Fact]

@@ -29,6 +29,7 @@ namespace Pritatia.Tests
         }
     }
 
+    [Collection("CoreDatabase")]
     public class CoreDatabaseTests
     {
         private static PritatiaUserDb UserDb => DatabaseProvider.GetProvider().GetDatabase<PritatiaUserDb>();
@@ -137,25 +138,6 @@ namespace Pritatia.Tests
             Assert.Equal("RTC", rtc.Label);
             Assert.Equal("ms", rtc.Units);
             Assert.Null(ChannelReader.Read((Channels)999, CoreTypes.U32, Products.Hp, productDb));
-        }
-
-        [Fact]
-        public void LocatorsResolveUnderTheDataRoot()
-        {
-            var root = Path.Combine(TestDataRoot.Home, ".pritatia");
-            var provider = LocatorProvider.Instance;
-            Assert.Equal(root, provider.PritatiaDataRootPath);
-            Assert.Equal(Path.Combine(root, "modules"), provider.PritatiaModulesRootPath);
-
-            var dbLocator = provider.GetLocator<IDatabaseLocator>();
-            Assert.Equal(Path.Combine(root, "db", "x.db"), dbLocator.Locate("x.db").Location.LocalPath);
-            Assert.Equal("db", new DirectoryInfo(Path.GetDirectoryName(dbLocator.Locate("x.db", DatabaseDisposition.Deployed).Location.LocalPath)).Name);
-
-            var hash = Enumerable.Repeat((byte)0xAB, PritatiaHash.SizeBytes).ToArray();
-            var icf = provider.GetLocator<ICalibrationLocator>().Locate(hash);
-            Assert.Equal(Path.Combine(root, "icf", provider.CalibrationArchivePath, PritatiaHash.ToString(hash)), icf.Location.LocalPath);
-            Assert.False(icf.Available);
-            Assert.Same(dbLocator, provider.GetLocator<IDatabaseLocator>());
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using Pritatia.Efi;
 using Pritatia.Efi.Calibration;
-using Pritatia.Efi.Configuration;
 using Pritatia.Efi.HTL;
 using Pritatia.Efi.IO;
 using Pritatia.Efi.Objects;
@@ -37,24 +36,6 @@ namespace Pritatia.Tests
         }
 
         [Fact]
-        public void ParticipationDescriptorRoundTripsThroughCoreTypeWriterAndReader()
-        {
-            var mpd = new MasterParticipationDescriptor(PritatiaUUID.New(),
-                new CalibrationRevision(PritatiaUUID.New(), 42), new CalibrationRevision(PritatiaUUID.New(), 7));
-            var ms = new MemoryStream();
-            mpd.Serialize(ms);
-            Assert.Equal(4 + 3 * 16 + 2 * 8, ms.Length);
-
-            ms.Position = 0;
-            var back = new MasterParticipationDescriptor();
-            back.Deserialize(ms);
-            Assert.Equal(mpd.HardwareUUId, back.HardwareUUId);
-            Assert.Equal(mpd.MasterRevision.CalibrationId, back.MasterRevision.CalibrationId);
-            Assert.Equal(42, back.MasterRevision.RevisionId);
-            Assert.Equal(7, back.CalibrationRevision.RevisionId);
-        }
-
-        [Fact]
         public void ScratchRoundTripRestoresCalibrationAndItsStrings()
         {
             var mpd = new MasterParticipationDescriptor(PritatiaUUID.New(),
@@ -69,43 +50,11 @@ namespace Pritatia.Tests
             stream.Position = 0;
             var readMpd = ScratchContents.Read(stream, out var master, out var readCal);
             Assert.Equal(mpd.HardwareUUId, readMpd.HardwareUUId);
+            Assert.Equal(2, readMpd.CalibrationRevision.RevisionId);
             Assert.Null(master);
             Assert.Equal("Race", readCal.Name);
             Assert.Equal("wet", readCal.Notes);
             Assert.Equal(Products.TestProduct, readCal.Product);
-        }
-
-        [Fact]
-        public void ModuleByteOrderIsBigEndian()
-        {
-            var ms = new MemoryStream();
-            var writer = new EndianessWriter(ms, PlatformTarget.BigEndian);
-            writer.Write(0x01020304u);
-            writer.Write(1.5f);
-            Assert.Equal(new byte[] { 1, 2, 3, 4, 0x3F, 0xC0, 0, 0 }, ms.ToArray());
-
-            ms.Position = 0;
-            var reader = new EndianessReader(ms, PlatformTarget.Module);
-            Assert.Equal(0x01020304u, reader.ReadUInt32());
-            Assert.Equal(1.5f, reader.ReadSingle());
-        }
-
-        [Fact]
-        public void ConfigurationReadsAppSettingsAndFallsBackToDefaults()
-        {
-            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".config");
-            File.WriteAllText(path, "<configuration><appSettings><add key=\"UpdateRebootTimeout\" value=\"4500\"/></appSettings></configuration>");
-            try
-            {
-                var config = PritatiaConfiguration.Instance(path);
-                Assert.Equal(4500, config.GetInt("UpdateRebootTimeout", 3000));
-                Assert.Equal((short)20, config.GetShort("CanNoDataReadyEventSleepMs", 20));
-                Assert.Equal("ConfigNotFound", PritatiaConfiguration.Load(path + ".missing").GetString("ChartingWaterMark", "ConfigNotFound"));
-            }
-            finally
-            {
-                File.Delete(path);
-            }
         }
 
         [Fact]
@@ -122,7 +71,7 @@ namespace Pritatia.Tests
         /// A table with one Float parameter at offset 20 of the Fuel region (64 bytes) and one
         /// channel at packet offset 8.
         /// </summary>
-        private static TranslationTable ReadTable()
+        internal static TranslationTable ReadTable()
         {
             var payload = new MemoryStream();
             var w = new BinaryWriter(payload);

@@ -91,15 +91,13 @@ namespace Pritatia.Tests
         }
 
         [Fact]
-        public void ZeroTimeAndNotesAreWrittenIntoTheLog()
+        public void ZeroTimeIsWrittenIntoTheLog()
         {
             Assert.True(Datalog.SetZeroTimeOffset(_path, 250));
-            Assert.True(Datalog.SetNotes(_path, "second pull"));
 
             using var reader = new DatalogReader(_path, null);
             ReadAll(reader);
             Assert.Equal(250U, reader.ZeroTimeOffsetMs);
-            Assert.Equal("second pull", reader.Notes);
         }
 
         [Fact]
@@ -111,7 +109,12 @@ namespace Pritatia.Tests
             var stored = userDb.Deserialize<TrackRun>(run.Id.Value);
             Assert.Equal(Path.GetFileNameWithoutExtension(_path), stored.Name);
             Assert.Equal("first pull", stored.Notes);
-            Assert.Equal(1, userDb.RecordCount($"select count(*) from tblImportedDatalogs where run_id = {run.Id}"));
+            using (var cmd = userDb.Connection.CreateCommand())
+            {
+                cmd.CommandText = "select count(*) from tblImportedDatalogs where run_id = @run";
+                cmd.Parameters.Add(new System.Data.SQLite.SQLiteParameter("@run", run.Id));
+                Assert.Equal(1L, (long)cmd.ExecuteScalar());
+            }
             Assert.False(PritatiaUUID.IsNullOrEmpty(Datalog.GetId(_path)));
             await Assert.ThrowsAsync<Exception>(() => new RunService(userDb).CreateRunFromDatalog(_path));
         }

@@ -31,6 +31,7 @@ namespace Pritatia.Tests
     /// DatalogViewer's dialog and start logic, through the paths that touch no WPF type. The
     /// container holds what DatalogViewerApplication.RegisterTypes registers.
     /// </summary>
+    [Collection("CoreDatabase")]
     public class DatalogViewerTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), $"dlv-{Guid.NewGuid():N}");

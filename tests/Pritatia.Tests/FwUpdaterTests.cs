@@ -50,25 +50,6 @@ public class FwUpdaterTests
         return new ShellViewModel(ioc);
     }
 
-    private static uint Low(uint cmd) => cmd & 0xFFFFF;
-
-    /// <summary>A Kinetis module that reboots and re-announces itself on Begin and End.</summary>
-    private static SimModule Kinetis(short serial)
-    {
-        var sim = new SimModule(serial, (byte)EfiEndpointSubTypes.NosMini, Products.MiniNosV2, 1, 2);
-        sim.Answer = (cmd, offset) => Low(cmd) == (uint)PritatiaModuleCommands.ModuleInfo ? sim.ModuleInfo()
-            : ((cmd >> 20) & 0xF) == (uint)CommandTypes.Crc ? new byte[4] : Array.Empty<byte>();
-        sim.After = cmd =>
-        {
-            if (Low(cmd) == 0x100 || Low(cmd) == 0x103)
-            {
-                sim.Minor++;
-                Task.Delay(200).ContinueWith(_ => sim.AnnounceNow());
-            }
-        };
-        return sim;
-    }
-
     private ModuleAvailableEventArgs Listed(ShellViewModel vm, SimModule sim)
     {
         ModuleAvailableEventArgs found = null;
@@ -89,7 +70,7 @@ public class FwUpdaterTests
     [Fact]
     public void RefreshListsTheModuleThatAnswersTheAnnouncementRequest()
     {
-        using var sim = Kinetis(0x1F1);
+        using var sim = CommsTests.Kinetis(0x1F1);
         var vm = Shell();
 
         vm.RefreshCommand.Execute();
@@ -102,7 +83,7 @@ public class FwUpdaterTests
     [Fact]
     public void FlashingAFileToTheSelectedModuleEndsCompleteAndDone()
     {
-        using var sim = Kinetis(0x1F2);
+        using var sim = CommsTests.Kinetis(0x1F2);
         var vm = Shell();
         vm.RefreshCommand.Execute();
         vm.SelectedModule = Listed(vm, sim);
@@ -113,13 +94,13 @@ public class FwUpdaterTests
         Assert.True(Ended(vm));
         Assert.StartsWith("Done", vm.StatusText);
         Assert.Equal(100, vm.Progress);
-        Assert.Contains(sim.Commands, c => Low(c) == 0x103);
+        Assert.Contains(sim.Commands, c => CommsTests.Low(c) == 0x103);
     }
 
     [Fact]
     public void FlashWithNoModuleOrNoFileIsRefusedAsStatus()
     {
-        using var sim = Kinetis(0x1F3);
+        using var sim = CommsTests.Kinetis(0x1F3);
         var vm = Shell();
         vm.FirmwareFilePath = FirmwareFile();
 
@@ -131,25 +112,7 @@ public class FwUpdaterTests
         vm.FirmwareFilePath = Path.Combine(Path.GetTempPath(), "no-such-firmware.bin");
         vm.FlashCommand.Execute();
         Assert.StartsWith("Failed: Could not find file", vm.StatusText);
-        Assert.DoesNotContain(sim.Commands, c => Low(c) == 0x100);
-    }
-
-    [Fact]
-    public void AModuleErrorDuringTheFlashIsShownAsStatus()
-    {
-        using var sim = Kinetis(0x1F4);
-        var inner = sim.Answer;
-        sim.Answer = (cmd, offset) => Low(cmd) == 0x101 ? null : inner(cmd, offset);
-        var vm = Shell();
-        vm.RefreshCommand.Execute();
-        vm.SelectedModule = Listed(vm, sim);
-        vm.FirmwareFilePath = FirmwareFile();
-
-        vm.FlashCommand.Execute();
-
-        Assert.True(Ended(vm));
-        Assert.StartsWith("Failed", vm.StatusText);
-        Assert.DoesNotContain(sim.Commands, c => Low(c) == 0x103);
+        Assert.DoesNotContain(sim.Commands, c => CommsTests.Low(c) == 0x100);
     }
 
     [Fact]

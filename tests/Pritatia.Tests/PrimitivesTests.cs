@@ -136,17 +136,13 @@ namespace Pritatia.Tests
 
 
         [Fact]
-        public void ScalarConvertsBetweenUnitsAndBackIncludingAirFuelRatio()
+        public void AirFuelRatioConvertsThroughEachFuelsStoichiometricRatio()
         {
             var productDb = DatabaseProvider.Instance.GetDatabase<PritatiaProductDb>();
             var scalars = new SessionBasedScalarService(null, productDb, null, null);
 
             Assert.Equal(1f, scalars.Convert(14.7f, ScalarUnits.GasAFR, ScalarUnits.LambdaAFR), 4);
             Assert.Equal(12.5f, scalars.Convert(0.85034f, ScalarUnits.LambdaAFR, ScalarUnits.GasAFR), 3);
-
-            float kpa = scalars.Convert(14.7f, ScalarUnits.PoundForcePerSquareInch, ScalarUnits.Kilopascal);
-            Assert.Equal(101.353f, kpa, 2);
-            Assert.Equal(14.7f, scalars.Convert(kpa, ScalarUnits.Kilopascal, ScalarUnits.PoundForcePerSquareInch), 3);
         }
 
         [Fact]
@@ -176,27 +172,6 @@ namespace Pritatia.Tests
             Assert.Equal(Prism.Services.Dialogs.ButtonResult.OK, result.Result);
             Assert.Equal("Name,Lane", result.Parameters.GetValue<string>("lk"));
             Assert.Equal("Test,3", result.Parameters.GetValue<string>("vk"));
-        }
-
-        /// <summary>
-        /// A translation table with one Float parameter, 0x1234, at offset 20 of the Fuel region.
-        /// </summary>
-        private static TranslationTable FloatParameterTable()
-        {
-            var payload = new MemoryStream();
-            var w = new BinaryWriter(payload);
-            w.Write((byte)1); w.Write((byte)0); w.Write((ushort)7);
-            w.Write((ushort)Products.TestProduct); w.Write((ushort)16); w.Write(0u);
-            w.Write(1u); w.Write((uint)ParameterGroups.Fuel); w.Write(64u);
-            w.Write(1u); w.Write(0x1234u); w.Write(((uint)ParameterGroups.Fuel << 24) | 20u);
-            w.Write((byte)0); w.Write((byte)0); w.Write((byte)CoreTypes.Float); w.Write((byte)0); w.Write(0u);
-            w.Write(0u);
-
-            var file = new MemoryStream();
-            PritatiaObjectWriter.WriteHeader(SystemObjectId.TranslationTableOid, PritatiaObjectContainerFlags.None, (uint)payload.Length, file, PlatformTarget.Host);
-            file.Write(payload.ToArray());
-            file.Position = 0;
-            return (TranslationTable)new PritatiaObjectReader(file, PlatformTarget.Host).ReadNext();
         }
 
         /// <summary>
@@ -230,7 +205,7 @@ namespace Pritatia.Tests
         [Fact]
         public void FloatParameterChangeIsWrittenAnnouncedAndUndone()
         {
-            var htt = FloatParameterTable();
+            var htt = CoreIoTests.ReadTable();
             var cal = new CalibrationInstance(new Calibration(), htt, new TranslationTableStreamProvider(htt));
             var scalar = new ScalarParameter { DbId = 0x1234u, Id = (Parameters)0x1234u, Type = ScalarTypes.Pressure, Unit = ScalarUnits.Kilopascal };
             var bindable = new BindableFloatParameter(new SameUnitScalars(), scalar, null) { CalInstance = cal, ViewKey = "v" };

@@ -77,11 +77,11 @@ namespace DatalogViewer.Models
                 ChannelClasses chClass = ChannelBitConverter.ToChannelClass(srcId);
                 Pritatia.Efi.Sdk.Channels channel = ChannelBitConverter.ToChannel(srcId);
 
-                if (chClass == ChannelClasses.IO)
+                if (chClass == ChannelClasses.IoChannel)
                 {
                     label = "IO ";
                 }
-                else if (chClass == ChannelClasses.Extended)
+                else if (chClass == ChannelClasses.ExtendedChannel)
                 {
                     label = "Ext ";
                 }
@@ -93,7 +93,7 @@ namespace DatalogViewer.Models
                 else
                 {
                     PritatiaProductDb productDB = this._parent._iocContainer.Resolve<PritatiaProductDb>();
-                    Pritatia.Efi.Database.Objects.Channel info = Pritatia.Efi.Database.IO.ChannelReader.Read(channel, CoreTypes.Float, Products.NoProduct, productDB);
+                    Pritatia.Efi.Database.Objects.Channel info = Pritatia.Efi.Database.IO.ChannelReader.Read(channel, CoreTypes.Any, Products.Any, productDB);
 
                     if (info != null)
                     {

@@ -47,7 +47,7 @@ namespace DatalogViewer.ViewModels
                     PritatiaProductDb productDb = container.Resolve<PritatiaProductDb>();
                     // A channel the primary log lacks gets a placeholder built from the product's
                     // channel definition, so the view keeps its saved layout.
-                    var channelDb = ChannelReader.Read(ChannelBitConverter.ToChannel(chartChannel.Id), CoreTypes.Float, chartChannel.Product, productDb);
+                    var channelDb = ChannelReader.Read(ChannelBitConverter.ToChannel(chartChannel.Id), CoreTypes.DATALOG, chartChannel.Product, productDb);
                     var source = new ScalarChannelSource(new DatalogChannelSourceIdentifier(chartChannel.Product), log.Primary);
                     // The placeholder is bound to the primary log's data as its source.
                     ChartableChannels.Add(new AbsentScalarChannel(source, chartChannel.Id, 0, channelDb, colPreferences));
