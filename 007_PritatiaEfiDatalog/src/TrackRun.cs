@@ -25,8 +25,6 @@ namespace Pritatia.Efi.Datalog
         public string Path { get; set; }
         [DbFieldName("notes")]
         public string Notes { get; set; }
-
-        public override string ToString() => $"Run:{Id}:{Name}";
     }
 
     /// <summary>
@@ -51,7 +49,5 @@ namespace Pritatia.Efi.Datalog
         public long RunId { get; set; }
         [DbFieldName("source_uid")]
         public PritatiaUUID SourceId { get; set; }
-
-        public override string ToString() => $"ImpLog:{Id}:{RunId}";
     }
 }

@@ -33,9 +33,7 @@ namespace Pritatia.Efi.Resources
 
         public override Stream Open()
         {
-            return ReadOnly
-                ? new FileStream(FilePath, FileMode.Open, FileAccess.Read, FileShare.Read)
-                : new FileStream(FilePath, FileMode.Open, FileAccess.ReadWrite, FileShare.Read);
+            return new FileStream(FilePath, FileMode.Open, ReadOnly ? FileAccess.Read : FileAccess.ReadWrite, FileShare.Read);
         }
 
         public override Stream Create()

@@ -15,8 +15,6 @@ namespace Prism.Ioc
 
         IContainerRegistry RegisterInstance<T>(T instance) => RegisterInstance(typeof(T), instance);
         IContainerRegistry Register<TFrom, TTo>() where TTo : TFrom => Register(typeof(TFrom), typeof(TTo));
-        IContainerRegistry RegisterSingleton<TFrom, TTo>() where TTo : TFrom => RegisterSingleton(typeof(TFrom), typeof(TTo));
-        IContainerRegistry RegisterSingleton<T>() => RegisterSingleton(typeof(T), typeof(T));
         bool IsRegistered<T>() => IsRegistered(typeof(T));
 
         /// <summary>Registers the view under the dialog name (default: the view's type name) and its view model

@@ -223,7 +223,6 @@ static void free_log(hdl_log *l) {
 }
 
 /* ---- API ---- */
-void *hdl_api_version(uint8_t *major, uint8_t *minor, uint16_t *build) { *major = 1; *minor = 0; *build = 0; return NULL; }
 uint32_t hdl_get_errno(void) { return hdl_errno; }
 
 /* Encoding creates a new log; Annotating opens one for editing; Decoding only reads. */
@@ -340,8 +339,6 @@ static int write_at(hdl_log *l, uint64_t ms, uint16_t id, const uint8_t *buf, ui
 int hdl_write(hdl_log *l, uint16_t id, const uint8_t *buf, uint32_t len) { return write_at(l, now_ms() - l->date, id, buf, len); }
 /* stamped ms_offset after the latest record */
 int hdl_write_user_stamped(hdl_log *l, uint16_t ms_offset, uint16_t id, const uint8_t *buf, uint32_t len) { return write_at(l, last_ms(l) + ms_offset, id, buf, len); }
-/* stamped with the latest record's time */
-int hdl_write_time_append(hdl_log *l, uint16_t id, const uint8_t *buf, uint32_t len) { return write_at(l, last_ms(l), id, buf, len); }
 
 void *hdl_add_record_type(hdl_log *l, uint16_t id, uint16_t length, uint32_t flags) {
     if (!l->writable || find_record(l, id)) { fail(l->writable ? E_INVALID_ARG : E_STATE); return NULL; }
@@ -355,7 +352,6 @@ int hdl_add_record_encoding(hdl_record *r, uint32_t encoding) { r->encoding = en
 int hdl_add_record_source(hdl_record *r, uint32_t product, uint64_t serial, uint32_t version, uint16_t htt) {
     r->product = product; r->serial = serial; r->version = version; r->htt = htt; return 0;
 }
-int hdl_add_record_source_as_uuid(hdl_record *r, const uint8_t *uuid) { memcpy(r->uuid, uuid, 16); return 0; }
 void *hdl_add_channel(hdl_record *r, uint32_t id, uint32_t size, uint8_t type, uint32_t flags) {
     hdl_channel *c = calloc(1, sizeof *c);
     c->id = id; c->size = size; c->type = type; c->flags = flags;
@@ -404,10 +400,6 @@ int hdl_truncate_end(hdl_log *l, uint64_t end) {
     drop_range(l, end + 1, UINT64_MAX);
     l->end = end; return 0;
 }
-int hdl_cut(hdl_log *l, uint64_t start, uint64_t end) {
-    if (!l->writable || end < start) return fail(l->writable ? E_INVALID_ARG : E_STATE);
-    drop_range(l, start, end); return 0;
-}
 int hdl_set_zerotime_offset(hdl_log *l, uint32_t offset) { if (!l->writable) return fail(E_STATE); l->zero = offset; return 0; }
 
 /* the stored start/end marks; a truncated log gives its data span and HdlUnexpectedEof */
@@ -415,10 +407,4 @@ int hdl_get_duration(hdl_log *l, uint64_t *start, uint64_t *end) {
     if (!l->truncated) { *start = l->start; *end = l->end; return 0; }
     if (!data_span(l, start, end)) *start = *end = 0;
     return fail(E_EOF);
-}
-/* marks a truncated log whole again, with marks from the data read */
-int hdl_correct_eof(hdl_log *l) {
-    if (!l->writable) return fail(E_STATE);
-    if (l->truncated && !data_span(l, &l->start, &l->end)) l->start = l->end = 0;
-    l->truncated = 0; return 0;
 }

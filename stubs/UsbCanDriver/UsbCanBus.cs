@@ -1,6 +1,6 @@
 // Stand-in for the CAN bus behind the USB-CAN adapter: an in-memory bus. Frames the driver writes
-// are kept in Written (and handed to FrameWritten, so a test or run can play the other nodes);
-// frames put in with Queue are what the driver reads back, in order.
+// are handed to FrameWritten, so a test or run can play the other nodes; frames put in with Queue
+// are what the driver reads back, in order.
 using System;
 using System.Collections.Generic;
 
@@ -19,16 +19,14 @@ namespace Pritatia.Efi.UsbCan
         private static readonly object _lock = new();
         private static readonly Queue<Frame> _rx = new();
 
-        public static List<Frame> Written { get; } = new();
-
         /// <summary>Raised on the writer's thread for every frame the driver sends.</summary>
         public static event Action<Frame> FrameWritten;
 
-        public static void Queue(uint id, byte[] data, bool extended = true, bool remoteRequest = false)
+        public static void Queue(uint id, byte[] data, bool extended = true)
         {
             lock (_lock)
             {
-                _rx.Enqueue(new Frame { Id = id, Extended = extended, RemoteRequest = remoteRequest, Data = (byte[])data.Clone() });
+                _rx.Enqueue(new Frame { Id = id, Extended = extended, Data = (byte[])data.Clone() });
             }
         }
 
@@ -40,22 +38,6 @@ namespace Pritatia.Efi.UsbCan
             }
         }
 
-        internal static void Send(Frame frame)
-        {
-            lock (_lock)
-            {
-                Written.Add(frame);
-            }
-            FrameWritten?.Invoke(frame);
-        }
-
-        /// <summary>Copies the frames written so far.</summary>
-        public static Frame[] WrittenFrames()
-        {
-            lock (_lock)
-            {
-                return Written.ToArray();
-            }
-        }
+        internal static void Send(Frame frame) => FrameWritten?.Invoke(frame);
     }
 }

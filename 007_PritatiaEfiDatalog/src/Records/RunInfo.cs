@@ -14,10 +14,10 @@ namespace Pritatia.Efi.Datalog.Records
         /// Empty until the log has been imported as a run.
         /// </summary>
         public PritatiaUUID LogId { get; set; }
-        public int RunType { get; set; }
-        public RunInfoFlags Flags { get; set; }
-        public PritatiaUUID DriverUuid { get; set; }
-        public PritatiaUUID LaneUuid { get; set; }
+        public int RunType { get; }
+        public RunInfoFlags Flags { get; }
+        public PritatiaUUID DriverUuid { get; }
+        public PritatiaUUID LaneUuid { get; }
 
         public RunInfo(byte[] record)
         {

@@ -64,10 +64,12 @@ namespace Pritatia.Efi.Primitives.Extensions
         /// </summary>
         public static T FindParent<T>(this DependencyObject child) where T : DependencyObject
         {
-            var parent = child == null ? null : (child is Visual ? VisualTreeHelper.GetParent(child) : null) ?? LogicalTreeHelper.GetParent(child);
+            static DependencyObject Up(DependencyObject d) => (d is Visual ? VisualTreeHelper.GetParent(d) : null) ?? LogicalTreeHelper.GetParent(d);
+
+            var parent = child == null ? null : Up(child);
             while (parent != null && parent is not T)
             {
-                parent = (parent is Visual ? VisualTreeHelper.GetParent(parent) : null) ?? LogicalTreeHelper.GetParent(parent);
+                parent = Up(parent);
             }
 
             return parent as T;

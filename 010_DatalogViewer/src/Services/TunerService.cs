@@ -1,7 +1,6 @@
 using DatalogViewer.Models;
 using Pritatia.Efi.Database;
 using Pritatia.Efi.Hardware;
-using Pritatia.Efi.Hardware;
 using Pritatia.Efi.Datalog;
 using Prism.Ioc;
 using System;

@@ -123,7 +123,8 @@ namespace FwUpdater.ViewModels
                 Progress = 0;
                 StatusText = "Flashing ...";
                 // Refused at once (throws) for a missing file, no endpoint for the module, or an update already running.
-                await _endpointProvider.FirmwareUpdateSimple(module, File.OpenRead(FirmwareFilePath ?? ""));
+                using var image = File.OpenRead(FirmwareFilePath ?? "");
+                await _endpointProvider.FirmwareUpdateSimple(module, image);
                 StatusText = module.RequiresKeyCycleAfterUpdate ? "Done: cycle the key to start the new firmware" : "Done";
             }
             catch (Exception ex)

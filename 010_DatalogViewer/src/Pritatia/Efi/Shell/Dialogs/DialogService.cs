@@ -41,7 +41,7 @@ namespace Pritatia.Efi.Shell.Dialogs
         {
             var view = (IDialogView)Activator.CreateInstance(_mappings[viewModel.GetType()]);
             view.DataContext = viewModel;
-            if (_owner != null && !ReferenceEquals(_owner, view) && _owner.IsLoaded)
+            if (_owner != null && _owner.IsLoaded)
             {
                 view.Owner = _owner;
             }
