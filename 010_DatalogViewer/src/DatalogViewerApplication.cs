@@ -29,6 +29,7 @@ namespace DatalogViewer
     {
         private IApplicationInstaller _applicationUpdater;
         private IPritatiaLogger _logger;
+        private NlogLoggerProvider _logProvider;
         private Version _appVersion;
 
         public IPritatiaLogger Logger => _logger ??= PritatiaLogger.GetLogger("dlgv");
@@ -37,6 +38,8 @@ namespace DatalogViewer
 
         protected override void OnStartup(StartupEventArgs e)
         {
+            // Gives the log a file under ~/.pritatia/logs, where the feedback report collects it.
+            _logProvider = new NlogLoggerProvider("dlgvwr.txt");
             var cApp = new AppInformation(GetType().Assembly);
             var updater = new ClowdSquirrelAppUpdater("https://update.stuff", cApp, Logger);
             updater.Start();

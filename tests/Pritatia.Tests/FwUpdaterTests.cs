@@ -88,11 +88,14 @@ public class FwUpdaterTests
         vm.RefreshCommand.Execute();
         vm.SelectedModule = Listed(vm, sim);
         vm.FirmwareFilePath = FirmwareFile();
+        var statuses = new List<string>();
+        vm.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(vm.StatusText)) lock (statuses) statuses.Add(vm.StatusText); };
 
         vm.FlashCommand.Execute();
 
         Assert.True(Ended(vm));
         Assert.StartsWith("Done", vm.StatusText);
+        lock (statuses) Assert.DoesNotContain(statuses, string.IsNullOrEmpty);
         Assert.Equal(100, vm.Progress);
         Assert.Contains(sim.Commands, c => CommsTests.Low(c) == 0x103);
     }

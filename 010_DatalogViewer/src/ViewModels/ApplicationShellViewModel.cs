@@ -533,9 +533,8 @@ namespace DatalogViewer.ViewModels
                     // copy the log here first
                     using (var sourceStream = new FileStream(vm.Primary.SourceUri.LocalPath, FileMode.Open, FileAccess.Read))
                     {
-                        // CreateNew throws if the target file already exists. That exception is
-                        // not caught here and escapes this async void method.
-                        using (FileStream destinationStream = new FileStream(withExtension, FileMode.CreateNew, FileAccess.Write))
+                        // The save dialog has already asked whether to replace an existing file.
+                        using (FileStream destinationStream = new FileStream(withExtension, FileMode.Create, FileAccess.Write))
                         {
                             sourceStream.CopyTo(destinationStream);
                             destinationStream.Close();

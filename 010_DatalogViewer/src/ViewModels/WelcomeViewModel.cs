@@ -86,12 +86,12 @@ namespace DatalogViewer.ViewModels
         public ObservableCollection<RecentLogItem> Recent { get; set; }
         public ICommand RemoveRecentItemCommand { get; }
         /// <summary>
-        /// Removes the item from the on-screen list only. The stored stack still holds it, so it
-        /// comes back on the next start.
+        /// Removes the item from the on-screen list and from the stored stack.
         /// </summary>
         private void DoRemoveRecentItem(RecentLogItem log)
         {
             Recent.Remove(log);
+            CircularStack.Get(_iocContainer.Resolve<PritatiaUserDb>(), "wlcm")?.Remove(log.ToString(true));
         }
 
         public ICommand OpenRecentLogCommand { get; }

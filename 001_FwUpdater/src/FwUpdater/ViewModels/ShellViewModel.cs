@@ -109,7 +109,8 @@ namespace FwUpdater.ViewModels
             _dispatcher.Invoke(() =>
             {
                 Progress = percent;
-                StatusText = taskDescription;
+                if (!string.IsNullOrEmpty(taskDescription))
+                    StatusText = taskDescription;
             });
         }
 
