@@ -136,6 +136,23 @@ namespace Pritatia.Tests
 
 
         [Fact]
+        public void VerticalAxisEditKeepsRowZeroLowestAndLooksUpOverIt()
+        {
+            var yAxis = new Pritatia1DTable(3, 1, Parameters.NONE, 0, 200) { Orientation = PritatiaTableOrientation.Vertical1D };
+            for (int r = 0; r < 3; r++)
+            {
+                yAxis.SetValue(r, 0, 20 + 40 * r, false);
+            }
+
+            yAxis[1, 0].Value = 70;
+
+            Assert.Equal(new float[] { 20, 70, 100 }, yAxis.GetValues().Select(v => v.Value).ToArray());
+            var xAxis = Table(1, 3, 0, 10000, 1000, 2000, 3000);
+            var map = Table(3, 3, 0, 100, 0, 0, 0, 24, 24, 26, 28, 29, 30);
+            Assert.Equal(26.5f, TableInterpolator.Lookup2DValue(map, xAxis, yAxis, 3, 3, 3, 3, 2500, 80), 3);
+        }
+
+        [Fact]
         public void AirFuelRatioConvertsThroughEachFuelsStoichiometricRatio()
         {
             var productDb = DatabaseProvider.Instance.GetDatabase<PritatiaProductDb>();

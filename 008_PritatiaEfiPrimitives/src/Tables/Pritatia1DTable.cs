@@ -130,11 +130,11 @@ public class Pritatia1DTable : PritatiaTable
     public List<FloatTableValue> GetValues()
     {
         List<FloatTableValue> tableValues;
-        // A vertical table is read bottom row first, so index 0 is always the lowest row.
+        // A vertical table is read from row 0, the lowest breakpoint, as it is loaded and looked up.
         if (Orientation == PritatiaTableOrientation.Vertical1D)
         {
             tableValues = new List<FloatTableValue>();
-            for (int i = Rows.Count - 1; i >= 0; --i)
+            for (int i = 0; i < Rows.Count; ++i)
             {
                 if (Rows[i].ItemArray[0] is FloatTableValue element)
                 {

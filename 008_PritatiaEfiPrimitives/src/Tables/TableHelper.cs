@@ -76,6 +76,7 @@ internal static class TableHelper
 
     /// <summary>
     /// Takes over the compared values of a table (all cells, or the selected ones) in one bulk edit.
+    /// With axes, each cell takes the compared map as it reads at the current breakpoints.
     /// </summary>
     public static void TransferCompareToCurrent(PritatiaTable table, PritatiaTable xAxis, PritatiaTable yAxis, bool selectedOnly, ComparisonViewMode mode, TableCompareModes compareMode)
     {
@@ -90,7 +91,9 @@ internal static class TableHelper
         {
             foreach (var cell in cells)
             {
-                cell.Value = cell.CompareValue;
+                cell.Value = xAxis == null ? cell.CompareValue
+                    : yAxis == null ? TableInterpolator.Lookup1DValueCompare(table, xAxis, xAxis.Columns.Count, xAxis[0, cell.Column].Value, mode)
+                    : TableInterpolator.Lookup2DValueCompare(table, xAxis, yAxis, xAxis.Columns.Count, xAxis.Columns.Count, yAxis.Rows.Count, yAxis.Rows.Count, xAxis[0, cell.Column].Value, yAxis[cell.Row, 0].Value, mode);
             }
         }
         finally

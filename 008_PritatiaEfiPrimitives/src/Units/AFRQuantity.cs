@@ -75,7 +75,8 @@ namespace Pritatia.Efi.Primitives.Units
         System.Enum IQuantity.Unit => Unit;
 
         /// <inheritdoc />
-        public bool Equals(IQuantity other, IQuantity tolerance) => throw new System.NotImplementedException();
+        public bool Equals(IQuantity other, IQuantity tolerance)
+            => other is AFRQuantity o && tolerance is AFRQuantity t && Math.Abs((double)Value - o.As(Unit)) <= t.As(Unit);
 
         /// <inheritdoc />
         public double As(System.Enum unit)
