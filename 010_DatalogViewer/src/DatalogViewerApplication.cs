@@ -29,7 +29,6 @@ namespace DatalogViewer
     {
         private IApplicationInstaller _applicationUpdater;
         private IPritatiaLogger _logger;
-        private NlogLoggerProvider _logProvider;
         private Version _appVersion;
 
         public IPritatiaLogger Logger => _logger ??= PritatiaLogger.GetLogger("dlgv");
@@ -38,8 +37,9 @@ namespace DatalogViewer
 
         protected override void OnStartup(StartupEventArgs e)
         {
-            // Gives the log a file under ~/.pritatia/logs, where the feedback report collects it.
-            _logProvider = new NlogLoggerProvider("dlgvwr.txt");
+            // Sets NLog's configuration: the log gets a file under ~/.pritatia/logs, where the
+            // feedback report collects it. PritatiaLogger.Destroy flushes it at exit.
+            new NlogLoggerProvider("dlgvwr.txt");
             var cApp = new AppInformation(GetType().Assembly);
             var updater = new ClowdSquirrelAppUpdater("https://update.stuff", cApp, Logger);
             updater.Start();

@@ -91,7 +91,10 @@ namespace DatalogViewer.ViewModels
         private void DoRemoveRecentItem(RecentLogItem log)
         {
             Recent.Remove(log);
-            CircularStack.Get(_iocContainer.Resolve<PritatiaUserDb>(), "wlcm")?.Remove(log.ToString(true));
+            CircularStack stack = CircularStack.Get(_iocContainer.Resolve<PritatiaUserDb>(), "wlcm");
+            // The stack stores entries in their ToString(true) form, so the same
+            // form has to be used here to match the pushed entry.
+            stack?.Remove(log.ToString(true));
         }
 
         public ICommand OpenRecentLogCommand { get; }
@@ -133,11 +136,7 @@ namespace DatalogViewer.ViewModels
                         // successful open never removes anything.
                         if (remove)
                         {
-                            Recent.Remove(log);
-                            CircularStack stack = CircularStack.Get(_iocContainer.Resolve<PritatiaUserDb>(), "wlcm");
-                            // The stack stores entries in their ToString(true) form, so the same
-                            // form has to be used here to match the pushed entry.
-                            stack?.Remove(log.ToString(true));
+                            DoRemoveRecentItem(log);
                         }
                     }
                 }
