@@ -324,6 +324,10 @@ namespace Pritatia.Efi.Calibration
             if (MasterCalibration != null)
             {
                 var cc = MasterCalibration.ControllerCalibrations.FirstOrDefault(c => c.CalibrationRevision == rev);
+                if (cc == null)
+                {
+                    return null;
+                }
                 var controller = cc.Controller;
                 // Controllers are matched by product and serial, so the lookup depends on that
                 // pair being unique.
