@@ -327,9 +327,9 @@ namespace Pritatia.Efi
                     case ReleaseType.Release:
                         return true;
                     case ReleaseType.Alpha:
-                        return rhs.Release != ReleaseType.Unknown && rhs.Release != ReleaseType.Beta;
+                        return rhs.Release == ReleaseType.Development;
                     case ReleaseType.Beta:
-                        return rhs.Release != ReleaseType.Unknown;
+                        return rhs.Release == ReleaseType.Alpha || rhs.Release == ReleaseType.Development;
                 }
             }
             return false;
