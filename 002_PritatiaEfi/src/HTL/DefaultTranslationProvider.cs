@@ -39,6 +39,19 @@ namespace Pritatia.Efi.HTL
         /// </summary>
         protected TranslationTable ForNowSingleCached { get; set; }
 
+        private T ReleaseLockOnError<T>(Func<T> action)
+        {
+            try
+            {
+                return action();
+            }
+            catch
+            {
+                System.Threading.Monitor.Exit(_lock);
+                throw;
+            }
+        }
+
         public TranslationTable Locate(Products product, Version httVersion, bool throwExceptionIfNotFound = false)
         {
             PritatiaSystemObject res = null;
@@ -57,10 +70,10 @@ namespace Pritatia.Efi.HTL
                     return cached;
                 }
             }
-            var resource = _resourceLocator.Locate(ResourceType.Htt, product, httVersion);
+            var resource = ReleaseLockOnError(() => _resourceLocator.Locate(ResourceType.Htt, product, httVersion));
             if(resource.Available)
             {
-                using (var str = resource.Open())
+                using (var str = ReleaseLockOnError(() => resource.Open()))
                 {
                     try
                     {
