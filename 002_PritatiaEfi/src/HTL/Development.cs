@@ -126,6 +126,7 @@ namespace Pritatia.Efi.HTL
             // An existing file is left as is, since the same hash means the same content.
             if (!File.Exists(httPath))
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(httPath)!);
                 using (var httStr = new FileStream(httPath, System.IO.FileMode.Create, FileAccess.ReadWrite) )
                 {
                     ms.Position = 0;
