@@ -30,7 +30,7 @@ namespace Pritatia.Efi.HTL.Sessions
             // Sized to hold the 8-byte ChannelStreamHeader.
             _internalChannelHeaderBuffer = new byte[8];
             // Large enough for the biggest value type; record sizes other than HeaderSize are
-            // skipped before this buffer is filled.
+            // skipped by reading through this buffer in chunks.
             _internalBuffer = new byte[PritatiaBitConverter.MaxTypeByteSize];
             _channelSource = channelStream;
         }
@@ -124,14 +124,22 @@ namespace Pritatia.Efi.HTL.Sessions
                 Sdk.Channels channel = ChannelBitConverter.ToChannel(BitConverter.ToUInt32(_internalChannelHeaderBuffer, ChannelStreamHeader.ChannelIdOffset));
                 int channelDataSize = BitConverter.ToInt32(_internalChannelHeaderBuffer, ChannelStreamHeader.LengthOffset);
                 // Only 8-byte records are handled: a float plus a uint32 status, or one 64-bit
-                // clock value. Other records are not read past, so the stream loses alignment
-                // after one.
+                // clock value. Other records are read past and discarded, so the stream stays
+                // aligned.
                 if (channelDataSize != ChannelStreamHeader.HeaderSize)
                 {
                     if (!_warnedOfNotSupported)
                     {
                         PritatiaLogger.InternalLogger.Warning("Not supporting non float channels right now:" + channelDataSize + " for " + channel);
                         _warnedOfNotSupported = true;
+                    }
+                    int remaining = channelDataSize;
+                    fGood = true;
+                    while (fGood && remaining > 0)
+                    {
+                        int chunk = Math.Min(remaining, _internalBuffer.Length);
+                        fGood = ReadAll(_internalBuffer, 0, chunk);
+                        remaining -= chunk;
                     }
                 } else if (ReadAll(_internalBuffer, 0, channelDataSize))
                 {
