@@ -105,9 +105,9 @@ namespace Pritatia.Efi.IO
                 c = row;
             }
             long address = parameterInfo.Location + r * parameterInfo.Columns * elementSize + c * elementSize;
-            // The bound is checked on the product (r + 1) * (c + 1) against Elements, after the
+            // The bound is checked on the linear index r * Columns + c against Elements, after the
             // address has been computed; a throw here means nothing is read or written.
-            if ((r + 1L) * (c + 1L) > parameterInfo.Elements)
+            if (r * parameterInfo.Columns + c + 1L > parameterInfo.Elements)
             {
                 throw new PritatiaSystemException(Errors.SysInvalidData, $"Out of bounds: req:[{r}][{c}] htl:{parameterInfo}");
             }
@@ -359,7 +359,7 @@ namespace Pritatia.Efi.IO
                     Write(parameterId, (uint)value, Convert.ToUInt32(oldValue), viewKey, row, col);
                     return;
                 case 8:
-                    Write(parameterId, (float)value, Convert.ToUInt64(oldValue), viewKey, row, col);
+                    Write(parameterId, (ulong)value, Convert.ToUInt64(oldValue), viewKey, row, col);
                     return;
             }
             throw new ArgumentException($"Invalid size {size} for {parameterId} of type {record.Type}");
@@ -399,19 +399,22 @@ namespace Pritatia.Efi.IO
         public void WriteTable(TableChangedArguments<float> segmentArgs)
         {
             var descriptor = _icfAccessDescriptors[segmentArgs.Record.Group];
-            foreach (var segment in segmentArgs.Segments)
+            lock (_blockWriteBufferLock)
             {
-                // The MemoryStream over the fixed 1024-byte buffer cannot grow, so a segment
-                // needing more than 256 floats throws during serialization.
-                var blockWriter = new EndianessWriter(new MemoryStream(BlockWriteBuffer), TargetEndianess);
-                foreach (float value in segment.CurrentValues)
+                foreach (var segment in segmentArgs.Segments)
                 {
-                    ((BinaryWriter)blockWriter).Write(value);
+                    // The MemoryStream over the fixed 1024-byte buffer cannot grow, so a segment
+                    // needing more than 256 floats throws during serialization.
+                    var blockWriter = new EndianessWriter(new MemoryStream(BlockWriteBuffer), TargetEndianess);
+                    foreach (float value in segment.CurrentValues)
+                    {
+                        ((BinaryWriter)blockWriter).Write(value);
+                    }
+                    // Only the start cell of a segment is bounds checked; the remainder of the block
+                    // is written from that address without a per-cell check.
+                    var address = VerifyAndLocate(segmentArgs.Record, segment.Row, segment.Column);
+                    BufferedWrite(descriptor, address, BlockWriteBuffer, 0, (int)blockWriter.BaseStream.Position);
                 }
-                // Only the start cell of a segment is bounds checked; the remainder of the block
-                // is written from that address without a per-cell check.
-                var address = VerifyAndLocate(segmentArgs.Record, segment.Row, segment.Column);
-                BufferedWrite(descriptor, address, BlockWriteBuffer, 0, (int)blockWriter.BaseStream.Position);
             }
             BetweenCommits = true;
             ParameterChanged?.Invoke(segmentArgs);
