@@ -20,6 +20,7 @@ namespace Pritatia.Efi.IO
         /// <param name="stringOutputStream">The target stream : IParameterStreamProvider.Write()</param>
         public ParameterStreamWriter(TranslationTable htt, Stream stringOutputStream)
         {
+            _htt = htt;
             // The output is written in host byte order.
             _binaryWriter = new CoreTypeWriter(stringOutputStream, PlatformTarget.Host);
 
