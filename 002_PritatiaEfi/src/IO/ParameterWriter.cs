@@ -21,8 +21,8 @@ namespace Pritatia.Efi.IO
 
             if (record.Type != type) throw new PritatiaSystemException(Errors.InvalidParameter, "Type Mismatch: req:" + type + " htl:" + record);
 
-            // Row equal to Rows, or col equal to Columns, still passes this check.
-            if (row > record.Rows || col > record.Columns)
+            // Row must be below Rows, and col below Columns.
+            if (row >= record.Rows || col >= record.Columns)
                 throw new PritatiaSystemException(Errors.InvalidParameter, "Out of bounds: req:[" + row + "][" + col + "] htl:" + record);
 
             // Row-major layout. With Location 100, 4 columns of U16, and [2][1], the position is
