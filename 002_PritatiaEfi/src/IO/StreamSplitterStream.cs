@@ -100,9 +100,9 @@ namespace Pritatia.Efi.IO
                     throw new Exception(exc);
                 }
 
-                // All count bytes are compared, not just the number actually read, so a short read
-                // also compares bytes the read did not fill.
-                for(int i=0;i<count;i++)
+                // Only the bytes actually read are compared, so a short read does not compare
+                // bytes the read did not fill.
+                for(int i=0;i<tPrimary.Result;i++)
                 {
                     if (buffer[offset+i] != syncBuffer[i]){
                         throw new Exception(exc);
@@ -110,8 +110,20 @@ namespace Pritatia.Efi.IO
                 }
                 return tPrimary.Result;
             }
-            // Without verification the secondary is not read and its position stops advancing.
-            return _primary.Read(buffer, offset, count);
+            // Without verification the secondary is read but not compared, so its position keeps advancing.
+            int read = _primary.Read(buffer, offset, count);
+            byte[] skipBuffer = SyncBuffer;
+            int remaining = read;
+            while (remaining > 0)
+            {
+                int n = _secondary.Read(skipBuffer, 0, Math.Min(remaining, skipBuffer.Length));
+                if (n <= 0)
+                {
+                    break;
+                }
+                remaining -= n;
+            }
+            return read;
         }
 
         public override long Seek(long offset, SeekOrigin origin)
