@@ -136,7 +136,7 @@ namespace Pritatia.Efi.IO
                         _binaryReader.Read(_readNullBuffer, 0, _readNullBuffer.Length);
                         // End of stream here is only meaningful on a seekable stream, since it
                         // needs Length.
-                        _eos = _binaryReader.BaseStream.Position == _binaryReader.BaseStream.Length;
+                        _eos = _binaryReader.BaseStream.CanSeek && _binaryReader.BaseStream.Position == _binaryReader.BaseStream.Length;
                         NextString?.Invoke((StringIds)id, str);
                     }
                 }
