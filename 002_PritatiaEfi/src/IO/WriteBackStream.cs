@@ -135,6 +135,7 @@ namespace Pritatia.Efi.IO
 
         public override void CopyTo(Stream destination, int bufferSize)
         {
+            this.Verify();
             this._bufferStream.CopyTo(destination, bufferSize);
             this._targetStream.Position = this._bufferStream.Position;
         }
