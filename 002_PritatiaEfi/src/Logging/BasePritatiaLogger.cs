@@ -45,7 +45,7 @@ namespace Pritatia.Efi.Logging
 
         public void Info(string message)
         {
-            if (Level <= PritatiaLogLevels.Info)
+            if (Level <= PritatiaLogLevels.Information)
             {
                 Output("INFO:" + _ctx + message);
             }
