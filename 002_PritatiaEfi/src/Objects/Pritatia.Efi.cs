@@ -121,12 +121,11 @@ namespace Pritatia.Efi.Objects
             output.WriteByte(0);
             output.WriteByte(0);
             output.WriteByte(0);
-            // All three fields are written as zero whatever the properties hold, so a serialize
-            // then deserialize round trip resets LanguageId, LocaleId and UtcOffsetSeconds to 0.
-            UInt16 wtf = 0;
+            // LanguageId and LocaleId are written as UInt16, UtcOffsetSeconds as Int32.
+            UInt16 wtf = (UInt16)LanguageId;
             bw.Write(wtf);
-            bw.Write(wtf);
-            UInt32 wtf2 = 0;
+            bw.Write((UInt16)LocaleId);
+            Int32 wtf2 = UtcOffsetSeconds;
             bw.Write(wtf2);
         }
         /// <summary>
@@ -412,6 +411,7 @@ namespace Pritatia.Efi.Objects
                 // The context flag is set only when at least one string was added, so a table fed
                 // only empty values stays unbound.
                 _flags |= StringTableFlags.AttibuteContext;
+                _context = obj as PritatiaSystemObject;
             }
         }
         public void MapStrings(object obj)
