@@ -141,10 +141,12 @@ namespace Pritatia.Efi
                 case CoreTypes.U8: // Simple types are here
                 case CoreTypes.Flags8: // We will let Container handle individual parsing of enums and confirm if whole flag is valid.
                 case CoreTypes.S8:
+                case CoreTypes.Enumeration8:
                 case CoreTypes.PritatiaEnum8:
                     return (byte)0;
                 case CoreTypes.U16:
                 case CoreTypes.Enumeration16:
+                case CoreTypes.Flags16:
                     return (ushort)0;
                 case CoreTypes.S16:
                     return (short)0;
@@ -219,10 +221,12 @@ namespace Pritatia.Efi
                 case CoreTypes.Flags8: // We will let Container handle individual parsing of enums and confirm if whole flag is valid.
                 case CoreTypes.S8:
                 case CoreTypes.PritatiaEnum8:
+                case CoreTypes.Enumeration8:
                     // S8 is returned as an unsigned byte, so a negative value reads as 128..255.
                     return bytes[offset];
                 case CoreTypes.U16:
                 case CoreTypes.Flags16: // We will let Container handle individual parsing of enums and confirm if whole flag is valid.
+                case CoreTypes.Enumeration16:
                     return BitConverter.ToUInt16(bytes, offset);
                 case CoreTypes.S16:
                     return BitConverter.ToInt16(bytes, offset);
