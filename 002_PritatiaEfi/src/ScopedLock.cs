@@ -28,7 +28,7 @@ namespace Pritatia.Efi
                 // Set first, so repeated Dispose calls release the lock only once.
                 disposedValue = true;
 
-                if (_lockObject != null)
+                if (disposing && _lockObject != null)
                 {
                     Monitor.Exit(_lockObject);
                     _lockObject = null;
