@@ -66,7 +66,7 @@ namespace Pritatia.Efi.Apps
             Assembly? me = Assembly.GetEntryAssembly();
             if (tools != null)
             {
-                return Path.Combine(tools.AppDirectory, "current", me.GetName().FullName);
+                return Path.Combine(tools.AppDirectory, "current", Path.GetFileName(me.Location));
             }
             else
             {
@@ -159,8 +159,9 @@ namespace Pritatia.Efi.Apps
         {
 
             // A cached result or a running operation short-circuits the check, so a second call
-            // returns the first result without contacting any feed.
-            if (_currentUpdateInfo != null || _updateManager != null)
+            // returns the first result without contacting any feed. After a failed download or
+            // apply the feeds are checked again, so the update can be retried.
+            if ((_currentUpdateInfo != null && Status.Stage != UpdateStages.Failed) || _updateManager != null)
             {
                 Logger.Info($"chkupd:skipped {Status},{_currentUpdateInfo},{_updateManager}");
                 return _currentUpdateInfo == null ? null : ToVersion(_currentUpdateInfo.FutureReleaseEntry.Version);

@@ -119,7 +119,7 @@ public class FwUpdaterTests
     }
 
     [Fact]
-    public void UpdateCheckOffersANewerReleaseFromTheFeed()
+    public async Task UpdateCheckOffersANewerReleaseFromTheFeed()
     {
         string feed = Path.Combine(Path.GetTempPath(), "fwfeed-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(feed);
@@ -131,5 +131,11 @@ public class FwUpdaterTests
 
         Assert.True(SpinWait.SpinUntil(() => vm.UpdateAvailable, 5000));
         Assert.Equal(new Version(99, 0, 0), updater.NextVersion);
+
+        // The feed lacks the package, so the download fails; a new check offers it again.
+        Assert.False(await updater.DownloadUpdate(updater.NextVersion));
+        Assert.Equal(UpdateStages.Failed, updater.Status.Stage);
+        await updater.CheckForUpdates();
+        Assert.Equal(UpdateStages.WaitForDownload, updater.Status.Stage);
     }
 }
