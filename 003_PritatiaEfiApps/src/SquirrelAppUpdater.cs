@@ -183,7 +183,7 @@ namespace Pritatia.Efi.Apps
         {
             // A non-null _updateManager means another operation is in progress, so this call is
             // skipped.
-            if (_currentUpdateInfo != null || _updateManager != null || App == null)
+            if ((_currentUpdateInfo != null && _status.Stage != UpdateStages.ErrorCondition) || _updateManager != null || App == null)
             {
                 if (App != null)
                 {
