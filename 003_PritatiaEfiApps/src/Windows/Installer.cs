@@ -107,6 +107,11 @@ namespace Pritatia.Efi.Apps.Windows
             // would then throw.
             using (RegistryKey classesKey = Registry.CurrentUser.OpenSubKey("Software\\Classes", true))
             {
+                if (!install)
+                {
+                    classesKey.DeleteSubKeyTree(PritatiaEfiProgId, false);
+                    return;
+                }
                 using (RegistryKey productCompany = classesKey.CreateSubKey(PritatiaEfiProgId, true))
                 {
                     productCompany.SetValue(DefaultRegistryKey, FriendlyTypeName);
@@ -119,9 +124,9 @@ namespace Pritatia.Efi.Apps.Windows
                                     .CreateSubKey("open", true)
                                     .CreateSubKey("command", true))
                     {
-                        string cmdExe = TargetAppInfo.FullPath;
-                        // The path is not quoted, so an install path containing spaces splits the
-                        // command.
+                        string cmdExe = "\"" + TargetAppInfo.FullPath + "\"";
+                        // The path is quoted, so an install path containing spaces stays whole in
+                        // the command.
                         cmdExe += " \"%1\"";
                         shellOpen.SetValue(DefaultRegistryKey, cmdExe);
                     }
