@@ -151,6 +151,8 @@ namespace Pritatia.Efi.Comms.Endpoints
                 {
                     _logger.Warning("Did not src full buffer from stream:" + bytesReadFromImageBuffer + " != " + bytesToReadFromImageBuffer);
                     bytesToReadFromImageBuffer = bytesReadFromImageBuffer;
+                    if (bytesReadFromImageBuffer <= 0)
+                        break;
                 }
                 uint address = SerialCommand.ToCommand(SerialCommand.GetDeviceType(TransportStream), 0x102,
                                             CommandTypes.Write);
