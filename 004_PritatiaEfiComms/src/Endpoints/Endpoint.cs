@@ -51,7 +51,7 @@ namespace Pritatia.Efi.Comms.Endpoints
             // we are using our low level transport layer
             ModuleMemoryStream stream = new(HighOrderProtocolByte, group, TransportStream, _logger);
             // A zero MTU means the module reported none, so the stream keeps its own default MTU.
-            if (this.Module.Mtu != 0)
+            if (this.Module is not null && this.Module.Mtu != 0)
             {
                 int overhead = 0;
                 // Only the package transport stream reports a framing overhead; any other stream
