@@ -174,6 +174,7 @@ namespace Pritatia.Efi.Comms.Endpoints
             {
                 try
                 {
+                    File.Delete(region + "_tmp.efi");
                     using Stream stream = mod.GetParameterStream(region);
                     PritatiaObjectReader reader = new PritatiaObjectReader(stream, PlatformTarget.Module);
 
@@ -211,11 +212,16 @@ namespace Pritatia.Efi.Comms.Endpoints
                         file.CopyTo(stream); // write the file to the device.
                     }
                 }
-                catch (Exception e)
+                catch (FileNotFoundException e)
                 {
                     // A missing backup file, for example one whose backup failed, is only logged
                     // here as well.
                     Logger.Error("Error restoring " + region.ToString() + " :" + e.Message);
+                }
+                catch (Exception e)
+                {
+                    Logger.Error("Error restoring " + region.ToString() + " :" + e.Message);
+                    UpdateException = e;
                 }
             }
         }
@@ -294,9 +300,9 @@ namespace Pritatia.Efi.Comms.Endpoints
                     Restore(efiControl, pritatiaIcfProperty);
                 }
 
-                // Success means only that nothing threw. A false return from Update is not checked
+                // Success means only that nothing threw and no restore write failed. A false return from Update is not checked
                 // here.
-                Success = true; //well - did not throw - so pass.
+                Success = UpdateException == null; //well - did not throw - so pass.
             }
             catch (Exception e)
             {
