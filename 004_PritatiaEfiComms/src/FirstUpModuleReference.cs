@@ -106,10 +106,10 @@ namespace Pritatia.Efi.Comms
             _moduleFoundSystemEvent?.Set();
           }
         }
-        else
+        else if (Equals(Module, args.Descriptor))
         {
-          // Any non-Available announcement drops the current module, even when it came from a
-          // different device than the one held.
+          // A non-Available announcement drops the current module only when it came from the
+          // device that is held.
           Invalidate();
         }
       }
