@@ -181,14 +181,15 @@ namespace Pritatia.Efi.Comms.Protocol
                     bootldrImageStream.Length - bootldrImageStream.Position
                     );
 
-                var read = bootldrImageStream.Read(frameBuffer, 0, size);
+                var chunk = new byte[size];
+                var read = bootldrImageStream.Read(chunk, 0, size);
 
-                // The same buffer is both sent and received into; the sent bytes are checked
-                // before the next Read overwrites them.
+                // The sent bytes are kept in their own buffer, so the echo received into
+                // frameBuffer is compared with what was actually sent.
                 BAMExchange(
                     BAMEndpointWrapper,
                     CANIds.DataMessage,
-                    frameBuffer,
+                    chunk,
                     0,
                     read,
                     ref frameInfo,
@@ -436,9 +437,9 @@ namespace Pritatia.Efi.Comms.Protocol
             }
             catch (Exception e)
             {
-                // Failures are logged and not rethrown, so the caller receives no exception from
-                // Update.
+                // Failures are logged and then rethrown, so the caller learns that Update failed.
                 _BAMEndpointWrapper.Logger.Error("fwupdr:excptn updtng fw:" + e.Message);
+                throw;
             }
             finally
             {
