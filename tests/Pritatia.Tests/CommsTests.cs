@@ -388,8 +388,9 @@ public class CommsTests
     {
         public readonly MemoryStream Written = new();
         private readonly MemoryStream _reply;
-        public ReplyStream(byte[] reply) => _reply = new MemoryStream(reply);
-        public override int Read(byte[] buffer, int offset, int count) => _reply.Read(buffer, offset, count);
+        private readonly int _chunk;
+        public ReplyStream(byte[] reply, int chunk = int.MaxValue) { _reply = new MemoryStream(reply); _chunk = chunk; }
+        public override int Read(byte[] buffer, int offset, int count) => _reply.Read(buffer, offset, Math.Min(count, _chunk));
         public override void Write(byte[] buffer, int offset, int count) => Written.Write(buffer, offset, count);
         public override bool CanRead => true;
         public override bool CanSeek => false;
@@ -437,6 +438,17 @@ public class CommsTests
         using var tb = new Transaction(bad, 0x04100001, 0x20, 4, 9, null);
         tb.Execute();
         Assert.Throws<ProtocolException>(() => tb.GetResponsePayload(got, 0, 4));
+
+        // A reply that arrives a few bytes per read, and a complete transaction that reads past
+        // the payload to the checksum.
+        using (var split = new Transaction(new ReplyStream(Reply(0x04100001, 9, new byte[] { 5, 6, 7, 8 }, true), 3), 0x04100001, 0x20, 4, 9, null))
+        {
+            Assert.True(split.Execute());
+            Assert.Equal(4, split.GetResponsePayload(got, 0, 4));
+        }
+        Assert.Equal(new byte[] { 5, 6, 7, 8 }, got);
+        using var complete = new Transaction(new ReplyStream(Reply(0x04100001, 9, new byte[] { 1, 2, 3, 4 }, true)), 0x04100001, 0x20, 4, 9, null);
+        Assert.True(complete.Execute(true));
     }
 
     [Fact]
