@@ -122,7 +122,10 @@ namespace Pritatia.Efi.Comms.Transport
       {
         try
         {
-          _recentIds.Clear();
+          lock (Manager._transportsLock)
+          {
+            _recentIds.Clear();
+          }
 
           _busy = _search != null;
           _search?.Get(_results);
@@ -147,6 +150,7 @@ namespace Pritatia.Efi.Comms.Transport
 
           // Walks backwards by index because RemoveTransport deletes from the dictionary during
           // the loop.
+          lock (Manager._transportsLock)
           for (int i = Manager._transports.Count - 1; i >= 0 && Running; i--)
           {
             var key = Manager._transports.Keys.ElementAt(i);
