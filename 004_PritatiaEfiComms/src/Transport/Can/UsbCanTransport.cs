@@ -958,9 +958,11 @@ public class UsbCanTransport : ITransport, IDisposable
                     int remaining = count - txBytes;
                     int sent = WriteBlock(txId, buffer, offset + txBytes, remaining);
                     txBytes += sent;
+                    // A short block is sent on after the pause; a block that sends nothing ends the write.
                     if (sent < Math.Min(remaining, _writeBlockSize))
                     {
                         _logger.Error($@"{sent}<Math.Min({remaining},{_writeBlockSize})");
+                        retVal = sent > 0;
                     }
                     if (txBytes < count)
                     {
@@ -1019,6 +1021,7 @@ public class UsbCanTransport : ITransport, IDisposable
             catch(Exception ex)
             {
                 _logger.Error(@"Exception writing frame " + ex);
+                retVal = false;
             }
 
             if (!retVal || (count > 0 && txBytes == 0))
