@@ -59,9 +59,9 @@ namespace Pritatia.Efi.Comms.Transport
         {
           if (cCAN.ExtendedAnnoucementBuffer?.Length > 0)
           {
-            // The array's reference hash is used, so byte-equal buffers in different arrays
-            // usually hash differently and Distinct will not collapse them.
-            h = h ^ cCAN.ExtendedAnnoucementBuffer.GetHashCode();
+            // The buffer contents are hashed, so byte-equal buffers in different arrays
+            // hash alike and Distinct can collapse them.
+            h = cCAN.ExtendedAnnoucementBuffer.Aggregate(h, (acc, b) => unchecked(acc * 31 + b));
           }
         }
 
