@@ -191,11 +191,14 @@ namespace Pritatia.Efi.Comms.Transport
 
     public ITransport GetTransport(string transportId)
     {
-      // Reads without _transportsLock, so it can race with the query worker adding or removing
+      // Reads under _transportsLock, so it does not race with the query worker adding or removing
       // transports.
-      if (_transports.ContainsKey(transportId))
+      lock (_transportsLock)
       {
-        return _transports[transportId];
+        if (_transports.ContainsKey(transportId))
+        {
+          return _transports[transportId];
+        }
       }
 
       return null;
