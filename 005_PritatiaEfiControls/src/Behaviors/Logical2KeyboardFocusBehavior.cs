@@ -25,6 +25,8 @@ namespace Pritatia.Efi.Controls.Behaviors
         /// </summary>
         private void AssociatedObject_GotFocus(object sender, RoutedEventArgs e)
         {
+            if (e.OriginalSource != AssociatedObject)
+                return;
             AssociatedObject.Focus();
         }
 
