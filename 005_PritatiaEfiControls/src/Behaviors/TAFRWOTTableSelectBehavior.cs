@@ -1,5 +1,6 @@
 #nullable enable
 
+using System;
 using System.Windows;
 using Pritatia.Efi.Primitives.Tables;
 
@@ -56,9 +57,9 @@ public class TAFRWOTTableSelectBehavior : TAFRTableSelectBehavior
             int rowIndex = this.RegionRow;
             int totalCols = dataGrid.Values.Source.Columns.Count;
 
-            // Covers CellsToSmooth rows ending at RegionRow inclusive: RegionRow 5 with
-            // CellsToSmooth 3 marks rows 3 to 5.
-            for (int i = rowIndex - CellsToSmooth + 1; i <= rowIndex; i++)
+            // Covers up to CellsToSmooth rows ending at RegionRow inclusive, starting no earlier
+            // than the first row: RegionRow 5 with CellsToSmooth 3 marks rows 3 to 5.
+            for (int i = Math.Max(0, rowIndex - CellsToSmooth + 1); i <= rowIndex; i++)
             {
                 for (int j = 0; j < totalCols; j++)
                 {
