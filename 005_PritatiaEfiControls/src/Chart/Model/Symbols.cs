@@ -91,6 +91,7 @@ namespace Pritatia.Efi.Controls.Chart.Model {
             if (plg == null) {
                 plg = new Polygon();
             }
+            plg.Points.Clear();
             if (ellipse == null) {
                 ellipse = new Ellipse();
             }
@@ -162,9 +163,9 @@ namespace Pritatia.Efi.Controls.Chart.Model {
                 case SymbolTypeEnum.OpenDiamond:
                     Panel.SetZIndex(plg, 5);
 
-                    // The open variants set a fixed black fill and ignore FillColor. Only the
+                    // The open variants set a transparent fill and ignore FillColor. Only the
                     // border follows the style.
-                    plg.Fill = Brushes.Black;
+                    plg.Fill = Brushes.Transparent;
                     plg.Stroke = BorderColor;
                     plg.StrokeThickness = BorderThickness;
                     plg.FillRule = FillRule.Nonzero;
@@ -197,7 +198,7 @@ namespace Pritatia.Efi.Controls.Chart.Model {
                 case SymbolTypeEnum.OpenInvertedTriangle:
                     Panel.SetZIndex(plg, 5);
 
-                    plg.Fill = Brushes.Black;
+                    plg.Fill = Brushes.Transparent;
                     plg.Stroke = BorderColor;
                     plg.StrokeThickness = BorderThickness;
                     plg.FillRule = FillRule.Nonzero;
@@ -230,7 +231,7 @@ namespace Pritatia.Efi.Controls.Chart.Model {
                 case SymbolTypeEnum.OpenTriangle:
                     Panel.SetZIndex(plg, 5);
 
-                    plg.Fill = Brushes.Black;
+                    plg.Fill = Brushes.Transparent;
                     plg.Stroke = BorderColor;
                     plg.StrokeThickness = BorderThickness;
                     plg.FillRule = FillRule.Nonzero;
