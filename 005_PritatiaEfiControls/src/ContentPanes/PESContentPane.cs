@@ -76,6 +76,8 @@ namespace Pritatia.Efi.Controls.ContentPanes
             Slider slider = new Slider { Margin = new Thickness(10, 0, 0, 0), Minimum = .5, Maximum = 3, Background = Brushes.Gray };
             ScrollViewer sv = new ScrollViewer() { HorizontalScrollBarVisibility = ScrollBarVisibility.Auto, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
             ScaleTransform s = new ScaleTransform();
+            object content = Content;
+            Content = null;
             // The slider and scale are bound only when the DataContext is a BaseViewModel at the
             // moment of wrapping, and the binding Source is fixed to that instance, so a later
             // DataContext change is not followed; otherwise the slider is shown but does nothing.
@@ -88,11 +90,11 @@ namespace Pritatia.Efi.Controls.ContentPanes
                 // LayoutTransform rather than RenderTransform, so the scaled size reaches layout
                 // and the ScrollViewer's scrollbars track the zoom; top-left alignment makes
                 // content grow from that corner.
-                sv.Content = new ContentControl { HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Top, LayoutTransform = s, Content = Content };
+                sv.Content = new ContentControl { HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Top, LayoutTransform = s, Content = content };
             }
             else
             {
-                sv.Content = Content;
+                sv.Content = content;
             }
             dp.Children.Add(slider);
             sbi.Content = dp;
