@@ -71,7 +71,13 @@ public class CustomCellDataGrid : BaseCellDataGrid
 
             // Value is set before CommitEdit so OnExecutedCommitEdit reads the new value when
             // copying it to the other selected cells.
-            value.Value = float.Parse(value.ValueText);
+            if (!float.TryParse(value.ValueText, out float parsed))
+            {
+                CancelEdit(sender, args);
+                return;
+            }
+
+            value.Value = parsed;
         }
 
         _isCommitEdit = true;
