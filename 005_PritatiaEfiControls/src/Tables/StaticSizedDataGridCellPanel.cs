@@ -63,15 +63,16 @@ public class StaticSizedDataGridCellPanel : StackPanel
         var finalRect = new Rect(arrangeSize);
 
         double accumulatedWidth = 0.0;
+        bool arrangeFollowing = false;
 
         for (int i = 0, count = children.Count; i < count; i++)
         {
             UIElement child = children[i];
             if (child != null)
             {
-                // Re-arranges a child when its arrange is invalid, it has zero width, or it is
-                // wider than the panel.
-                bool needArrange = (!child.IsArrangeValid || child.DesiredSize.Width == 0);
+                // Re-arranges a child when its arrange is invalid, it has zero width, it is
+                // wider than the panel, or an earlier child was re-arranged.
+                bool needArrange = (arrangeFollowing || !child.IsArrangeValid || child.DesiredSize.Width == 0);
 
                 if (!needArrange)
                 {
@@ -88,6 +89,7 @@ public class StaticSizedDataGridCellPanel : StackPanel
 
                 if (needArrange)
                 {
+                    arrangeFollowing = true;
                     child.Arrange(finalRect);
                 }
             }
