@@ -109,10 +109,10 @@ public class ParameterReader
         }
         else
         {
-            // Enumeration and other classes have no coercion path and throw.
-            throw new NotImplementedException( $"enum -> x coerce: {paramTranslationRecord.Parameter}");
+            // Enumeration and other classes have no coercion path and yield null.
+            warning = $"enum -> x coerce: {paramTranslationRecord.Parameter}";
         }
-        // A warning is only built, and so only logged, when the Boolean attempt failed.
+        // A warning is only built, and so only logged, when the Boolean attempt failed or no coercion path exists.
         if (!string.IsNullOrEmpty(warning))
         {
             warning += $" final coerced?: {coercedParam != null}";
