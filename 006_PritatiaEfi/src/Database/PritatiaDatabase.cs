@@ -711,6 +711,7 @@ namespace Pritatia.Efi.Database
                     pritatiaPathObject.Modified = 0;
                 }
                 var insertCmd = GenerateSqlInsert(obj);
+                lock (_monitor)
                 using (IDbCommand cmd = _connection.CreateCommand())
                 {
                     cmd.CommandText = insertCmd;
