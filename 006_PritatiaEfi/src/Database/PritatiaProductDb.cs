@@ -257,8 +257,8 @@ namespace Pritatia.Efi.Database
         /// <summary>
         /// Builds the tree from the query rows in arrival order. Rows for the target fill the root,
         /// and each change of parameterId moves into the SubDependencies of the item with that id
-        /// in the level just filled. For example, rows (A,B), (A,C), (B,D) put B and C under the
-        /// root and D under B. A parameterId not found in that level makes First throw; this is
+        /// anywhere in the tree built so far. For example, rows (A,B), (A,C), (B,D) put B and C under the
+        /// root and D under B. A parameterId not found in the tree makes the lookup throw; this is
         /// logged and the tree built so far is returned.
         /// </summary>
         public DependencyTree GetDependencies(Parameters targetId)
@@ -286,7 +286,7 @@ namespace Pritatia.Efi.Database
                             if (!thisId.Equals(current))
                             {
                                 current = thisId;
-                                currentTree = currentTree.First(item => item.Id.Equals(thisId)).SubDependencies;
+                                currentTree = FindDependency(root, thisId).SubDependencies;
                             }
                             currentTree.Add(d);
                         }
@@ -298,6 +298,26 @@ namespace Pritatia.Efi.Database
                 Logger.Error("errlook:" + targetId.ToString() + ":" + ex.Message);
             }
             return root;
+        }
+        private static Dependency FindDependency(DependencyTree tree, Parameters id)
+        {
+            if (tree == null)
+            {
+                return null;
+            }
+            foreach (var item in tree)
+            {
+                if (item.Id.Equals(id))
+                {
+                    return item;
+                }
+                var found = FindDependency(item.SubDependencies, id);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
         }
         private const string TableChannelQueryFormat = "select defaultChannelId from tblDefaultTableChannels dc where dc.parameterId = {0};";
         public UInt32? GetAxisChannel(UInt32 tableComponentParamId)
