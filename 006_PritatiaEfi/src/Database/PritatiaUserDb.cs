@@ -188,14 +188,14 @@ create table tblImportedDatalogs (uuid text primary key, run_id integer, source_
                         cmd.Parameters.Add(CreateSqlCommandParameter(cmd, "RevisionId", masterCalRevision.RevisionId.ToString()));
                     }
                     cmd.Parameters.Add(CreateSqlCommandParameter(cmd, "MasterId", masterCalRevision.CalibrationId.ToString()));
-                    var rdr = cmd.ExecuteReader();
+                    using (var rdr = cmd.ExecuteReader())
                     while (rdr.Read())
                     {
                         var controller = ObjectFrom<UserProductInstance>(rdr);
                         if (controller != null)
                         {
                             var calUUID = (PritatiaUUID)Converter.ToPritatiaType(typeof(PritatiaUUID), rdr["calibration_uid"]);
-                            var revuuid = Convert.ToInt64(rdr["revision_id"]);
+                            var revuuid = Convert.ToInt64(rdr["calibration_revision_id"]);
 
                             calrev.Add(new CalibrationRevision(calUUID, revuuid));
 
@@ -262,7 +262,7 @@ create table tblImportedDatalogs (uuid text primary key, run_id integer, source_
                         cmd.Parameters.Add(CreateSqlCommandParameter(cmd, "RevisionId", revision.RevisionId.ToString()));
                     }
                     cmd.Parameters.Add(CreateSqlCommandParameter(cmd, "MasterId", revision.CalibrationId.ToString()));
-                    var rdr = cmd.ExecuteReader();
+                    using (var rdr = cmd.ExecuteReader())
                     while (rdr.Read())
                     {
                         var snapshot = ObjectFrom<Snapshot>(rdr);
@@ -327,7 +327,7 @@ create table tblImportedDatalogs (uuid text primary key, run_id integer, source_
                         cmd.Parameters.Add(CreateSqlCommandParameter(cmd, "RevisionId", revision.RevisionId.ToString()));
                     }
                     cmd.Parameters.Add(CreateSqlCommandParameter(cmd, "MasterId", revision.CalibrationId.ToString()));
-                    var rdr = cmd.ExecuteReader();
+                    using (var rdr = cmd.ExecuteReader())
                     while (rdr.Read())
                     {
                         var snapshot = ObjectFrom<Snapshot>(rdr);
