@@ -50,28 +50,34 @@ public abstract class ChannelPipeline : PritatiaThread, IRawChannelConsumer
     protected override void Run()
     {
         byte[] buffer;
-        while (Running)
+        try
         {
-            if (_rawDataQ.TryDequeue(out buffer))
+            while (Running)
+            {
+                if (_rawDataQ.TryDequeue(out buffer))
+                {
+                    TransformAndWrite(buffer);
+                }
+                else
+                {
+                    // Polls with a short pause instead of blocking, so an empty queue costs at most
+                    // about 1 ms of delay.
+                    Pause(1);
+                }
+            }
+            // After Stop, whatever is still queued is drained unless cancellation was requested.
+            // The stream is closed before Completed is set.
+            while (_rawDataQ.TryDequeue(out buffer) && !CancelToken.IsCancellationRequested)
             {
                 TransformAndWrite(buffer);
-            }
-            else
-            {
-                // Polls with a short pause instead of blocking, so an empty queue costs at most
-                // about 1 ms of delay.
-                Pause(1);
-            }
-        }
-        // After Stop, whatever is still queued is drained unless cancellation was requested.
-        // Completed is set before the stream is closed.
-        while (_rawDataQ.TryDequeue(out buffer) && !CancelToken.IsCancellationRequested)
-        {
-            TransformAndWrite(buffer);
 
+            }
         }
-        Completed.Set();
-        TargetOutputStream.Close();
+        finally
+        {
+            TargetOutputStream.Close();
+            Completed.Set();
+        }
     }
 
 
