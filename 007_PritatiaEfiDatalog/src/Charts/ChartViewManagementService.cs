@@ -47,20 +47,20 @@ namespace Pritatia.Efi.Datalog.Charts
         /// </summary>
         public T[] GetDefaultCollections<T>(Products[] productIdArray) where T : ChartViewCollection, IPritatiaPath
         {
-            List<ChartViewCollection> collections = new List<ChartViewCollection>();
+            List<T> collections = new List<T>();
             if(productIdArray != null)
             {
                 foreach(var product in productIdArray.Distinct())
                 {
                     string query = $"select * from {ChartViewCollection.TableName} as a join tblProductViewCollections as b on a.id = b.collection_id and b.product_id = {(int)product} order by name";
 
-                    foreach (var cvc in _productDb.DeserializeAll<ChartViewCollection>(query))
+                    foreach (var cvc in _productDb.DeserializeAll<T>(query))
                     {
                         collections.Add(cvc);
                     }
                 }
             }
-            return collections.ToArray() as T[];
+            return collections.ToArray();
         }
 
         /// <summary>
