@@ -74,7 +74,7 @@ namespace Pritatia.Efi.Datalog
             {
                 do
                 {
-                }while(api.ReadNext(RecordIds.Invalid) != null && (api.Source != null || api.RunInfo != null));
+                }while(api.ReadNext(RecordIds.Invalid) != null && (api.Source == null || api.RunInfo == null || api.Notes == null));
                 sourceId    = api.Source!.Id;
                 record      = api.RunInfo!;
                 notes       = api.Notes;
