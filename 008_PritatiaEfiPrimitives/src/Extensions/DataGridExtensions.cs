@@ -14,8 +14,8 @@ namespace Pritatia.Efi.Primitives.Extensions
                 return;
             }
 
-            // Cells are resolved through row containers, so rows not realised even after layout
-            // give a null-cell info.
+            // Cells are resolved through row containers; rows not realised even after layout
+            // are resolved from the item and column instead.
             for (int row = 0; row < grid.Items.Count; row++)
             {
                 DataGridCellInfo cell = GetCellInfo(grid, row, column);
@@ -186,7 +186,10 @@ namespace Pritatia.Efi.Primitives.Extensions
 
         public static DataGridCellInfo GetCellInfo(this DataGrid grid, int row, int column)
         {
-            return new DataGridCellInfo(grid.GetCell(row, column));
+            DataGridCell cell = grid.GetCell(row, column);
+            return cell != null
+                ? new DataGridCellInfo(cell)
+                : new DataGridCellInfo(grid.Items[row], grid.Columns[column]);
         }
 
         public static bool IsInRow(this DataGridCellInfo cell, int row)
