@@ -90,7 +90,7 @@ namespace Pritatia.Efi.Primitives.IO
             // The file is mapped on first use only, so constructing the provider holds no mapping.
             if(_memoryMappedFile == null)
             { 
-                _memoryMappedFile = MemoryMappedFile.CreateFromFile(_fileLocation);
+                _memoryMappedFile = MemoryMappedFile.CreateFromFile(_fileLocation, FileMode.Open, null, 0, MemoryMappedFileAccess.Read);
             }
 
             // Views are cached per group; callers share the same stream instance and its position.
