@@ -189,7 +189,7 @@ namespace Pritatia.Efi.Primitives.Parameters.Boolean
             }
         }
 
-        public string this[string columnName] => "IDataErrorInfo:[" + columnName + "]";
+        public string this[string columnName] => Error;
 
         #endregion
 
@@ -263,8 +263,10 @@ namespace Pritatia.Efi.Primitives.Parameters.Boolean
         {
             // Unlike Value's getter, this read is not guarded, so a read failure propagates to the
             // caller.
-            if (_calibrationInstance.Parameters.ReadPritatiaBool(DbId) != _previousValue)
+            bool current = _calibrationInstance.Parameters.ReadPritatiaBool(DbId);
+            if (current != _previousValue)
             {
+                _previousValue = current;
                 RaisePropertyChanged("Value");
             }
             RaisePropertyChanged("IsCompareDiff");
