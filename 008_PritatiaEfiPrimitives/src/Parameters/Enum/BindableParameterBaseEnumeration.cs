@@ -163,8 +163,8 @@ namespace Pritatia.Efi.Primitives.Parameters.Enum
         {
             get
             {
-                // The calibration is read lazily on first access and then cached; Refresh only
-                // raises change notifications and does not clear this cache.
+                // The calibration is read lazily on first access and then cached; Refresh
+                // replaces this cache with a fresh read when the value differs.
                 if (_selectedItem == null)
                 {
                     _selectedItem = ReadEnumerationValue(out long? tempVal);
@@ -314,7 +314,7 @@ namespace Pritatia.Efi.Primitives.Parameters.Enum
             }
         }
 
-        public string this[string columnName] => "IDataErrorInfo:[" + columnName + "]";
+        public string this[string columnName] => Error;
         #endregion
 
         /// <summary>
@@ -394,6 +394,7 @@ namespace Pritatia.Efi.Primitives.Parameters.Enum
                 // The fresh read is compared by reference with the cached item.
                 if (current != _selectedItem)
                 {
+                    _selectedItem = current;
                     RaisePropertyChanged("SelectedItem");
                 }
                 RaisePropertyChanged("IsCompareDiff");
