@@ -433,7 +433,7 @@ namespace Pritatia.Efi.Primitives.Tables
         }
 
         /// <summary>
-        /// The channel stored in the calibration at (0, 0) of the axis parameter wins. A zero
+        /// The channel stored in the calibration at (0, 0) of the channel parameter wins. A zero
         /// value, a read failure, or no channel parameter id falls back to the product database
         /// value, which may itself be null.
         /// </summary>
@@ -444,7 +444,7 @@ namespace Pritatia.Efi.Primitives.Tables
             {
                 try
                 {
-                    var value = CalInstance.Parameters.ReadPritatiaU32(param, 0, 0);
+                    var value = CalInstance.Parameters.ReadPritatiaU32(channelParameterId.Value, 0, 0);
                     if (value != 0)
                     {
                         channel = value;
