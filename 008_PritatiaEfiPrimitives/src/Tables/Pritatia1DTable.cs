@@ -82,6 +82,7 @@ public class Pritatia1DTable : PritatiaTable
     {
         float origValueClamped = Math.Clamp(modifiedCell.Value, LimitMin, LimitMax);
         float newValueClamped = Math.Clamp(modifiedCell.Value, LimitMin, LimitMax);
+        modifiedCell.Value = origValueClamped;
 
         int modIndex = tableValues.IndexOf(modifiedCell);
 
