@@ -129,6 +129,11 @@ public class Pritatia1DTableBindable : BasePritatiaTableBindable
         }
         else
         {
+            if (HoverXAxis != null)
+            {
+                HoverXAxis.MouseOverHighlight = false;
+            }
+
             HoverXAxis = null;
         }
     }
