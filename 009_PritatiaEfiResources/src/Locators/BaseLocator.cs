@@ -237,7 +237,8 @@ namespace Pritatia.Efi.Resources.Locators
                     if (File.Exists(fileCurrPath.LocalPath))
                     {
                         // The copy happens only when the user file is missing and a bundled one
-                        // exists; if the target folder is missing, File.Copy throws.
+                        // exists; the target folder is created first if it is missing.
+                        Directory.CreateDirectory(Path.GetDirectoryName(filePath.LocalPath));
                         File.Copy(fileCurrPath.LocalPath, filePath.LocalPath);
                     }
                 }
