@@ -14,6 +14,7 @@ namespace Pritatia.Efi.Resources.Path
         public AsGenericIPritatiaPath(TActualObject obj, string propertyPath, string propertyName)
             : base (obj, propertyPath, propertyName, staticValues: false)
         {
+            Generic = obj;
         }
 
         /// <summary>
