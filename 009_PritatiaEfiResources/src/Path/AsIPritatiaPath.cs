@@ -87,6 +87,12 @@ namespace Pritatia.Efi.Resources.Path
 
             set
             {
+                if (_useStaticValues)
+                {
+                    _name = value!;
+                    return;
+                }
+
                 // Read-only properties ignore the assignment silently instead of throwing.
                 if (_nameProp.SetMethod != null)
                 {
@@ -109,6 +115,12 @@ namespace Pritatia.Efi.Resources.Path
 
             set
             {
+                if (_useStaticValues)
+                {
+                    _path = value!;
+                    return;
+                }
+
                 if (_pathProp.SetMethod != null)
                 {
                     _pathProp.SetValue(Object, value);
