@@ -301,7 +301,7 @@ namespace Pritatia.Efi.Resources.Paths
 				{
 					tItem.IsVisible = true;
 					if (tItem is Folder folder)
-						folder.Filter((Predicate<TreeItem>?)null);
+						folder.Filter<T>(null);
 					if (tItem is TreeContent tc)
 						tc.IsVisible = true;
 				}
