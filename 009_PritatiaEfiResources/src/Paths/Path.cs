@@ -39,7 +39,8 @@ namespace Pritatia.Efi.Resources.Paths
 				// Strips the user profile prefix, then the drive root, then converts separators to
 				// '/'.
 				pritatiaPath = pritatiaPath.Replace(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), string.Empty);
-				pritatiaPath = pritatiaPath.Replace(Directory.GetDirectoryRoot(pritatiaPath), string.Empty); ;
+				if (pritatiaPath.Length > 0)
+					pritatiaPath = pritatiaPath.Replace(Directory.GetDirectoryRoot(pritatiaPath), string.Empty); ;
 				pritatiaPath = pritatiaPath.Replace(System.IO.Path.DirectorySeparatorChar, Path.Separator);
 			}
 
