@@ -131,7 +131,7 @@ namespace Pritatia.Efi.Resources.Paths
             var includeRoot = nd!.Top.IncludeRootInPath;
             for (; nd != null; nd = nd.Parent)
             {
-                var str = Component.Decorate(nd.Name, nd.Position, nd.Annotation);
+                var str = decortate ? Component.Decorate(nd.Name, nd.Position, nd.Annotation) : nd.Name;
                 // Inserting at the front leaves the list ordered root first; the root's entry is
                 // dropped unless IncludeRootInPath, and no leading slash is added.
                 decorations.Insert(0, str);
