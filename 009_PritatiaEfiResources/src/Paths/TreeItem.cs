@@ -173,7 +173,7 @@ namespace Pritatia.Efi.Resources.Paths
                     // the root asks for decorations.
                     var newPath = Top?.GetPritatiaPath(content);
                     Top?.Logger.Info($"noti path chg![{path!.Path}>{path.Name}] -> [{newPath}]");
-                    path.Path = newPath!;
+                    if (newPath != null) path.Path = newPath;
                 }
                 treeItem.RaisePropChanged(nameof(Path));
             }
