@@ -238,6 +238,7 @@ namespace DatalogViewer.Dialog.ViewModels
                         // DisplayChartViews is a separate copy of ChartViews, so every add or
                         // remove must be applied to both lists, as AddNewView and DeleteView do.
                         DisplayChartViews = new ObservableCollection<ChartViewConfig>(_selectedChartViewCollection.ChartViews);
+                        AdjustSelectedView(_selectedChartViewCollection.ChartViews.FirstOrDefault());
                     }
                     else
                     {
