@@ -227,6 +227,8 @@ namespace DatalogViewer.Models
 
             if (dropInfo.Data is ChartViewChannelConfig dragConfig)
             {
+                if (destinationCollection == null) return;
+
                 var sourceCollection = (dropInfo.DragInfo.SourceCollection as System.Collections.ObjectModel.ObservableCollection<ChartViewChannel>);
 
                 //Remove old
@@ -244,6 +246,8 @@ namespace DatalogViewer.Models
             }
             else if ( dropInfo.Data is IChartableChannel chartable )
             {
+                if (destinationCollection == null) return;
+
                 ChartViewChannelConfig configToInsert = new ChartViewChannelConfig(chartable.Id, chartable.Label, this);
 
                 if (addToEnd || dropInfo.InsertIndex >= destinationCollection.Count)
