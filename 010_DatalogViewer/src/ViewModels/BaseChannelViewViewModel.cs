@@ -74,6 +74,8 @@ namespace DatalogViewer.ViewModels
                                                     nameof(IChartableChannel.Visible) };
             }
             HideViewCommand = new DelegateCommand(OnHide);
+            ExpandViewCommand = new DelegateCommand(OnExpand);
+            MinimizeViewCommand = new DelegateCommand(OnMinimize);
             ToggleVisibilityCommand = new DelegateCommand(OnToggleVisibility);
 
 
