@@ -405,6 +405,7 @@ namespace DatalogViewer.ViewModels
             SetEndCommand.RaiseCanExecuteChanged();
             SetZeroTimeCommand.RaiseCanExecuteChanged();
             ((DelegateCommand)PropertiesCommand).RaiseCanExecuteChanged();
+            ((DelegateCommand)RefreshCommand).RaiseCanExecuteChanged();
         }
 
         /// <summary>
@@ -430,13 +431,13 @@ namespace DatalogViewer.ViewModels
                     if (_chartLoadingContext == null || _chartLoadingContext.CancellationPending) return;
                 }
                 detailSummaryChartView.DataContext = logVm;
+                // If a later cancel check returns, this entry stays in the list without its views
+                // being added to the regions.
+                _logTrilogy.Add(new LogUxTrilogy(logVm, detailSummaryChartView, viewCollection));
                 if (logVm.Comparing)
                 {
                     RaisePropertyChanged(nameof(Comparing));
                 }   
-                // If a later cancel check returns, this entry stays in the list without its views
-                // being added to the regions.
-                _logTrilogy.Add(new LogUxTrilogy(logVm, detailSummaryChartView, viewCollection));
                 if (dispatching)
                 {
                     Dispatcher.Yield();
