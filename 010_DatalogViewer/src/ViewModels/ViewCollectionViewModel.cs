@@ -233,7 +233,7 @@ namespace DatalogViewer.ViewModels
                         }
                         CollectionViews.Add(chvw);
                         chvw.ChannelVisibilityChanged += OnViewChannelVisibilityChanged;
-                        if (view is INotifyPropertyChanged p)
+                        if (chvw is INotifyPropertyChanged p)
                         {
                             p.PropertyChanged += OnViewPropertyChanged;
                         }
