@@ -32,8 +32,8 @@ namespace DatalogViewer.ViewModels
         private IContainerExtension _iocContainer;
 
         /// <summary>
-        /// Set only by a drop. DoViewData reads element 0, so it relies on a drop having stored at
-        /// least one path first.
+        /// Set only by a drop. DoViewData reads element 0, and does nothing until a drop has stored
+        /// at least one path.
         /// </summary>
         private string[] _droppedFiles;
 
@@ -167,7 +167,7 @@ namespace DatalogViewer.ViewModels
                     if (args.Data.GetData(DataFormats.FileDrop) is string[] dropped)
                     {
                         // An empty drop still replaces the stored array with a zero-length one,
-                        // and a later DoViewData on that array would index past its end.
+                        // and a later DoViewData on that array does nothing.
                         _droppedFiles = new string[dropped.Length];
                         if (dropped.Length > 0)
                         {
@@ -187,7 +187,7 @@ namespace DatalogViewer.ViewModels
         {
             if (Application.Current is DatalogViewerApplication app)
             {
-                if (app.MainWindow.DataContext is ApplicationShellViewModel vm)
+                if (app.MainWindow.DataContext is ApplicationShellViewModel vm && _droppedFiles != null && _droppedFiles.Length > 0)
                 {
                     vm.ShowLogFile(_droppedFiles[0]);
                     VisualState = WelcomeVisualStates.WaitForFileState;
