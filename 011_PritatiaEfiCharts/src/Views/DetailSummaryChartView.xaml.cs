@@ -367,6 +367,11 @@ namespace Pritatia.Efi.Charts.Views
                     for (int i = 0; i < newPoints.Length; i++)
                     {
                         newPoints[i].X -= delta;
+                        if (newPoints[i].Tag is Point orgPt)
+                        {
+                            orgPt.X -= delta;
+                            newPoints[i].Tag = orgPt;
+                        }
                     }
 
                     c.Points = newPoints;
@@ -448,7 +453,10 @@ namespace Pritatia.Efi.Charts.Views
             ScaleTimeAxis(this.DataContext as IChartDisplayContext);
             foreach (var ser in this._detailChart.ViewXY.PointLineSeries)
             {
-                this.ApplySeriesRange(ser);
+                if (ser.Tag is IChartableChannel ch && ch.Index == 0)
+                {
+                    this.ApplySeriesRange(ser);
+                }
             }
 
             this.UpdateSplitterPositions();
@@ -469,6 +477,7 @@ namespace Pritatia.Efi.Charts.Views
                 }
 
                 this.RemoveFilterPropertyHandlers(this._previousViewCollectionFilter);
+                this._previousViewCollectionFilter = null;
 
                 this.ClearDetailChart();
                 this.ClearOverviewChart();
@@ -629,7 +638,10 @@ namespace Pritatia.Efi.Charts.Views
 
                     if (axis != null)
                     {
-                        this._overviewChart.ViewXY.YAxes.Add(axis);
+                        if (series.Index == 0)
+                        {
+                            this._overviewChart.ViewXY.YAxes.Add(axis);
+                        }
 
                         channelSeries = this.NewPointLineSeries(series, this._overviewChart.ViewXY.XAxes[0], axis, this._seriesPointArrayCollection[series], false);
                         // Don't mouse highlight
@@ -1300,7 +1312,10 @@ namespace Pritatia.Efi.Charts.Views
             this._overviewChart.ViewXY.GraphBackground.Color = Colors.Black;
 
             // Update single sereies of the indicator cursor.
-            this._detailChart.ViewXY.LineSeriesCursors[0].LineStyle.Color = Color.FromArgb(200, 255, 255, 255);
+            if (this._detailChart.ViewXY.LineSeriesCursors.Count > 0)
+            {
+                this._detailChart.ViewXY.LineSeriesCursors[0].LineStyle.Color = Color.FromArgb(200, 255, 255, 255);
+            }
 
             if (this._detailChart.ViewXY.XAxes.Count > 0)
             {
@@ -1338,7 +1353,10 @@ namespace Pritatia.Efi.Charts.Views
             this._overviewChart.ViewXY.GraphBackground.Color = Colors.White;
 
             // Update single sereies of the indicator cursor.
-            this._detailChart.ViewXY.LineSeriesCursors[0].LineStyle.Color = Color.FromArgb(200, 0, 0, 0);
+            if (this._detailChart.ViewXY.LineSeriesCursors.Count > 0)
+            {
+                this._detailChart.ViewXY.LineSeriesCursors[0].LineStyle.Color = Color.FromArgb(200, 0, 0, 0);
+            }
 
             if (this._detailChart.ViewXY.XAxes.Count > 0)
             {
