@@ -96,14 +96,14 @@ namespace Pritatia.Efi.Charts.Views
 				for (int i = 0; i < n; i++)
 				{
 					points[i] = new SeriesPoint();
-					// The product i * Count is int arithmetic and overflows past about 2.1
-					// billion, which bounds the usable channel lengths.
-					points[i].X = xAxisSeries.Samples[i * xAxisSeries.Samples.Count / n];
-					points[i].Y = yAxisSeries.Samples[i * yAxisSeries.Samples.Count / n];
+					// The product i * Count is computed in long arithmetic so it does not
+					// overflow for long channels.
+					points[i].X = xAxisSeries.Samples[(int)((long)i * xAxisSeries.Samples.Count / n)];
+					points[i].Y = yAxisSeries.Samples[(int)((long)i * yAxisSeries.Samples.Count / n)];
 
 					// The colour value is scaled to 0..100 to match the palette steps; a constant
 					// colour channel maps every point to 0, the first step.
-					var v = (max != min ? ((colorSeries.Samples[i * colorSeries.Samples.Count / n] - min) / (max - min) * 100) : 0);
+					var v = (max != min ? ((colorSeries.Samples[(int)((long)i * colorSeries.Samples.Count / n)] - min) / (max - min) * 100) : 0);
 					pointSeries.ValueRangePalette.GetColorByValue(v, ref z);
 					points[i].PointColor = z;
 				}
