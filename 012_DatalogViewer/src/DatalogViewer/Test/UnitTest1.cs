@@ -9,12 +9,11 @@ namespace DatalogViewer.Test
     public class UnitTest1
     {
         /// <summary>
-        /// Being async void, the caller cannot await this, and the test may end before the checks
-        /// finish.
+        /// Blocks until the update check completes, so failures surface in the calling test.
         /// </summary>
-        private async void Check(SquirrelAppUpdater updater)
+        private void Check(SquirrelAppUpdater updater)
         {
-            await updater.CheckForUpdates();
+            updater.CheckForUpdates().GetAwaiter().GetResult();
         }
 
         [TestMethod]
@@ -23,7 +22,7 @@ namespace DatalogViewer.Test
             var p = new SquirrelAppUpdater("");
             for (int i = 0; i < 1000; i++)
             {
-                // Calls are not awaited, so up to 1000 update checks run overlapping on one
+                // Each call completes before the next, so 1000 update checks run in turn on one
                 // updater.
                 Check(p);
             }
