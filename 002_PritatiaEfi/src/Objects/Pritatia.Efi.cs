@@ -122,11 +122,9 @@ namespace Pritatia.Efi.Objects
             output.WriteByte(0);
             output.WriteByte(0);
             // LanguageId and LocaleId are written as UInt16, UtcOffsetSeconds as Int32.
-            UInt16 wtf = (UInt16)LanguageId;
-            bw.Write(wtf);
+            bw.Write((UInt16)LanguageId);
             bw.Write((UInt16)LocaleId);
-            Int32 wtf2 = UtcOffsetSeconds;
-            bw.Write(wtf2);
+            bw.Write(UtcOffsetSeconds);
         }
         /// <summary>
         /// Populate class properties from binary stream

@@ -291,7 +291,7 @@ namespace Pritatia.Efi.Resources.Paths
 			return cond != null ? x.Where(p => cond(p)).ToArray() : x.ToArray();
 		}
 		#endregion
-		#region Fltr Pred Cond Thng?? xxx !
+		#region Filtering
 		public bool Filter<T>(Predicate<T>? pred)
 		{
 			// A null predicate resets visibility for the whole subtree and collapses this folder.
