@@ -1,5 +1,5 @@
 // Stand-in for LibGIS.Net's Motorola S-record reader (S19/S28/S37), written from the calls in
-// 009 SRecordStream.cs and 004 Endpoints/GDIBootloaderUpdate.cs.cs.
+// 009 SRecordStream.cs and 004 Endpoints/GDIBootloaderUpdate.cs.
 namespace LibGIS.Net
 {
     /// <summary>One record: S&lt;type&gt;, its address, data bytes and checksum byte.</summary>
