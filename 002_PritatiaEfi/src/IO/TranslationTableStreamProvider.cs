@@ -36,7 +36,7 @@ namespace Pritatia.Efi.IO
                 var regionSize = (int)_htt.RegionInfo[group];
                 // Each region buffer is a 12-byte header followed by regionSize zero bytes. For
                 // example, a 256-byte region gives a 268-byte stream.
-                groupStream = new MemoryStream(new byte[12 + regionSize]);
+                groupStream = new MemoryStream(new byte[Objects.SystemObjectContainerHeader.SystemObjectContainerHeaderSize + regionSize]);
                 // Write initializer header..
                 CoreTypeWriter gw = new CoreTypeWriter(groupStream, PlatformTarget.Host);
                 // The header is the group, the constant 10, and the region size, written with host

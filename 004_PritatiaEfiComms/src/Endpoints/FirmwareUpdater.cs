@@ -208,7 +208,7 @@ namespace Pritatia.Efi.Comms.Endpoints
                         // Both streams skip the 12 byte header that the object writer put in
                         // front, so only the bank body is written back over the device's own
                         // header.
-                        file.Position = stream.Position = 12; // skip the 12 byte header
+                        file.Position = stream.Position = SystemObjectContainerHeader.SystemObjectContainerHeaderSize; // skip the 12 byte header
                         file.CopyTo(stream); // write the file to the device.
                     }
                 }

@@ -73,7 +73,7 @@ namespace Pritatia.Efi.Primitives.IO
                     }
                     // Each object occupies a 12-byte header plus its payload; e.g. a 100-byte
                     // payload at 0 puts the next header at 112.
-                    start += 12 + len;
+                    start += SystemObjectContainerHeader.SystemObjectContainerHeaderSize + len;
                     stream.Seek(start, SeekOrigin.Begin);
                 }while (len > 0);
             }
@@ -105,7 +105,7 @@ namespace Pritatia.Efi.Primitives.IO
             {
                 // The view length adds the 12-byte header, so the returned stream starts at the
                 // object's header, not its payload.
-                stream = _memoryMappedFile.CreateViewStream(location.Offset, location.Length + 12, MemoryMappedFileAccess.Read);
+                stream = _memoryMappedFile.CreateViewStream(location.Offset, location.Length + SystemObjectContainerHeader.SystemObjectContainerHeaderSize, MemoryMappedFileAccess.Read);
             }
             else
             {
