@@ -6,7 +6,7 @@ using System;
 namespace DatalogViewer.Test
 {
     [TestClass]
-    public class UnitTest1
+    public class SquirrelAppUpdaterTests
     {
         /// <summary>
         /// Blocks until the update check completes, so failures surface in the calling test.
@@ -17,7 +17,7 @@ namespace DatalogViewer.Test
         }
 
         [TestMethod]
-        public void TestMethod1()
+        public void RepeatedUpdateChecksRunInTurn()
         {
             var p = new SquirrelAppUpdater("");
             for (int i = 0; i < 1000; i++)
