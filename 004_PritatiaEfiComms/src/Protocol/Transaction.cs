@@ -110,22 +110,10 @@ namespace Pritatia.Efi.Comms.Protocol
 
             return true;
         }
-        private int ReadFully(byte[] buffer, int offset, int count)
-        {
-            int total = 0;
-            while (total < count)
-            {
-                int read = this._endpointStream.Read(buffer, offset + total, count - total);
-                if (read <= 0)
-                    throw new EndOfStreamException();
-                total += read;
-            }
-            return total;
-        }
         private bool GetResponseHeader()
         {
             // The stream is read until all 16 header bytes have arrived.
-            this.ReadFully(this._responseHeaderBuffer, 0, this._responseHeaderBuffer.Length);
+            this._endpointStream.ReadExactly(this._responseHeaderBuffer, 0, this._responseHeaderBuffer.Length);
             this.PayloadLength = (int)PritatiaBitConverter.ModuleToHostOrder(BitConverter.ToUInt32(this._responseHeaderBuffer, 12));
             uint rspLength = PritatiaBitConverter.ModuleToHostOrder(BitConverter.ToUInt32(this._responseHeaderBuffer, 8));
             uint rspCommand = PritatiaBitConverter.ModuleToHostOrder(BitConverter.ToUInt32(this._responseHeaderBuffer, 0));
@@ -140,7 +128,7 @@ namespace Pritatia.Efi.Comms.Protocol
             {
                 //eat 4 bytes of rspcrc -- or other trash
                 byte[] errorBytes = new byte[4];
-                this.ReadFully(errorBytes, 0, 4);
+                this._endpointStream.ReadExactly(errorBytes, 0, 4);
             }
 
             if (USB_RESPONSE_ERROR == rspLength)
@@ -259,25 +247,27 @@ namespace Pritatia.Efi.Comms.Protocol
             {
                 if (count < this.PayloadLength)
                 {
-                    totalBytesRead = this.ReadFully(buffer, offset, count);
+                    this._endpointStream.ReadExactly(buffer, offset, count);
+                    totalBytesRead = count;
                     this._checkSumResponse.Compute(buffer, offset, count);
 
                     int chewCount = this.PayloadLength - count;
                     byte[] chewBuffer = new byte[chewCount];
-                    this.ReadFully(chewBuffer, 0, chewCount);
+                    this._endpointStream.ReadExactly(chewBuffer, 0, chewCount);
                     this._checkSumResponse.Compute(chewBuffer, 0, chewCount);
 
                 }
                 else
                 {
-                    totalBytesRead = this.ReadFully(buffer, offset, this.PayloadLength);
+                    this._endpointStream.ReadExactly(buffer, offset, this.PayloadLength);
+                    totalBytesRead = this.PayloadLength;
                     this._checkSumResponse.Compute(buffer, offset, this.PayloadLength);
                 }
             }
 
 
             var responseStartup2 = new byte[4];
-            this.ReadFully(responseStartup2, 0, 4);
+            this._endpointStream.ReadExactly(responseStartup2, 0, 4);
             // The lock is released before the checksum is compared, so a checksum failure does not
             // leave the stream locked.
             Monitor.Exit(this._endpointStream);
