@@ -166,14 +166,11 @@ namespace Pritatia.Efi.Comms.Transport
               }
             }
 
-            lock (Manager._transportsLock)
+            if (missing && Running)
             {
-              if (missing && Running)
-              {
-                Manager.Logger.Warning("Transport gone");
-                transport.Available = false;
-                Manager.RemoveTransport(transport);
-              }
+              Manager.Logger.Warning("Transport gone");
+              transport.Available = false;
+              Manager.RemoveTransport(transport);
             }
           }
 
