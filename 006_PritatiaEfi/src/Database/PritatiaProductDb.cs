@@ -301,10 +301,6 @@ namespace Pritatia.Efi.Database
         }
         private static Dependency FindDependency(DependencyTree tree, Parameters id)
         {
-            if (tree == null)
-            {
-                return null;
-            }
             foreach (var item in tree)
             {
                 if (item.Id.Equals(id))
