@@ -221,14 +221,6 @@ namespace DatalogViewer.Dialog.ViewModels
                                     }
 
                                 }
-                                if (_selectedChartViewCollection.ChartViews.Count == 0)
-                                {
-                                    AdjustSelectedView((ChartViewConfig)null);
-                                }
-                                else
-                                {
-                                    AdjustSelectedView(_selectedChartViewCollection.ChartViews[0]);
-                                }
                             }
                             else
                             {
