@@ -282,11 +282,24 @@ namespace Pritatia.Efi
         }
 
         /// <summary>
-        /// Returns the value unchanged; no encoding into the fixed-point format happens.
+        /// Encodes the value as the scaled integer of the fixed-point types that ToCTS reads, for
+        /// example 2.5 gives 40 for FixedPoint12_4. Other types return the value unchanged.
         /// </summary>
         public static float ToPritatiaFp(float value, CoreTypes type)
         {
-            return value;
+            switch (type)
+            {
+                case CoreTypes.FixedPoint5_11:
+                    return MathF.Round(value * 2048.0f);
+                case CoreTypes.FixedPoint9_7:
+                    return MathF.Round(value * 128.0f);
+                case CoreTypes.FixedPoint12_4:
+                    return MathF.Round(value * 16.0f);
+                case CoreTypes.FixedPoint9_23:
+                    return MathF.Round(value * 8388608.0f);
+                default:
+                    return value;
+            }
         }
 
         /// <summary>
@@ -663,8 +676,12 @@ namespace Pritatia.Efi
         {
             try
             {
-                // Convert.ChangeType parses decimal text only, so a "0xAABB" limit fails here and
-                // returns the default.
+                // Convert.ChangeType parses decimal text only, so a "0xAABB" limit is read as a
+                // hexadecimal number first.
+                if (input != null && input.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+                {
+                    return (T)Convert.ChangeType(Convert.ToUInt64(input, 16), typeof(T));
+                }
                 return (T)Convert.ChangeType(input, typeof(T));
             }
             catch
@@ -682,8 +699,12 @@ namespace Pritatia.Efi
         {
             try
             {
-                // Hex text and null both fail parsing and return float.MinValue, which callers
-                // must treat as "no limit".
+                // Hex text is read as a hexadecimal number. Null fails parsing and returns
+                // float.MinValue, which callers must treat as "no limit".
+                if (input != null && input.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+                {
+                    return Convert.ToUInt64(input, 16);
+                }
                 return float.Parse(input);
             }
             catch

@@ -18,6 +18,14 @@ namespace Pritatia.Tests
     [Collection("CoreDatabase")]
     public class ChartDataTests
     {
+        [Fact]
+        public void MathPlaceholderOfAChannelNamesItsChannelNumber()
+        {
+            var channel = new Pritatia.Efi.Datalog.ChannelIdentifier(Products.TerminatorX, Pritatia.Efi.SerialNumber.Default, 7, 1);
+
+            Assert.Equal("[C<7>]", new Pritatia.Efi.Datalog.Charts.Channels.MathExpressionPlaceholder(channel).ToString());
+        }
+
         private static ChartViewManagementService Service()
         {
             var provider = DatabaseProvider.GetProvider();

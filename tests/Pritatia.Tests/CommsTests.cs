@@ -263,6 +263,17 @@ public class CommsTests
     }
 
     [Fact]
+    public void FailedRequeryKeepsTheModuleFromTheAnnouncement()
+    {
+        using var sim = Kinetis(0x107);
+        var endpoint = _bench.Provider.GetEfiInterface<IEfiEndpoint>(_bench.Announce(sim).Descriptor);
+        sim.Answer = (cmd, offset) => Array.Empty<byte>();
+
+        Assert.Null(_bench.Provider.QueryAndUpdateEndpoint(endpoint));
+        Assert.Equal(Products.MiniNosV2, endpoint.Module.Product);
+    }
+
+    [Fact]
     public async Task FirstModuleOfAProductIsFoundAndItsInfoReadBack()
     {
         using var sim = Kinetis(0x106);

@@ -53,6 +53,15 @@ namespace Pritatia.Tests
         }
 
         [Fact]
+        public void PracticalLimitIsReadFromDecimalOrHexText()
+        {
+            Assert.Equal(1200, PritatiaBitConverter.ParseLimit("1200", -1));
+            Assert.Equal(0xAABB, PritatiaBitConverter.ParseLimit("0xAABB", -1));
+            Assert.Equal(0xAABB, PritatiaBitConverter.ParseLimit("0xAABB"));
+            Assert.Equal(float.MinValue, PritatiaBitConverter.ParseLimit(null));
+        }
+
+        [Fact]
         public void ProductInstanceKeepsItsSerialInTheUserDb()
         {
             var userDb = DatabaseProvider.GetProvider().GetDatabase<PritatiaUserDb>();
@@ -116,6 +125,14 @@ namespace Pritatia.Tests
             }
 
             Assert.Equal(1, DatabaseProvider.GetProvider().GetDatabase<PritatiaProductDb>().RecordCount("select count(*) from tblChannels where label = 'RTC'"));
+        }
+
+        [Fact]
+        public void UxContentIsTheRequestedPageInTheProductsUxFolder()
+        {
+            var ux = LocatorProvider.Instance.GetLocator<IUxResourceLocator>().ContentForNavigation("tune.html", Products.TerminatorX, new Version(7, 0));
+
+            Assert.Equal(Path.Combine(LocatorProvider.Instance.PritatiaModulesRootPath, Products.TerminatorX.ToString(), "ux", "tune.html"), ux.Location.LocalPath);
         }
 
         [Fact]

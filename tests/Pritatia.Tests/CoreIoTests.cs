@@ -78,8 +78,10 @@ namespace Pritatia.Tests
             w.Write((byte)1); w.Write((byte)0); w.Write((ushort)7);
             w.Write((ushort)Products.TestProduct); w.Write((ushort)16); w.Write(0u);
             w.Write(1u); w.Write((uint)ParameterGroups.Fuel); w.Write(64u);
-            w.Write(1u); w.Write(0x1234u); w.Write(((uint)ParameterGroups.Fuel << 24) | 20u);
+            w.Write(2u); w.Write(0x1234u); w.Write(((uint)ParameterGroups.Fuel << 24) | 20u);
             w.Write((byte)0); w.Write((byte)0); w.Write((byte)CoreTypes.Float); w.Write((byte)0); w.Write(0u);
+            w.Write(0x1235u); w.Write(((uint)ParameterGroups.Fuel << 24) | 24u);
+            w.Write((byte)0); w.Write((byte)0); w.Write((byte)CoreTypes.FixedPoint12_4); w.Write((byte)0); w.Write(0u);
             w.Write(1u); w.Write(0x55u); w.Write((ushort)8); w.Write((byte)CoreTypes.Float); w.Write((byte)0);
 
             var file = new MemoryStream();
@@ -106,6 +108,31 @@ namespace Pritatia.Tests
             accessor.Commit();
             Assert.Equal(new byte[] { 0x3F, 0xC0, 0, 0 }, region.ToArray().Skip(20).Take(4));
             Assert.Equal(1.5f, accessor.ReadPritatiaFloat(0x1234u));
+
+            accessor.Write(0x1235u, 2.5f);
+            accessor.Commit();
+            Assert.Equal(new byte[] { 0, 40, 0, 0 }, region.ToArray().Skip(24).Take(4));
+            Assert.Equal(2.5f, accessor.ReadPritatiaFixedPoint(0x1235u));
+        }
+
+        private sealed class ListLogger : Pritatia.Efi.Logging.BasePritatiaLogger
+        {
+            public readonly System.Collections.Generic.List<string> Lines = new();
+            public ListLogger() : base("t") { }
+            public override void Output(string message) => Lines.Add(message);
+        }
+
+        [Fact]
+        public void LoggerSetOffWritesOnlyErrorsAndFatals()
+        {
+            var logger = new ListLogger { Level = Pritatia.Efi.Logging.PritatiaLogLevels.Off };
+            logger.Debug("d");
+            logger.Info("i");
+            logger.Warning("w");
+            logger.Log(Pritatia.Efi.Logging.PritatiaLogLevels.Warning, "l");
+            logger.Error("e");
+
+            Assert.Equal(new[] { "ERROR:t:e" }, logger.Lines);
         }
     }
 }

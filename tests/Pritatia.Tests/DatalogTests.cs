@@ -152,6 +152,29 @@ namespace Pritatia.Tests
             public void Cancel() { }
         }
 
+        private sealed class RawDoubles : IRawChannelProvider
+        {
+            public uint Channel => 5;
+            public CoreTypes CoreType => CoreTypes.Float64;
+            public PlatformTarget PlatformSource => PlatformTarget.Host;
+        }
+
+        [Fact]
+        public void DoubleChannelIsReadBackValueByValue()
+        {
+            var output = new MemoryStream();
+            var pipeline = new DoublePipeline(5, new DatalogChannelSourceIdentifier(Products.TerminatorX), output, new RawDoubles(), CancellationToken.None);
+            pipeline.Start();
+            pipeline.Write(BitConverter.GetBytes(1.5d), 0, 8);
+            pipeline.Write(BitConverter.GetBytes(-2.25d), 0, 8);
+            pipeline.Stop();
+            Assert.True(pipeline.Completed.WaitOne(5000));
+
+            var reader = new CTSChannelStreamReader(new MemoryStream(output.ToArray()));
+            Assert.Equal(1.5d, reader.Read(out _));
+            Assert.Equal(-2.25d, reader.Read(out _));
+        }
+
         [Fact]
         public void SplitterKeepsEachChannelsSamplesAlignedWithItsTimestamps()
         {

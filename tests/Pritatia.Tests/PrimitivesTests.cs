@@ -169,7 +169,21 @@ namespace Pritatia.Tests
 
             Assert.Equal(101.325f, scalars.Convert(0f, ScalarUnits.InchOfMercury, ScalarUnits.Kilopascal), 2);
             Assert.Equal(0f, scalars.Convert(101.325f, ScalarUnits.Kilopascal, ScalarUnits.InchOfMercury), 2);
+            Assert.Equal(104.711f, scalars.Convert(1f, ScalarUnits.InchOfMercury, ScalarUnits.Kilopascal), 2);
+            Assert.Equal(1f, scalars.Convert(104.711f, ScalarUnits.Kilopascal, ScalarUnits.InchOfMercury), 2);
             Assert.Throws<Exception>(() => scalars.Convert(1f, ScalarUnits.Number, ScalarUnits.Kilopascal));
+        }
+
+        [Fact]
+        public void CustomFormatIsStoredAndClearedAgain()
+        {
+            var scalars = new ScalarService(DatabaseProvider.Instance.GetDatabase<PritatiaProductDb>(), DatabaseProvider.Instance.GetDatabase<PritatiaUserDb>(), null);
+            var parameter = Parameters.PARAM_GLOBAL_SPARK_PRESENT;
+
+            scalars.SetScalarFormat(parameter, "F1");
+            Assert.Equal("F1", scalars.GetCustomizations(parameter).Format);
+            scalars.SetScalarFormat(parameter, null);
+            Assert.Null(scalars.GetCustomizations(parameter).Format);
         }
 
         [Fact]

@@ -24,7 +24,7 @@ namespace Pritatia.Efi.Logging
         }
         public void Debug(string message)
         {
-            if (Level <= PritatiaLogLevels.Debug)
+            if (Level != PritatiaLogLevels.Off && Level <= PritatiaLogLevels.Debug)
             {
                 Output("DEBUG:" + _ctx + message);
             }
@@ -45,7 +45,7 @@ namespace Pritatia.Efi.Logging
 
         public void Info(string message)
         {
-            if (Level <= PritatiaLogLevels.Information)
+            if (Level != PritatiaLogLevels.Off && Level <= PritatiaLogLevels.Information)
             {
                 Output("INFO:" + _ctx + message);
             }
@@ -53,11 +53,12 @@ namespace Pritatia.Efi.Logging
 
         /// <summary>
         /// Unlike the other methods, which are gated by their own level, this one compares the
-        /// given level against Level; the output prefix is always "LOG:".
+        /// given level against Level; the output prefix is always "LOG:". With Level Off, Debug,
+        /// Info, Warning and Log write nothing.
         /// </summary>
         public void Log(PritatiaLogLevels level, string message)
         {
-            if (level >= Level)
+            if (Level != PritatiaLogLevels.Off && level >= Level)
             {
                 Output("LOG:" + _ctx + message);
             }
@@ -65,7 +66,7 @@ namespace Pritatia.Efi.Logging
 
         public void Warning(string message)
         {
-            if (Level <= PritatiaLogLevels.Warning)
+            if (Level != PritatiaLogLevels.Off && Level <= PritatiaLogLevels.Warning)
             {
                 Output("WARN:" + _ctx + message);
             }

@@ -73,7 +73,7 @@ namespace Pritatia.Efi.Comms.Endpoints
             get
             {
                 Monitor.Enter(_endpointLock);
-                IEnumerable<PritatiaModule> retVal = _endpoints.Values.Select((eps) => { return eps.Endpoint.Module; });
+                IEnumerable<PritatiaModule> retVal = _endpoints.Values.Select((eps) => { return eps.Endpoint.Module; }).ToList();
                 Monitor.Exit(_endpointLock);
                 return retVal;
             }
@@ -86,7 +86,7 @@ namespace Pritatia.Efi.Comms.Endpoints
             bool gotlock = false;
             try
             {
-                Monitor.TryEnter(_endpointLock, ref gotlock);
+                Monitor.Enter(_endpointLock, ref gotlock);
                 foreach (string k in _endpoints.Keys)
                 {
                     _logger.Debug("Compare: " + _endpoints[k].Endpoint.Module?.ToString() + " =? " + targetHardware);
@@ -115,7 +115,7 @@ namespace Pritatia.Efi.Comms.Endpoints
             bool gotlock = false;
             try
             {
-                Monitor.TryEnter(_endpointLock, ref gotlock);
+                Monitor.Enter(_endpointLock, ref gotlock);
                 if (_endpoints.ContainsKey(mdKey))
                 {
                     IEfiEndpoint efiEp = _endpoints[mdKey].Endpoint;
@@ -228,10 +228,10 @@ namespace Pritatia.Efi.Comms.Endpoints
                                     _logger.Warning("fnd upd cxt" + epKey);
                                     CancellationTokenSource ts = _activeFwUpdateContextCollection[epKey];
                                     // Cancels an update that is running on this endpoint. The
-                                    // update task's finally removes the dictionary entry itself.
+                                    // update task's finally removes the dictionary entry and
+                                    // disposes the token source itself.
                                     ts.Cancel();
                                     Thread.Sleep(1);
-                                    ts.Dispose();
                                 }
                             }
 
@@ -494,14 +494,13 @@ namespace Pritatia.Efi.Comms.Endpoints
                     {
                         throw new InvalidOperationException("Only for FromDisposition modules!");
                     }
-                    // A null result also clears ep.Module, because updatedModule is still null at
-                    // that point.
+                    // A null result leaves ep.Module as it was.
                     PritatiaModule newModule = Endpoint.QueryModule(ep.TransportStream, _logger);
                     if (newModule != null)
                     {
                         updatedModule = newModule;
+                        ep.Module = updatedModule;
                     }
-                    ep.Module = updatedModule;
                 }
             }
             catch (Exception ex)
@@ -635,6 +634,7 @@ namespace Pritatia.Efi.Comms.Endpoints
                     catch (CommunicationsException cx)
                     {
                         _logger.Error("Error connecting endpoint:" + cx);
+                        efiEndpoint = null;
                     }
                 }
             }
@@ -740,12 +740,13 @@ namespace Pritatia.Efi.Comms.Endpoints
                 exmsg += " inner:" + exception.InnerException.GetType() + " :" + exception.InnerException.Message;
             }
             _logger.Warning(exmsg);
-            // Only a TimeoutException inside a TransportException removes the endpoint. Other
-            // protocol errors are logged and passed on to the transport manager.
+            // Only a timeout of the transport, a TransportTimeout or a TimeoutException inside a
+            // TransportException, removes the endpoint. Other protocol errors are logged and passed
+            // on to the transport manager.
             if (exception.InnerException is TransportException ftx)
             {
                 _transportManager.NotifyException(ftx);
-                if (ftx.InnerException is TimeoutException ftop)
+                if (ftx is TransportTimeout || ftx.InnerException is TimeoutException)
                 {
                     lock (_endpointLock)
                     {
@@ -859,8 +860,10 @@ namespace Pritatia.Efi.Comms.Endpoints
                     firmwareStream.Close();
                     lock (_firmwareUpdateContextLock)
                     {
-                        // Frees the key so a later update of the same endpoint is accepted.
+                        // Frees the key so a later update of the same endpoint is accepted, and
+                        // disposes the token source, which nothing else holds once it is removed.
                         _activeFwUpdateContextCollection.Remove(endpointKey);
+                        cancelSource.Dispose();
                     }
                 }
                 _logger.Info($"Upd Cmplt:{outcome}");
@@ -910,11 +913,10 @@ namespace Pritatia.Efi.Comms.Endpoints
                 lock (_firmwareUpdateContextLock)
                 {
                     // Cancels updates still running. Their finally blocks remove entries from the
-                    // dictionary that is cleared here.
+                    // dictionary that is cleared here, and dispose the token sources.
                     foreach (CancellationTokenSource cs in _activeFwUpdateContextCollection.Values)
                     {
                         cs.Cancel();
-                        cs.Dispose();
                     }
                     _activeFwUpdateContextCollection.Clear();
                 }

@@ -33,9 +33,10 @@ namespace Pritatia.Efi.Comms.Transport
 
         Logger.Warning(msg);
 
-        // A timeout is treated as an endpoint matter: the transport is kept and re-querying is
-        // woken; any other fault removes the transport and rethrows.
-        if (exception.InnerException is System.TimeoutException timeoutException)
+        // A timeout, thrown as a TransportTimeout or carried as the inner exception, is treated
+        // as an endpoint matter: the transport is kept and re-querying is woken; any other fault
+        // removes the transport and rethrows.
+        if (exception is TransportTimeout || exception.InnerException is System.TimeoutException)
         {
           Logger.Warning("Only a time out - timeouts should/will only occur on endpoints so leave for Endpoint Management");
           _queryWorker.WakeUp();

@@ -16,7 +16,7 @@ public class CalibrationWarningAdorner : Adorner
     {
     }
 
-    private bool HasError
+    public bool HasError
     {
         get => _hasError;
         set

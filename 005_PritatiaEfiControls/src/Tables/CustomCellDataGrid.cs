@@ -270,10 +270,9 @@ public class CustomCellDataGrid : BaseCellDataGrid
         set => SetValue(EditTemplateProperty, value);
     }
 
-    [CanBeNull]
-    public DataTemplate IsEditable
+    public bool IsEditable
     {
-        get => (DataTemplate)GetValue(IsEditableProperty);
+        get => (bool)GetValue(IsEditableProperty);
         set => SetValue(IsEditableProperty, value);
     }
 

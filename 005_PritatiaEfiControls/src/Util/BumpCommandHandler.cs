@@ -58,17 +58,17 @@ public class BumpCommandHandler : ICommand
 
             if (command == "-M")
             {
-                // The fields are uint. In the default unchecked context, decrementing 0 wraps to
+                // The fields are uint, so a field at 0 stays at 0 instead of wrapping to
                 // 4294967295.
-                _editor.Major--;
+                if (_editor.Major > 0) _editor.Major--;
             }
             else if (command == "-m")
             {
-                _editor.Minor--;
+                if (_editor.Minor > 0) _editor.Minor--;
             }
             else if (command == "-b")
             {
-                _editor.Build--;
+                if (_editor.Build > 0) _editor.Build--;
             }
             else if (command == "-r")
             {

@@ -897,9 +897,10 @@ namespace Pritatia.Efi.Database
                     var pVal = propInfo.GetValue(obj);
                     bool isNullableType = Nullable.GetUnderlyingType(propInfo.PropertyType) != null;
                     // A null on a non-nullable property type skips the column, so the update never
-                    // clears it. A null on a Nullable<T> property is written as NULL, or matched
-                    // with "is NULL" when it is a key.
-                    if (pVal != null || isNullableType)
+                    // clears it, unless the property is one of the named ones. A null on a
+                    // Nullable<T> or a named property is written as NULL, or matched with "is NULL"
+                    // when it is a key.
+                    if (pVal != null || isNullableType || (propNames != null && Array.Exists(propNames, p => p.Equals(propInfo.Name))))
                     {
                         // Properties marked DbInsertOnlyField never appear in the set list. With
                         // InsertOnly true they go into the where clause; with it false they are

@@ -1,6 +1,7 @@
 namespace Pritatia.Efi.Resources.Locators
 {
     using System;
+    using System.IO;
 
     using Pritatia.Efi.Logging;
     using Pritatia.Efi.Sdk;
@@ -13,12 +14,10 @@ namespace Pritatia.Efi.Resources.Locators
         #region IUxResourceLocator Implementation
         public IPritatiaResource ContentForNavigation(string path, Products product, Version fwVersion)
         {
-            // The relative path computed here is not used; the result is always built from an
-            // empty path.
+            // The requested path is taken inside the product's ux folder in the modules root.
             string productTypePath = GetProductTypePath(ResourceType.Ux, product);
 
-            // An empty path always falls back to the safe uri.
-            return new FileResource(NewSafeUri(""), true);
+            return new FileResource(NewSafeUri(Path.Combine(LocatorProvider.Instance.PritatiaModulesRootPath, productTypePath, path)), true);
         }
 
         public IPritatiaResource ContentForNavigation(string path, Products product)

@@ -29,12 +29,12 @@ namespace Pritatia.Efi.Datalog.Charts.Channels {
         }
 
         /// <summary>
-        /// Packs the product into the high 32 bits and the channel into the low 32. For example,
-        /// product 2 and channel 7 give 0x0000000200000007.
+        /// The id is the channel number alone, as the expression parsers and the channel lookup
+        /// read it. For example, product 2 and channel 7 give 7.
         /// </summary>
         public MathExpressionPlaceholder(ChannelIdentifier chId) {
             PlaceholderType = MathExpressionPlaceholderType.Channel;
-            Id = (long)(int)chId.Product << 32 | (long)chId.Channel;
+            Id = chId.Channel;
         }
 
         /// <summary>

@@ -86,10 +86,10 @@ namespace Pritatia.Efi.Datalog.Charts.Channels {
                 } else { return Min?.ToString(Format); }
             }
             set {
-                // Parsing uses the invariant culture, while the getter formats with the current
-                // culture. Invalid text leaves Min unchanged but still raises the change so the
-                // editor shows the stored value again.
-                if (double.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out var dVal)) {
+                // Parsing uses the current culture, as the getter formats with it. Invalid text
+                // leaves Min unchanged but still raises the change so the editor shows the stored
+                // value again.
+                if (double.TryParse(value, NumberStyles.Any, CultureInfo.CurrentCulture, out var dVal)) {
                     this.Min = dVal;
 
                     this.RaisePropChanged(nameof(MinEditingString));
@@ -106,7 +106,7 @@ namespace Pritatia.Efi.Datalog.Charts.Channels {
                 } else { return Max?.ToString(Format); }
             }
             set {
-                if (double.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out var dVal)) {
+                if (double.TryParse(value, NumberStyles.Any, CultureInfo.CurrentCulture, out var dVal)) {
                     this.Max = dVal; RaisePropChanged(nameof(MaxEditingString));
                 } else { this.RaisePropChanged(nameof(MaxEditingString)); }
             }

@@ -191,10 +191,11 @@ namespace Pritatia.Efi.Primitives.Parameters.Scalar
             if (fromUnit == ScalarUnits.InchOfMercury)
             {
                 fixedFrom = ScalarUnits.PoundForcePerSquareInch;
-                // Shift inches of mercury onto an absolute PSI scale by adding one standard
-                // atmosphere (14.695949 psi), so the value can be converted as PSI. This assumes
-                // the inHg reading is relative to atmosphere, e.g. 0 inHg becomes 14.695949 psi.
-                value += 14.695949f;
+                // Scale inches of mercury to PSI (0.4911542 psi per inHg) and shift them onto an
+                // absolute PSI scale by adding one standard atmosphere (14.695949 psi), so the
+                // value can be converted as PSI. This assumes the inHg reading is relative to
+                // atmosphere, e.g. 0 inHg becomes 14.695949 psi and 1 inHg 15.187103 psi.
+                value = value * 0.4911542f + 14.695949f;
             }
             else if (toUnit == ScalarUnits.InchOfMercury)
             {
@@ -207,12 +208,12 @@ namespace Pritatia.Efi.Primitives.Parameters.Scalar
                 convertedValue = (float)(double)DoUnitsNetConvert(value, from, to);
                 conversionOccurred = true;
             }
-            // Undo the atmosphere offset after converting to PSI, so the result lands back on the
-            // inHg-relative scale. This runs even when the library conversion failed, so a failed
-            // conversion still gets the offset subtracted.
+            // Undo the atmosphere offset and the scale after converting to PSI, so the result
+            // lands back on the inHg-relative scale. This runs even when the library conversion
+            // failed, so a failed conversion still gets the offset subtracted.
             if (toUnit == ScalarUnits.InchOfMercury)
             {
-                convertedValue -= 14.695949f;
+                convertedValue = (convertedValue - 14.695949f) / 0.4911542f;
             }
             return conversionOccurred;
         }

@@ -7,7 +7,7 @@ using Pritatia.Efi.Sdk;
 namespace Pritatia.Efi.Datalog.Charts.Channels.IO;
 
 /// <summary>
-/// Writes every value as a double, and always declares a status in the header.
+/// Writes every value as a double. No status follows a value, so the header declares none.
 /// </summary>
 public class DoublePipeline : ChannelPipeline
 {
@@ -17,7 +17,7 @@ public class DoublePipeline : ChannelPipeline
         Stream outputStream, IRawChannelProvider provider, CancellationToken cancellationToken) : base(outputStream, provider,cancellationToken)
     {
         _writer = new ChannelStreamWriter(PritatiaUUID.Make(chSrcId.Product, chSrcId.Serial), chSrcId, ch, 
-            TargetOutputStream, CoreTypes.Double, true);
+            TargetOutputStream, CoreTypes.Double, false);
     }
 
     protected override void TransformAndWrite(byte[] rawData)
