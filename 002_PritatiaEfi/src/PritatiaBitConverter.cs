@@ -697,20 +697,9 @@ namespace Pritatia.Efi
         /// <returns>float.MinValue or number in string format</returns>
         public static float ParseLimit(string input)
         {
-            try
-            {
-                // Hex text is read as a hexadecimal number. Null fails parsing and returns
-                // float.MinValue, which callers must treat as "no limit".
-                if (input != null && input.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
-                {
-                    return Convert.ToUInt64(input, 16);
-                }
-                return float.Parse(input);
-            }
-            catch
-            {
-            }
-            return float.MinValue;
+            // Null fails parsing and returns float.MinValue, which callers must treat as "no
+            // limit".
+            return ParseLimit(input, float.MinValue);
         }
 
         public static ReleaseType ToReleaseType(string relType)

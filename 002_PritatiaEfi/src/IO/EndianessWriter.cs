@@ -1,6 +1,7 @@
 using System;
 using System.Buffers.Binary;
 using System.IO;
+using Pritatia.Efi.Sdk;
 
 namespace Pritatia.Efi.IO
 {
@@ -35,6 +36,26 @@ namespace Pritatia.Efi.IO
         public override void Write(double value)
         {
             if (Swap) { base.Write(BinaryPrimitives.ReverseEndianness(BitConverter.DoubleToUInt64Bits(value))); } else { base.Write(value); }
+        }
+
+        /// <summary>
+        /// Writes a parameter value as PritatiaBitConverter.ToPritatiaFp gives it: a fixed point
+        /// value is its scaled integer, written in its type's own width; any other value is a float.
+        /// </summary>
+        public void Write(float value, CoreTypes type)
+        {
+            if (PritatiaBitConverter.SizeOf(type) == 2)
+            {
+                Write((short)value);
+            }
+            else if (type == CoreTypes.FixedPoint9_23)
+            {
+                Write((int)value);
+            }
+            else
+            {
+                Write(value);
+            }
         }
     }
 }

@@ -161,19 +161,7 @@ namespace Pritatia.Efi.IO
                     {
                         sz = PritatiaBitConverter.ToPritatiaFp(value, record.Type);
                     }
-                    // A fixed point value is its scaled integer, written in the cell's own width.
-                    if (PritatiaBitConverter.SizeOf(record.Type) == 2)
-                    {
-                        ((BinaryWriter)descriptor.Writer).Write((short)sz);
-                    }
-                    else if (record.Type == CoreTypes.FixedPoint9_23)
-                    {
-                        ((BinaryWriter)descriptor.Writer).Write((int)sz);
-                    }
-                    else
-                    {
-                        ((BinaryWriter)descriptor.Writer).Write(sz);
-                    }
+                    descriptor.Writer.Write(sz, record.Type);
                 }
                 catch (Exception e)
                 {

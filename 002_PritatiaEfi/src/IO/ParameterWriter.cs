@@ -80,19 +80,7 @@ namespace Pritatia.Efi.IO
                 writeValue = PritatiaBitConverter.ToPritatiaFp(value, type);
             }
 
-            // A fixed point value is its scaled integer, written in the parameter's own width.
-            if (PritatiaBitConverter.SizeOf(type) == 2)
-            {
-                _endianessWriter.Write((short)writeValue);
-            }
-            else if (type == CoreTypes.FixedPoint9_23)
-            {
-                _endianessWriter.Write((int)writeValue);
-            }
-            else
-            {
-                _endianessWriter.Write(writeValue);
-            }
+            _endianessWriter.Write(writeValue, type);
         }
 
         public void Write(Parameters parameterId, UInt32 value, int row = 0, int col = 0)

@@ -24,7 +24,7 @@ namespace Pritatia.Efi.Logging
         }
         public void Debug(string message)
         {
-            if (Level != PritatiaLogLevels.Off && Level <= PritatiaLogLevels.Debug)
+            if (Writes(PritatiaLogLevels.Debug))
             {
                 Output("DEBUG:" + _ctx + message);
             }
@@ -45,7 +45,7 @@ namespace Pritatia.Efi.Logging
 
         public void Info(string message)
         {
-            if (Level != PritatiaLogLevels.Off && Level <= PritatiaLogLevels.Information)
+            if (Writes(PritatiaLogLevels.Information))
             {
                 Output("INFO:" + _ctx + message);
             }
@@ -58,7 +58,7 @@ namespace Pritatia.Efi.Logging
         /// </summary>
         public void Log(PritatiaLogLevels level, string message)
         {
-            if (Level != PritatiaLogLevels.Off && level >= Level)
+            if (Writes(level))
             {
                 Output("LOG:" + _ctx + message);
             }
@@ -66,11 +66,17 @@ namespace Pritatia.Efi.Logging
 
         public void Warning(string message)
         {
-            if (Level != PritatiaLogLevels.Off && Level <= PritatiaLogLevels.Warning)
+            if (Writes(PritatiaLogLevels.Warning))
             {
                 Output("WARN:" + _ctx + message);
             }
         }
+
+        /// <summary>
+        /// A message of the given level is written when Level is at or below it, unless Level is
+        /// Off.
+        /// </summary>
+        private bool Writes(PritatiaLogLevels level) => Level != PritatiaLogLevels.Off && Level <= level;
 
         public abstract void Output(string message);
         private string _ctx;

@@ -740,13 +740,12 @@ namespace Pritatia.Efi.Comms.Endpoints
                 exmsg += " inner:" + exception.InnerException.GetType() + " :" + exception.InnerException.Message;
             }
             _logger.Warning(exmsg);
-            // Only a timeout of the transport, a TransportTimeout or a TimeoutException inside a
-            // TransportException, removes the endpoint. Other protocol errors are logged and passed
-            // on to the transport manager.
+            // Only a TimeoutException inside a TransportException removes the endpoint. Other
+            // protocol errors are logged and passed on to the transport manager.
             if (exception.InnerException is TransportException ftx)
             {
                 _transportManager.NotifyException(ftx);
-                if (ftx is TransportTimeout || ftx.InnerException is TimeoutException)
+                if (ftx.InnerException is TimeoutException ftop)
                 {
                     lock (_endpointLock)
                     {

@@ -26,10 +26,13 @@ namespace Pritatia.Efi.Comms.Transport
 
   /// <summary>
   /// Thrown when a transport has timed out. The transport may be operational for other endpoints.
+  /// Its inner TimeoutException is what marks it as a timeout to the transport manager and the
+  /// endpoint provider.
   /// </summary>
   public class TransportTimeout : TransportException
   {
-    public TransportTimeout(ITransport transport, EndpointDescriptor endpoint, string message) : base(transport, endpoint, message)
+    public TransportTimeout(ITransport transport, EndpointDescriptor endpoint, string message)
+      : base(transport, endpoint, Errors.CommsUnknown, message, new TimeoutException(message))
     {
 
     }

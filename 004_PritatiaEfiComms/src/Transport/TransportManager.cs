@@ -33,10 +33,9 @@ namespace Pritatia.Efi.Comms.Transport
 
         Logger.Warning(msg);
 
-        // A timeout, thrown as a TransportTimeout or carried as the inner exception, is treated
-        // as an endpoint matter: the transport is kept and re-querying is woken; any other fault
-        // removes the transport and rethrows.
-        if (exception is TransportTimeout || exception.InnerException is System.TimeoutException)
+        // A timeout is treated as an endpoint matter: the transport is kept and re-querying is
+        // woken; any other fault removes the transport and rethrows.
+        if (exception.InnerException is System.TimeoutException timeoutException)
         {
           Logger.Warning("Only a time out - timeouts should/will only occur on endpoints so leave for Endpoint Management");
           _queryWorker.WakeUp();

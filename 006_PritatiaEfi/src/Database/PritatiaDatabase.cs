@@ -896,11 +896,12 @@ namespace Pritatia.Efi.Database
                 {
                     var pVal = propInfo.GetValue(obj);
                     bool isNullableType = Nullable.GetUnderlyingType(propInfo.PropertyType) != null;
+                    bool isNamed = propNames != null && Array.Exists(propNames, p => p.Equals(propInfo.Name));
                     // A null on a non-nullable property type skips the column, so the update never
                     // clears it, unless the property is one of the named ones. A null on a
                     // Nullable<T> or a named property is written as NULL, or matched with "is NULL"
                     // when it is a key.
-                    if (pVal != null || isNullableType || (propNames != null && Array.Exists(propNames, p => p.Equals(propInfo.Name))))
+                    if (pVal != null || isNullableType || isNamed)
                     {
                         // Properties marked DbInsertOnlyField never appear in the set list. With
                         // InsertOnly true they go into the where clause; with it false they are
@@ -927,7 +928,7 @@ namespace Pritatia.Efi.Database
                                 where += " AND "; // using all these instead of joining, do attach this to each pair i.e Prop=value AND
                             }
                         }
-                        else if (propNames == null || Array.Exists(propNames, p => p.Equals(propInfo.Name)))
+                        else if (propNames == null || isNamed)
                         {
                             // propNames holds property names, not column names, and filters only
                             // the set list. Key columns always go into the where clause.
