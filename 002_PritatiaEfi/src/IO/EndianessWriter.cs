@@ -44,17 +44,19 @@ namespace Pritatia.Efi.IO
         /// </summary>
         public void Write(float value, CoreTypes type)
         {
-            if (PritatiaBitConverter.SizeOf(type) == 2)
+            switch (type)
             {
-                Write((short)value);
-            }
-            else if (type == CoreTypes.FixedPoint9_23)
-            {
-                Write((int)value);
-            }
-            else
-            {
-                Write(value);
+                case CoreTypes.FixedPoint5_11:
+                case CoreTypes.FixedPoint9_7:
+                case CoreTypes.FixedPoint12_4:
+                    Write((short)value);
+                    break;
+                case CoreTypes.FixedPoint9_23:
+                    Write((int)value);
+                    break;
+                default:
+                    Write(value);
+                    break;
             }
         }
     }
